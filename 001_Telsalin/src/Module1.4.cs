@@ -42,7 +42,7 @@ partial class Module1{
 				// The nested pocket's pointer is read from the slot at word index rank+index,
 				// counted in Int32 units from the header. This is the same offset the data pointer
 				// uses.
-				item= (Pocket *) (* (IntPtr *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
 				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
@@ -107,7 +107,7 @@ partial class Module1{
 			int val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (IntPtr *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
 				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
@@ -162,7 +162,7 @@ partial class Module1{
 			uint val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (IntPtr *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
 				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
@@ -218,7 +218,7 @@ partial class Module1{
 			double val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (IntPtr *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
 				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
@@ -274,7 +274,7 @@ partial class Module1{
 			float val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (IntPtr *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
 				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
@@ -332,7 +332,7 @@ partial class Module1{
 			float val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (IntPtr *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
 				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
@@ -387,7 +387,7 @@ partial class Module1{
 			double val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (IntPtr *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
 				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
@@ -443,7 +443,7 @@ partial class Module1{
 			int val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (IntPtr *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
 				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
@@ -499,7 +499,7 @@ partial class Module1{
 			byte val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (IntPtr *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
 				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
@@ -552,7 +552,7 @@ partial class Module1{
 			// The item pointer for position el is found by the same rank+el word offset used in
 			// the fill loops. The nested item is then converted with el 0.
 			o=
-			PockToType(sdyalog, (Pocket *) (* (IntPtr *) ((IntPtr)p + (8 + (((((((p -> ARSVDAR) >> 4) & 15) + el))) * sizeof (Int32)))))
+			PockToType(sdyalog, (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((p -> ARSVDAR) >> 4) & 15) + el))) * sizeof (Int32)))))
 			, 0
 			, t);
 		}

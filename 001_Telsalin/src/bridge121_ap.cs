@@ -1,3 +1,5 @@
+using System.Runtime.InteropServices;
+
 /* Interfaces definitions */
 
 
@@ -20,5 +22,144 @@ unsafe public struct sTelsalinInterfaces
 unsafe 				internal delegate int del__ToString(sTelsalinInterfaces* p0, void* p1, void* p2, LOCALP* p3);
 unsafe 				internal delegate Pocket* del_delObjectToPock(sTelsalinInterfaces* p0, void* p1, int p2);
 unsafe 				internal delegate void* del_delPockToType(sTelsalinInterfaces* p0, Pocket* p1, void* p2);
+
+/// <summary>
+/// The interpreter's native interfaces: each is a table of function pointers that the interpreter
+/// fills. They hold only the functions that the bridge calls.
+/// </summary>
+unsafe public struct ITelsalin
+{
+}
+
+unsafe public struct ITelsalinObjects
+{
+}
+
+unsafe public struct ITelsalinMemoryManager
+{
+}
+
+unsafe public struct ITelsalinTranslate
+{
+}
+
+unsafe public struct ITelsalinSync
+{
+}
+
+/// <summary>
+/// The interpreter's array. Word 1 is the type word (bits 0-3 kind, 4-7 rank, 8-11 element type),
+/// then one int per axis, then the elements. Every name below is a view the files use.
+/// </summary>
+[StructLayout(LayoutKind.Explicit)]
+unsafe public struct Pocket
+{
+    [FieldOffset(4)] public int t;
+    [FieldOffset(4)] public int type;
+    [FieldOffset(4)] public int ARSVDAR;
+    [FieldOffset(4)] public PocketType Type;
+    [FieldOffset(4)] public PocketType pt;
+    [FieldOffset(4)] public short ps;
+    [FieldOffset(8)] public fixed int data[1];
+    [FieldOffset(8)] public fixed int Dims[1];
+    [FieldOffset(8)] public fixed int pd[1];
+    [FieldOffset(8)] public int Value;
+    [FieldOffset(8)] public PocketChars pf;
+    [FieldOffset(8)] public PocketPtr arg;
+    [FieldOffset(8)] public PocketPtr con;
+    [FieldOffset(12)] public PocketPtr tail;
+}
+
+/// <summary>
+/// The type word of a pocket, read as an int or by its fields.
+/// </summary>
+public struct PocketType
+{
+    public int word;
+
+    public int PER { get { return word & 15; } }
+    public int NDIM { get { return (word >> 4) & 15; } }
+    public int ATYP { get { return (word >> 8) & 15; } }
+    public int type { get { return PER; } }
+    public int rank { get { return NDIM; } }
+
+    public static implicit operator int(PocketType t) { return t.word; }
+}
+
+/// <summary>
+/// The first character of a symbol pocket's name.
+/// </summary>
+public struct PocketChars
+{
+    public ushort simple_char;
+}
+
+/// <summary>
+/// A 32-bit pocket pointer inside interpreter data, read as a pointer or as an int.
+/// </summary>
+unsafe public struct PocketPtr
+{
+    public int value;
+
+    public static implicit operator Pocket*(PocketPtr p) { return (Pocket*)p.value; }
+    public static implicit operator int(PocketPtr p) { return p.value; }
+}
+
+/// <summary>
+/// A slot that holds one pocket pointer; the interpreter hands it zero-filled.
+/// </summary>
+unsafe public struct LOCALP
+{
+    public Pocket* val;
+
+    public static implicit operator Pocket*(LOCALP lp) { return lp.val; }
+    public static implicit operator LOCALP(Pocket* p) { LOCALP lp; lp.val = p; return lp; }
+}
+
+/// <summary>
+/// A request from the interpreter for a method or property call. Paired names share one slot.
+/// </summary>
+[StructLayout(LayoutKind.Explicit)]
+unsafe public struct tagNET_FROM_APL
+{
+    [FieldOffset(0)] public void* Args;
+    [FieldOffset(0)] public void* args;
+    [FieldOffset(8)] public void* Method;
+    [FieldOffset(8)] public void* methods;
+    [FieldOffset(16)] public int method_indx;
+    [FieldOffset(16)] public int method_index;
+    [FieldOffset(24)] public void* Thing;
+    [FieldOffset(24)] public void* handle;
+    [FieldOffset(32)] public void* ByRef;
+    [FieldOffset(32)] public void* byref;
+    [FieldOffset(40)] public void* hnd_ret;
+    [FieldOffset(40)] public int RetEvent;
+    [FieldOffset(48)] public void* RetValue;
+    [FieldOffset(48)] public void* HValue;
+    [FieldOffset(56)] public void* Result;
+    [FieldOffset(56)] public void* function;
+    [FieldOffset(64)] public void* baseclass;
+    [FieldOffset(64)] public int is_static;
+    [FieldOffset(72)] public void* obj;
+    [FieldOffset(80)] public ThreadMap* tc;
+    [FieldOffset(88)] public int fn_cmd;
+}
+
+/// <summary>
+/// The block that an interpreter thread and a .NET thread share; the offsets 20, 52, 60 and 88
+/// are also read raw.
+/// </summary>
+[StructLayout(LayoutKind.Explicit)]
+unsafe public struct ThreadMap
+{
+    [FieldOffset(0)] public int pfn;
+    [FieldOffset(4)] public int delegates;
+    [FieldOffset(8)] public uint return_thread;
+    [FieldOffset(12)] public int hSecondRequest;
+    [FieldOffset(20)] public void* thread;
+    [FieldOffset(52)] public void* handle;
+    [FieldOffset(60)] public int mcookie;
+    [FieldOffset(88)] public int mTelsalinCode;
+}
 
 #pragma warning restore 1591	// Set warning back to default

@@ -10,7 +10,7 @@ using System.IO;
 /// <summary>
 /// Holds the interpreter interface pointer and reports assembly names for the bridge.
 /// </summary>
-class MetadataReader
+partial class MetadataReader
 {
     public unsafe sTelsalinInterfaces* sdyalog;
 
@@ -743,7 +743,7 @@ class TelsalinNoConversionException : Exception
         : base(msg) { }
 }
 
-public class ThreadSync
+public partial class ThreadSync
 {
     public unsafe sTelsalinInterfaces* _sdyalog;
     public unsafe ThreadMap* _map;
@@ -791,9 +791,9 @@ public class ThreadSync
         _thread.Abort();
         // Releases the semaphore in case the thread is blocked waiting on it, so that it can see
         // the abort.
-        Module1.ReleaseSemaphore((int)_map->hSecondRequest, 1, 0);
+        Module1.ReleaseSemaphore((void*)_map->hSecondRequest, 1, null);
         _delegates.Free();
-        Module1.DeleteSavedObject((int)_map->pfn);
+        Module1.DeleteSavedObject((void*)_map->pfn);
         if (false == _thread.Join(2000))
         {
             Module1.PostThreadMessageA((uint)_map->return_thread, 0, 0, 0);

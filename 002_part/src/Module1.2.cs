@@ -10,6 +10,8 @@ using System.Text;
 using System.Collections.Generic;
 
 
+namespace Wide
+{
 internal partial class Module1
 {
    /// <summary>
@@ -664,4 +666,5 @@ internal partial class Module1
 		}
 		return(x);
 	}
+}
 }

@@ -3,7 +3,10 @@ using System.Runtime.InteropServices;
 using System.Reflection;
 using Telsalin;
 
-internal partial class Module1
+namespace Wide
+{
+// The wide-string (UTF-16) repeats of the interpreter-facing functions; see shared/DESIGN.md.
+internal partial class Module1 : global::Module1
 {
 
   /// <summary>
@@ -1231,4 +1234,5 @@ internal partial class Module1
     }
     return rslt;
   }
+}
 }

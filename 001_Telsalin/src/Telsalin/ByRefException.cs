@@ -14,5 +14,8 @@ namespace Telsalin
 		/// <param name = "msg">The message that describes the error.</param>
 		public ByRefException(String msg):base(msg)
 		{}
+
+		public ByRefException():base("A by-reference argument could not be set.")
+		{}
 	}
 }

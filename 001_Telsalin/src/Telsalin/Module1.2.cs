@@ -312,37 +312,37 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
 
     public unsafe void* Load(sTelsalinInterfaces* sdyalog, void* ass, byte* name, void* type, LOCALP* Args)
     {
-        void* result = Module1._Load(sdyalog, ass, name, type, Args, 0);
+        void* result = Module1._Load(sdyalog, ass, name, type, Args, null);
         return result;
     }
 
     public unsafe int CallMethod(sTelsalinInterfaces* sdyalog, void* handle, void* methods, LOCALP* args, int baseref)
     {
-        int result = Module1._CallMethod(sdyalog, handle, methods, args, baseref, 0);
+        int result = Module1._CallMethod(sdyalog, handle, methods, args, baseref, null);
         return result;
     }
 
     public unsafe int GetProperty(sTelsalinInterfaces* sdyalog, void* handle, void* method, LOCALP* args)
     {
-        int result = Module1._GetProperty(sdyalog, handle, method, args, 0);
+        int result = Module1._GetProperty(sdyalog, handle, method, args, null);
         return result;
     }
 
     public unsafe int SetProperty(sTelsalinInterfaces* sdyalog, void* handle, void* method, LOCALP* args, int indexable)
     {
-        int result = Module1._SetProperty(sdyalog, handle, method, args, 0, indexable);
+        int result = Module1._SetProperty(sdyalog, handle, method, args, null, indexable);
         return result;
     }
 
     public unsafe int GetField(sTelsalinInterfaces* sdyalog, void* handle, void* method, LOCALP* args)
     {
-        int result = Module1._GetField(sdyalog, handle, method, args, 0);
+        int result = Module1._GetField(sdyalog, handle, method, args, null);
         return result;
     }
 
     public unsafe int SetField(sTelsalinInterfaces* sdyalog, void* handle, void* method, LOCALP* args)
     {
-        int result = Module1._SetField(sdyalog, handle, method, args, 0);
+        int result = Module1._SetField(sdyalog, handle, method, args, null);
         return result;
     }
 
@@ -815,7 +815,7 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
 
     public unsafe void* GetControlHandle(sTelsalinInterfaces* sdyalog, void* handle)
     {
-        void* result = Module1.WinFormsGetControlHandle(Module1.GetSavedObject(handle));
+        void* result = (void*)Module1.WinFormsGetControlHandle(Module1.GetSavedObject(handle));
         return result;
     }
 
@@ -1136,6 +1136,11 @@ public class SavedList
             return result;
         }
 
+        public string type()
+        {
+            return this.obj.GetType().FullName;
+        }
+
         public unsafe static int Match(object o1, object o2)
         {
             Entry entry;
@@ -1209,6 +1214,55 @@ public class SavedList
     public static void snap()
     {
         snp = Saved.ToArray();
+    }
+
+    /// <summary>
+    /// Writes how many objects are saved, and how many of each type.
+    /// </summary>
+    public static void sum()
+    {
+        SortedList types = new SortedList();
+        foreach (Entry entry in Saved)
+        {
+            string name = entry.type();
+            types[name] = (types.Contains(name) ? (int)types[name] : 0) + 1;
+        }
+        Console.WriteLine("SavedList: {0} objects", Saved.Count);
+        foreach (DictionaryEntry type in types)
+        {
+            Console.WriteLine("  {0} {1}", type.Value, type.Key);
+        }
+    }
+
+    /// <summary>
+    /// Writes every saved object, in the order they were saved.
+    /// </summary>
+    public static void dump()
+    {
+        Console.WriteLine("SavedList: {0} objects", Saved.Count);
+        foreach (Entry entry in Saved)
+        {
+            Console.WriteLine("  {0}: {1}", entry.type(), entry.sobj());
+        }
+    }
+
+    /// <summary>
+    /// Writes the objects saved since the last snap with +, and those freed since with -.
+    /// </summary>
+    public static void cmp()
+    {
+        object[] now = Saved.ToArray();
+        object[] then = snp != null ? snp : new object[0];
+        foreach (Entry entry in now)
+        {
+            if (Array.Find(then, o => Entry.Match(o, entry) != 0) == null)
+                Console.WriteLine("+ {0}: {1}", entry.type(), entry.sobj());
+        }
+        foreach (Entry entry in then)
+        {
+            if (Array.Find(now, o => Entry.Match(o, entry) != 0) == null)
+                Console.WriteLine("- {0}: {1}", entry.type(), entry.sobj());
+        }
     }
 }
 internal class TelsalinErrorException : Exception

@@ -10,8 +10,8 @@ using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using System.Security.Policy;
 using TelsalinNet;
+using Telsalin;
 
-namespace Telsalin{
 unsafe partial class Module1{
 
    internal static  void StringToBuf(string s, byte*buf){
@@ -521,7 +521,7 @@ found:;
    }
 
 
-   static void _BridgeStop() {
+   internal static void _BridgeStop() {
    }
 
     unsafe internal static int _LoadAssembly(sTelsalinInterfaces* sdyalog,byte *file,int read) {
@@ -592,7 +592,7 @@ found:;
    
    }
     
-   static int _Compact() {
+   internal static int _Compact() {
         GC.Collect();
         return(1);
     }
@@ -641,7 +641,7 @@ found:;
      return(o!=null? 1:0);
     }
    
-static void _InSysError(){
+internal static void _InSysError(){
   System.Diagnostics.Debugger.Break();
 
 }
@@ -997,5 +997,4 @@ unsafe internal static string AVToString(byte *buf, uint len) {
     }
     return (o);
 }				    
-}
 }

@@ -1,5 +1,3 @@
-namespace __Module
-{
 	using System;
 	using System.Reflection;
 	using System.Runtime.InteropServices;
@@ -185,7 +183,7 @@ namespace __Module
 			
 			// The saved object is removed and the slot cleared before Abort is called, so a second
 			// abort on the same map reads a zero handle.
-			_this = (ThreadSync)DeleteSavedObject(*((int*)((byte*)map + 20)));
+			_this = (ThreadSync)DeleteSavedObject((void*)*((int*)((byte*)map + 20)));
 			*((int*)((byte*)map + 20)) = 0;
 			value = _this.Abort();
 			return value;
@@ -1671,4 +1669,3 @@ namespace __Module
 
 	}
 
-}

@@ -1,0 +1,180 @@
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// The start-up plumbing of a mixed-mode module: its state, its exit lists and the handles that
+/// keep managed objects for native code. Nothing in the bridge's jobs calls it.
+/// </summary>
+namespace f
+{
+	public class Progress
+	{
+		public enum State
+		{
+			NotStarted,
+			Started,
+			Finished
+		}
+	}
+
+	public unsafe struct LanguageSupport
+	{
+		public hq handle;
+	}
+
+	public struct hv
+	{
+	}
+}
+
+namespace CrtImplementationDetails
+{
+	/// <summary>
+	/// Its first 4 bytes hold a GCHandle value, or 0 when none is assigned.
+	/// </summary>
+	public struct ObjectRoot
+	{
+		public int handle;
+	}
+
+	public class ThisModule
+	{
+	}
+}
+
+/// <summary>
+/// Its first 4 bytes hold a GCHandle value that targets a string.
+/// </summary>
+public struct StringRoot
+{
+	public int handle;
+}
+
+/// <summary>
+/// Its first word holds a GCHandle that targets the message of the step being run.
+/// </summary>
+public unsafe struct hq
+{
+	public void* handle;
+}
+
+public enum __enative_startup_state
+{
+	__uninitialized,
+	__initializing,
+	__initialized
+}
+
+internal partial class Module1
+{
+	internal static uint __native_dllmain_reason = 0xffffffffu;
+	internal static uint __native_vcclrit_reason = 0xffffffffu;
+	internal static __enative_startup_state __native_startup_state;
+	internal static bool vv, vw, vx, wg;
+	internal static int vy;
+	internal static int km, ko, kp, kn;
+	internal unsafe static delegate*<void>* __onexitbegin_m;
+	internal unsafe static delegate*<void>* __onexitend_m;
+	internal static uint __exit_list_size;
+
+	internal static bool yu()
+	{
+		return true;
+	}
+
+	internal static bool yv()
+	{
+		return true;
+	}
+
+	internal static void Initialize()
+	{
+		vv = true;
+		vw = true;
+	}
+
+	internal static void yy()
+	{
+		__native_startup_state = __enative_startup_state.__initialized;
+		vx = true;
+		wg = true;
+	}
+
+	internal unsafe static void zm(f.LanguageSupport* a)
+	{
+		Initialize();
+	}
+
+	internal static void zp()
+	{
+		vw = false;
+	}
+
+	internal unsafe static void zw(hq* a)
+	{
+		GCHandle.FromIntPtr((IntPtr)a->handle).Free();
+		a->handle = null;
+	}
+
+	internal unsafe static void zx(hq* a, string message)
+	{
+		GCHandle h = GCHandle.FromIntPtr((IntPtr)a->handle);
+		h.Target = message;
+	}
+
+	internal unsafe static string zy(hq* a)
+	{
+		return (string)GCHandle.FromIntPtr((IntPtr)a->handle).Target;
+	}
+
+	internal unsafe static void AssignObjectRoot(CrtImplementationDetails.ObjectRoot* a, object value)
+	{
+		if (a->handle == 0)
+			a->handle = (int)(IntPtr)GCHandle.Alloc(value);
+		else
+		{
+			GCHandle h = GCHandle.FromIntPtr((IntPtr)a->handle);
+			h.Target = value;
+		}
+	}
+
+	/// <summary>
+	/// Appends a routine to the app-domain exit list, whose bounds are kept encoded.
+	/// </summary>
+	internal unsafe static int _atexit_m_appdomain(delegate*<void> func)
+	{
+		delegate*<void>* begin = (delegate*<void>*)_decode_pointer(__onexitbegin_app_domain);
+		delegate*<void>* end = (delegate*<void>*)_decode_pointer(__onexitend_app_domain);
+		if (end - begin >= __exit_list_size_app_domain)
+			return -1;
+		*end++ = func;
+		__onexitend_app_domain = (delegate*<void>*)_encode_pointer(end);
+		return 0;
+	}
+
+	/// <summary>
+	/// Runs an exit list, last routine first.
+	/// </summary>
+	internal unsafe static void RunExitList(delegate*<void>* begin, delegate*<void>* end)
+	{
+		begin = (delegate*<void>*)_decode_pointer(begin);
+		end = (delegate*<void>*)_decode_pointer(end);
+		while (begin != null && end > begin)
+			(*--end)();
+	}
+
+	internal unsafe static void _app_exit_callback()
+	{
+		RunExitList(__onexitbegin_app_domain, __onexitend_app_domain);
+	}
+
+	internal unsafe static void _exit_callback()
+	{
+		RunExitList(__onexitbegin_m, __onexitend_m);
+	}
+
+	internal static void OnAppDomainExit()
+	{
+		_exit_callback();
+	}
+}
