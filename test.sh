@@ -1,16 +1,9 @@
 #!/usr/bin/env bash
-# Installs what a new Debian machine lacks (Mono, libgdiplus, Xvfb), builds the bridge and its
-# interpreter stand-in, and runs the tests under Mono.
+# Installs what a new Debian machine lacks, builds the bridge and its interpreter stand-in, and
+# runs the tests under Mono.
 set -euo pipefail
 cd "$(dirname "$0")"
-missing=""
-for pkg in mono-complete libgdiplus xvfb xauth; do
-  dpkg -s "$pkg" >/dev/null 2>&1 || missing="$missing $pkg"
-done
-if [ -n "$missing" ]; then
-  apt-get update -q
-  DEBIAN_FRONTEND=noninteractive apt-get install -y -q $missing
-fi
+./install.sh
 export MONO_IOMAP=all
 dotnet build bridge121.csproj -v q -nologo
 xvfb-run -a dotnet test tests/bridge121.Tests -nologo 2>&1 | tee /tmp/bridge121-test.log

@@ -40,3 +40,19 @@ internal partial class Module1
 		throw new NotImplementedException("collections");
 	}
 }
+
+public partial class ToTelsalinDelegates
+{
+	public unsafe int RunOperator(sTelsalinInterfaces* sdyalog, LOCALP* args, void* hl, void* hr, LOCALP* res, int fn)
+	{
+		throw new NotImplementedException("collections");
+	}
+}
+
+public partial class ToTelsalinDelegates
+{
+	public unsafe int RunmOperator(sTelsalinInterfaces* sdyalog, LOCALP* args, void* hr, int fn)
+	{
+		throw new NotImplementedException("collections");
+	}
+}

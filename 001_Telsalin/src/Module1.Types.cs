@@ -63,3 +63,11 @@ partial class MetadataReader
 		throw new NotImplementedException("types");
 	}
 }
+
+public partial class ToTelsalinDelegates
+{
+	public unsafe void* GetTypeOf(sTelsalinInterfaces* sdyalog, void* handle, byte* name)
+	{
+		throw new NotImplementedException("types");
+	}
+}

@@ -70,3 +70,11 @@ internal partial class Module1
 		throw new NotImplementedException("values");
 	}
 }
+
+public partial class ToTelsalinDelegates
+{
+	public unsafe void* delPockToType(sTelsalinInterfaces* sdyalog, Pocket* p, void* type)
+	{
+		throw new NotImplementedException("values");
+	}
+}

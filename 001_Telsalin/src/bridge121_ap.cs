@@ -25,7 +25,9 @@ unsafe 				internal delegate void* del_delPockToType(sTelsalinInterfaces* p0, Po
 
 /// <summary>
 /// The interpreter's native interfaces: each is a table of function pointers that the interpreter
-/// fills. They hold only the functions that the bridge calls.
+/// fills. They hold only the functions that the bridge calls, each called through a
+/// delegate* unmanaged[Cdecl] of the signature given beside it (Mono 6.8 cannot load a struct with
+/// function-pointer fields, so the slots are void*).
 /// </summary>
 unsafe public struct ITelsalin
 {
@@ -37,6 +39,10 @@ unsafe public struct ITelsalinObjects
 
 unsafe public struct ITelsalinMemoryManager
 {
+    /// <summary>&lt;uint bytes, void*&gt;: zero-filled interpreter memory below 2 GiB.</summary>
+    public void* Alloc;
+    /// <summary>&lt;void*, void&gt;</summary>
+    public void* Free;
 }
 
 unsafe public struct ITelsalinTranslate
