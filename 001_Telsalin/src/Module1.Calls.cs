@@ -90,13 +90,29 @@ internal partial class Module1
 		throw new NotImplementedException("calls");
 	}
 
+	/// <summary>
+	/// Keeps the exception, unwrapped from a reflection call, as the interpreter's error 90 and
+	/// returns 90 for the slot to hand back.
+	/// </summary>
 	internal unsafe static int ReturnException(sTelsalinInterfaces* sdyalog, Exception e)
 	{
-		throw new NotImplementedException("calls");
+		e = GetInnerException(e);
+		((delegate* unmanaged[Cdecl]<int, void*, void>)sdyalog->telsalin->SetException)(90, SaveObject(e));
+		return 90;
 	}
 
+	/// <summary>
+	/// Shows the exception's type and message in the session, and its stack trace too when debug
+	/// is not 0.
+	/// </summary>
 	internal unsafe static void _DisplayException(sTelsalinInterfaces* sdyalog, Exception e, int debug)
 	{
-		throw new NotImplementedException("calls");
+		if (e == null) return;
+		e = GetInnerException(e);
+		string text = e.GetType().FullName + ": " + e.Message + (debug != 0 ? "\n" + e.StackTrace : "");
+		fixed (char* c = text)
+		{
+			((delegate* unmanaged[Cdecl]<char*, void>)sdyalog->telsalin->Show)(c);
+		}
 	}
 }

@@ -66,8 +66,14 @@ partial class MetadataReader
 
 public partial class ToTelsalinDelegates
 {
+	/// <summary>
+	/// The saved type of that name, from any assembly of the domain; with no name, the type of the
+	/// handle's object.
+	/// </summary>
 	public unsafe void* GetTypeOf(sTelsalinInterfaces* sdyalog, void* handle, byte* name)
 	{
-		throw new NotImplementedException("types");
+		Type t = name != null && *name != 0 ? Module1.GetTypeFromCurrentDomain(new string((sbyte*)name)) : Module1.GetSavedType(Module1.GetSavedObject(handle), null);
+		void* result = Module1.SaveObject(t);
+		return result;
 	}
 }

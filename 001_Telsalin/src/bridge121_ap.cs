@@ -31,6 +31,10 @@ unsafe 				internal delegate void* del_delPockToType(sTelsalinInterfaces* p0, Po
 /// </summary>
 unsafe public struct ITelsalin
 {
+    /// <summary>&lt;char* text, void&gt;: shows a line of UTF-16 text in the session.</summary>
+    public void* Show;
+    /// <summary>&lt;int error, void* exception, void&gt;: keeps a saved exception as the interpreter's error.</summary>
+    public void* SetException;
 }
 
 unsafe public struct ITelsalinObjects
@@ -60,6 +64,9 @@ unsafe public struct ITelsalinSync
 [StructLayout(LayoutKind.Explicit)]
 unsafe public struct Pocket
 {
+    /// <summary>The kind of a pocket that holds a .NET object's saved handle in word 2.</summary>
+    public const int NSR = 13;
+
     [FieldOffset(4)] public int t;
     [FieldOffset(4)] public int type;
     [FieldOffset(4)] public int ARSVDAR;

@@ -7,10 +7,33 @@ namespace Interpreter
 	public unsafe class Commands
 	{
 		readonly Bridge b;
+		public readonly Values V;
 
 		public Commands(Bridge bridge)
 		{
 			b = bridge;
+			V = new Values(bridge.Ws);
+			Run("AV");
+		}
+
+		LOCALP* Slot()
+		{
+			return (LOCALP*)b.Ws.Alloc((uint)sizeof(LOCALP));
+		}
+
+		void* TypeNamed(string name)
+		{
+			void* type = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, byte*, void*>)b["GetTypeOf"])(b.Sd, null, Text(name));
+			if (type == null) throw new ArgumentException("no type " + name);
+			return type;
+		}
+
+		static string Word(ref string rest)
+		{
+			int sp = rest.IndexOf(' ');
+			string w = sp < 0 ? rest : rest.Substring(0, sp);
+			rest = sp < 0 ? "" : rest.Substring(sp + 1).Trim();
+			return w;
 		}
 
 		byte* Text(string s)
@@ -56,6 +79,31 @@ namespace Interpreter
 					return "table " + ((IntPtr)b.Thunks).ToString("x");
 				case "BinAppDomain":
 					return b.BinAppDomain().ToString();
+				case "AV":
+					if (rest.Length > 0) V.Av[int.Parse(Word(ref rest))] = rest[0];
+					fixed (char* av = V.Av)
+						return ((delegate* unmanaged[Cdecl]<char*, int>)b["SetUnicodeTable"])(av).ToString();
+				case "Error":
+					return b.Ws.Error + " " + V.Ref(b.Ws.Exception);
+				case "As":
+				case "Object":
+					void* type = cmd == "As" ? TypeNamed(Word(ref rest)) : null;
+					void* h = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, Pocket*, void*, void*>)b["delPockToType"])(sd, V.Parse(rest), type);
+					return h == null ? "null" : V.Ref(h) + ": " + Run("GetDesc " + V.Ref(h));
+				case "Pock":
+					void* ph = V.Handle(Word(ref rest));
+					return V.Format(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, int, Pocket*>)b["delObjectToPock"])(sd, ph, rest == "destroy" ? 1 : 0));
+				case "ToString":
+					LOCALP* lp = Slot();
+					int ok = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, LOCALP*, int>)b["_ToString"])(sd, V.Handle(rest), null, lp);
+					return ok == 0 ? "0" : V.Format(lp->val);
+				case "GetDesc":
+					byte* buf = (byte*)b.Ws.Alloc(256);
+					((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, byte*, int, int, int>)b["GetDesc"])(sd, V.Handle(rest), null, buf, 256, 1);
+					return new string((sbyte*)buf);
+				case "ReadUnicodeFile":
+					string file = Word(ref rest);
+					return V.Format(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, byte*, int, Pocket*>)b["ReadUnicodeFile"])(sd, Text(file), rest == "" ? -1 : int.Parse(rest)));
 			}
 			throw new ArgumentException("unknown command " + cmd);
 		}

@@ -16,6 +16,15 @@ namespace Interpreter
 
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void* AllocFn(uint bytes);
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void FreeFn(void* p);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void ShowFn(char* text);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void SetExceptionFn(int error, void* exception);
+
+		/// <summary>Where the bridge's text goes; the session prints it.</summary>
+		public Action<string> Output = Console.WriteLine;
+
+		/// <summary>The interpreter's last error from .NET: its number and the exception's handle.</summary>
+		public int Error;
+		public void* Exception;
 
 		readonly List<Delegate> keep = new List<Delegate>();
 		readonly Dictionary<uint, Stack<IntPtr>> freed = new Dictionary<uint, Stack<IntPtr>>();
@@ -41,6 +50,8 @@ namespace Interpreter
 			Interfaces->sync = (ITelsalinSync*)Alloc((uint)sizeof(ITelsalinSync));
 			Interfaces->memory->Alloc = Export(new AllocFn(Alloc));
 			Interfaces->memory->Free = Export(new FreeFn(Free));
+			Interfaces->telsalin->Show = Export(new ShowFn(t => Output(new string(t))));
+			Interfaces->telsalin->SetException = Export(new SetExceptionFn((n, e) => { Error = n; Exception = e; }));
 		}
 
 		/// <summary>A function pointer for an interface slot; the delegate is kept alive.</summary>

@@ -100,5 +100,13 @@ namespace TelsalinNet
 		{
 			return table[c & 255];
 		}
+
+		/// <summary>
+		/// The one-byte character of a Unicode character, or -1 where the table has none.
+		/// </summary>
+		public static int FromUnicode(char c)
+		{
+			return Array.IndexOf(table, c);
+		}
 	}
 }
