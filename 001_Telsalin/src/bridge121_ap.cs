@@ -39,6 +39,8 @@ unsafe public struct ITelsalin
 
 unsafe public struct ITelsalinObjects
 {
+    /// <summary>&lt;char* assembly, char* type, void&gt;: tells the interpreter a type an assembly holds.</summary>
+    public void* AddType;
 }
 
 unsafe public struct ITelsalinMemoryManager

@@ -9,6 +9,9 @@ namespace Interpreter
 		readonly Bridge b;
 		public readonly Values V;
 
+		/// <summary>The saved array of the session's assemblies, as `using` leaves it.</summary>
+		public void* Assemblies;
+
 		public Commands(Bridge bridge)
 		{
 			b = bridge;
@@ -83,6 +86,65 @@ namespace Interpreter
 					if (rest.Length > 0) V.Av[int.Parse(Word(ref rest))] = rest[0];
 					fixed (char* av = V.Av)
 						return ((delegate* unmanaged[Cdecl]<char*, int>)b["SetUnicodeTable"])(av).ToString();
+				case "using":
+					void* loaded = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, byte*, void*>)b["LoadAssemblies"])(sd, b.Domain, Assemblies, Text(rest));
+					if (loaded == null) return "not loaded";
+					Assemblies = loaded;
+					return "ok";
+				case "LoadAssembly":
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, byte*, int, int>)b[cmd])(sd, Text(rest), 1).ToString();
+				case "IsType":
+					void* th = null;
+					int isType = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, byte*, void**, int>)b[cmd])(sd, Assemblies, Text(rest), &th);
+					return isType == 0 ? "0" : "1 " + V.Ref(th);
+				case "IsNamespace":
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, byte*, bool>)b[cmd])(sd, Assemblies, Text(rest)) ? "1" : "0";
+				case "IsTypeOrNamespace":
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, byte*, int>)b[cmd])(sd, Text(rest)).ToString();
+				case "GetMyType":
+					void* parent = rest.StartsWith("#") ? V.Handle(Word(ref rest)) : null;
+					return V.Ref(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, byte*, void*>)b[cmd])(sd, parent, Assemblies, Text(rest)));
+				case "GetMembers":
+					void* mt = V.Handle(Word(ref rest));
+					int classes = rest == "" ? 0 : int.Parse(Word(ref rest));
+					return V.Format(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, int, int, Pocket*>)b[cmd])(sd, null, mt, classes | int.MinValue, rest == "nonpublic" ? 1 : 0));
+				case "IsMember":
+					void* target = V.Handle(Word(ref rest));
+					int syn = 0;
+					void* list = null;
+					int kind = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, byte*, int*, void**, int, int>)b[cmd])(sd, null, target, Text(rest), &syn, &list, 0);
+					return kind + " " + syn + " " + V.Ref(list);
+				case "GetMemberFlags":
+					void* ft = V.Handle(Word(ref rest));
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, byte*, uint, uint>)b[cmd])(sd, ft, Text(rest), (uint)rest.Length).ToString();
+				case "GetTypeFlags":
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, uint>)b[cmd])(sd, V.Handle(rest)).ToString();
+				case "GetClassTree":
+					LOCALP* tree = Slot();
+					int found = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, LOCALP*, int>)b[cmd])(sd, null, V.Handle(rest), tree);
+					return found == 0 ? "0" : V.Format(tree->val);
+				case "IsInterfaceMethod":
+					void* it = V.Handle(Word(ref rest));
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, byte*, int>)b[cmd])(sd, it, Text(rest)).ToString();
+				case "ClassImplementsMember":
+					void* ct = V.Handle(Word(ref rest)), iface = V.Handle(Word(ref rest));
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, byte*, uint, bool>)b[cmd])(sd, ct, iface, Text(rest), (uint)rest.Length) ? "1" : "0";
+				case "NameIsEvent":
+					void* eo = V.Handle(Word(ref rest));
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, byte*, int>)b[cmd])(sd, eo, null, Text(rest)).ToString();
+				case "GetBaseImplementation":
+					return V.Ref(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, void*>)b[cmd])(sd, null, V.Handle(rest)));
+				case "GetConstructors":
+					int cflags = 0;
+					return V.Ref(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, int*, void*>)b[cmd])(sd, V.Handle(rest), &cflags));
+				case "FindNetDefaultProp":
+					uint psyn = 0;
+					void* prop = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, uint*, void*>)b[cmd])(sd, null, V.Handle(rest), &psyn);
+					return prop == null ? "null" : V.Ref(prop) + " " + psyn;
+				case "ListAllMetaData":
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, int>)b[cmd])(sd).ToString();
+				case "InstallMetaDataForType":
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, byte*, int>)b[cmd])(sd, Text(rest)).ToString();
 				case "Error":
 					return b.Ws.Error + " " + V.Ref(b.Ws.Exception);
 				case "As":

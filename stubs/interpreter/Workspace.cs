@@ -18,6 +18,10 @@ namespace Interpreter
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void FreeFn(void* p);
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void ShowFn(char* text);
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void SetExceptionFn(int error, void* exception);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void AddTypeFn(char* assembly, char* type);
+
+		/// <summary>The types .NET has told the interpreter of, by assembly.</summary>
+		public readonly Dictionary<string, List<string>> Types = new Dictionary<string, List<string>>();
 
 		/// <summary>Where the bridge's text goes; the session prints it.</summary>
 		public Action<string> Output = Console.WriteLine;
@@ -51,7 +55,15 @@ namespace Interpreter
 			Interfaces->memory->Alloc = Export(new AllocFn(Alloc));
 			Interfaces->memory->Free = Export(new FreeFn(Free));
 			Interfaces->telsalin->Show = Export(new ShowFn(t => Output(new string(t))));
+			Interfaces->objects->AddType = Export(new AddTypeFn(AddType));
 			Interfaces->telsalin->SetException = Export(new SetExceptionFn((n, e) => { Error = n; Exception = e; }));
+		}
+
+		void AddType(char* assembly, char* type)
+		{
+			string a = new string(assembly);
+			if (!Types.ContainsKey(a)) Types[a] = new List<string>();
+			Types[a].Add(new string(type));
 		}
 
 		/// <summary>A function pointer for an interface slot; the delegate is kept alive.</summary>

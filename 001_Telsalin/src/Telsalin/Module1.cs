@@ -697,7 +697,7 @@ internal static void _InSysError(){
         if (m.Length > 0) {
             // Only the first overload found decides the flags: 0x8000 for virtual, 0x40 for static
             // and 0x1 for public.
-            mb = (System.Reflection.MethodBase[]) m;
+            mb = System.Array.ConvertAll(m, x => (System.Reflection.MethodBase)x);
             if ((mb[0].Attributes & System.Reflection.MethodAttributes.Virtual) != 0) {
                 rc |= 0x8000;
             }
