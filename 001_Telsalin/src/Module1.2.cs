@@ -1,6 +1,17 @@
 internal partial class Module1
 {
     /// <summary>
+    /// Handle values freed and not given out again: Mono cannot tell a freed handle without
+    /// crashing, so whatever takes a handle back looks here first (IsFreed).
+    /// </summary>
+    static System.Collections.Generic.HashSet<System.IntPtr> Freed = new System.Collections.Generic.HashSet<System.IntPtr>();
+
+    internal static unsafe bool IsFreed(void* handle)
+    {
+        lock (Freed) return Freed.Contains((System.IntPtr)handle);
+    }
+
+    /// <summary>
     /// Pins nothing; the handle only keeps the object reachable until DeleteSavedObject or _Destroy
     /// frees it. A null object gives a null handle and is not recorded.
     /// </summary>
@@ -15,6 +26,7 @@ internal partial class Module1
         {
             g = System.Runtime.InteropServices.GCHandle.Alloc(@object);
             handle = (void*)(System.IntPtr)g;
+            lock (Freed) Freed.Remove((System.IntPtr)g);
             s = @object.ToString();
             // The handle is also recorded in SavedList so that count, sum, dump, cmp and snap can
             // see it; removal must go through the matching free paths.
@@ -58,7 +70,7 @@ internal partial class Module1
         System.IntPtr vh;
         System.Runtime.InteropServices.GCHandle g;
         int c = SavedList.count();
-        if (i != null)
+        if (i != null && !IsFreed(i))
         {
             try
             {
@@ -69,6 +81,7 @@ internal partial class Module1
                 // is freed.
                 SavedList.remove(v, i);
                 g.Free();
+                lock (Freed) Freed.Add(vh);
             }
             catch (System.Exception)
             {
@@ -93,6 +106,7 @@ internal partial class Module1
         int c = SavedList.count();
         if (handle != null)
         {
+            if (IsFreed(handle)) return -1;
             try
             {
                 handleh = new System.IntPtr(handle);
@@ -101,6 +115,7 @@ internal partial class Module1
                 // Unlike DeleteSavedObject, this frees the handle before removing it from
                 // SavedList; the target was already read into o.
                 g.Free();
+                lock (Freed) Freed.Add(handleh);
                 SavedList.remove(o, handle);
             }
             catch (System.Exception)
@@ -137,6 +152,7 @@ internal partial class Module1
         void* ReturnValue;
         System.Runtime.InteropServices.GCHandle g = System.Runtime.InteropServices.GCHandle.Alloc(@object, System.Runtime.InteropServices.GCHandleType.Weak);
         ReturnValue = (void*)(System.IntPtr)g;
+        lock (Freed) Freed.Remove((System.IntPtr)g);
         return ReturnValue;
     }
 
@@ -151,6 +167,7 @@ internal partial class Module1
         uint nx;
         if (i != null)
         {
+            if (IsFreed(i)) return 0;
             try
             {
                 System.IntPtr h = new System.IntPtr(i);

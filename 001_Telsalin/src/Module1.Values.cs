@@ -96,18 +96,7 @@ internal partial class Module1
 			o = FindConversion("APL" + ElementNames[atyp] + "ToObject")(sdyalog, p, -1, NaturalType(p));
 		else
 			o = FindConversion("APL" + ElementNames[atyp] + "ToObject")(sdyalog, p, el > 0 ? el : 0, typeof(object));
-		if (o == null || t.IsInstanceOfType(o)) return o;
-		try
-		{
-			if (t.IsArray && o is Array) return CopyArray((Array)o, t.GetElementType());
-			if (t.IsEnum) return Enum.ToObject(t, o);
-			return Convert.ChangeType(o, t);
-		}
-		catch (Exception e)
-		{
-			if (Utils.IsThreadAbortException(e)) throw;
-			throw new TelsalinNoConversionException("Cannot convert " + o.GetType() + " to " + t);
-		}
+		return FitTo(o, t);
 	}
 
 	/// <summary>

@@ -17,6 +17,70 @@ namespace Interpreter
 			b = bridge;
 			V = new Values(bridge.Ws);
 			Run("AV");
+			Run("using");
+		}
+
+		/// <summary>
+		/// After a slot gave an error code: the exception shown through DisplayException, as the
+		/// interpreter shows it.
+		/// </summary>
+		string Failure(int code)
+		{
+			((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, int, int>)b["DisplayException"])(b.Sd, b.Ws.Exception, 0);
+			return "EXCEPTION " + code;
+		}
+
+		/// <summary>Whether the handle's object is a type (the interpreter knows its class refs).</summary>
+		bool IsTypeHandle(void* h)
+		{
+			byte* desc = (byte*)b.Ws.Alloc(64);
+			((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, byte*, int, int, int>)b["GetDesc"])(b.Sd, h, null, desc, 64, 0);
+			return new string((sbyte*)desc) == "System.RuntimeType";
+		}
+
+		void* TypeOrHandle(string target)
+		{
+			if (target.StartsWith("#")) return V.Handle(target);
+			void* t = null;
+			((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, byte*, void**, int>)b["IsType"])(b.Sd, Assemblies, Text(target), &t);
+			return t != null ? t : TypeNamed(target);
+		}
+
+		/// <summary>
+		/// target.Name args: a method call, or a property or field read, as IsMember tells; with
+		/// ← value a property or field set (the args before the arrow index the property). A
+		/// #n target is an object, any other a type (its static members).
+		/// </summary>
+		string Member(string head, string rest)
+		{
+			int dot = head.LastIndexOf('.');
+			string target = head.Substring(0, dot), name = head.Substring(dot + 1);
+			void* obj = target.StartsWith("#") ? V.Handle(target) : null;
+			void* type = obj == null || IsTypeHandle(obj) ? TypeOrHandle(target) : null;
+			if (type != null) obj = null;
+			int syn = 0;
+			void* list = null;
+			int kind = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, byte*, int*, void**, int, int>)b["IsMember"])(b.Sd, obj, type, Text(name), &syn, &list, 0);
+			if (kind == 0) return "VALUE ERROR: no member " + name;
+			int arrow = rest.IndexOf('←');
+			string value = arrow < 0 ? null : rest.Substring(arrow + 1).Trim();
+			if (arrow >= 0) rest = rest.Substring(0, arrow).Trim();
+			LOCALP* lp = Slot();
+			lp->val = value == null ? (rest == "" ? null : V.Parse(rest)) : rest == "" ? V.Parse(value) : V.Nest((IntPtr)V.Parse(rest), (IntPtr)V.Parse(value));
+			string slot = value == null ? new[] { "", "CallMethod", "GetProperty", "GetField" }[kind] : new[] { "", "", "SetProperty", "SetField" }[kind];
+			int code;
+			if (slot == "CallMethod")
+				code = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, LOCALP*, int, int>)b[slot])(b.Sd, obj, list, lp, 0);
+			else if (slot == "SetProperty")
+				code = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, LOCALP*, int, int>)b[slot])(b.Sd, obj, list, lp, rest == "" ? 0 : 1);
+			else if (slot != "")
+				code = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, LOCALP*, int>)b[slot])(b.Sd, obj, list, lp);
+			else
+				return "SYNTAX ERROR: " + name + " cannot be set";
+			if (code != 0) return Failure(code);
+			if (value != null) return "";
+			Pocket* r = lp->val;
+			return r != null && r->t == Pocket.NSR && r->Value == 0 ? "" : V.Format(r);
 		}
 
 		LOCALP* Slot()
@@ -54,6 +118,8 @@ namespace Interpreter
 			string cmd = sp < 0 ? line : line.Substring(0, sp);
 			string rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
 			sTelsalinInterfaces* sd = b.Sd;
+			if (cmd.IndexOf('.') > 0 && (cmd[0] == '#' || char.IsLetter(cmd[0])))
+				return Member(cmd, rest);
 			switch (cmd)
 			{
 				case "Compact":
@@ -112,7 +178,8 @@ namespace Interpreter
 					void* target = V.Handle(Word(ref rest));
 					int syn = 0;
 					void* list = null;
-					int kind = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, byte*, int*, void**, int, int>)b[cmd])(sd, null, target, Text(rest), &syn, &list, 0);
+					bool targetIsType = IsTypeHandle(target);
+					int kind = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, byte*, int*, void**, int, int>)b[cmd])(sd, targetIsType ? null : target, targetIsType ? target : null, Text(rest), &syn, &list, 0);
 					return kind + " " + syn + " " + V.Ref(list);
 				case "GetMemberFlags":
 					void* ft = V.Handle(Word(ref rest));
@@ -145,6 +212,45 @@ namespace Interpreter
 					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, int>)b[cmd])(sd).ToString();
 				case "InstallMetaDataForType":
 					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, byte*, int>)b[cmd])(sd, Text(rest)).ToString();
+				case "new":
+					string typeName = Word(ref rest);
+					LOCALP* ctorArgs = Slot();
+					ctorArgs->val = rest == "" ? null : V.Parse(rest);
+					void* made = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, byte*, void*, LOCALP*, void*>)b["Load"])(sd, Assemblies, Text(typeName), null, ctorArgs);
+					return made == null ? Failure(b.Ws.Error) : V.Ref(made);
+				case "Cast":
+					void* castType = TypeOrHandle(Word(ref rest));
+					LOCALP* castValue = Slot();
+					castValue->val = rest.StartsWith("#") ? null : V.Parse(rest);
+					void* cast = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, int, void*, void*, LOCALP*, void*>)b[cmd])(sd, 0, castType, rest.StartsWith("#") ? V.Handle(rest) : null, castValue);
+					return cast == null ? Failure(b.Ws.Error) : V.Ref(cast) + ": " + Run("GetDesc " + V.Ref(cast));
+				case "CallBaseConstructor":
+					void* self = V.Handle(Word(ref rest)), baseType = TypeOrHandle(Word(ref rest));
+					LOCALP* baseArgs = Slot();
+					baseArgs->val = rest == "" ? null : V.Parse(rest);
+					int baseCode = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, Pocket**, int>)b[cmd])(sd, self, baseType, (Pocket**)baseArgs);
+					return baseCode == 0 ? "0" : Failure(baseCode);
+				case "CreateException":
+					LOCALP* message = Slot();
+					message->val = V.Parse(rest);
+					return V.Ref(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, LOCALP*, void*>)b[cmd])(sd, message));
+				case "CreateTelsalinException":
+					int number = int.Parse(Word(ref rest));
+					return V.Ref(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, int, byte*, byte*, byte*, void*>)b[cmd])(sd, number, Text(rest), Text(""), Text("")));
+				case "DisplayException":
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, int, int>)b[cmd])(sd, V.Handle(rest), 0).ToString();
+				case "free":
+					string freedRef = Word(ref rest);
+					int destroyed = ((delegate* unmanaged[Cdecl]<void*, int, int>)b["Destroy"])(V.Handle(freedRef), rest == "dispose" ? 1 : 0);
+					V.Freed.Add(int.Parse(freedRef.Substring(1)) - 1);
+					return destroyed.ToString();
+				case "dup":
+					return V.Ref(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*>)b["DupHandle"])(sd, V.Handle(rest)));
+				case "same":
+					void* first = V.Handle(Word(ref rest));
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, int>)b["Equality"])(sd, first, V.Handle(rest)).ToString();
+				case "inuse":
+					return ((delegate* unmanaged[Cdecl]<void*, int>)b["InUse"])(V.Handle(rest)).ToString();
 				case "Error":
 					return b.Ws.Error + " " + V.Ref(b.Ws.Exception);
 				case "As":

@@ -31,7 +31,8 @@ namespace Interpreter
 		public string Ref(void* handle)
 		{
 			if (handle == null) return "null";
-			int i = Handles.IndexOf((IntPtr)handle);
+			int i = Handles.FindIndex(h => h == (IntPtr)handle);
+			while (i >= 0 && Freed.Contains(i)) i = Handles.FindIndex(i + 1, h => h == (IntPtr)handle);
 			if (i < 0)
 			{
 				Handles.Add((IntPtr)handle);
@@ -39,6 +40,9 @@ namespace Interpreter
 			}
 			return "#" + (i + 1);
 		}
+
+		/// <summary>The entries of handles freed: a handle value given out again gets a new #n.</summary>
+		public readonly HashSet<int> Freed = new HashSet<int>();
 
 		public void* Handle(string token)
 		{
@@ -172,6 +176,14 @@ namespace Interpreter
 				else if (atyp == 8) ((char*)Data(p))[i] = c[i];
 				else if (i < cps.Length) ((int*)Data(p))[i] = cps[i];
 			}
+			return p;
+		}
+
+		/// <summary>A nested vector of the given pockets.</summary>
+		public Pocket* Nest(params IntPtr[] items)
+		{
+			Pocket* p = New(6, new[] { items.Length }, items.Length * 4);
+			for (int i = 0; i < items.Length; i++) ((int*)Data(p))[i] = (int)items[i];
 			return p;
 		}
 

@@ -12,7 +12,7 @@ namespace Interpreter
 		static extern IntPtr mmap(IntPtr addr, UIntPtr length, int prot, int flags, int fd, IntPtr offset);
 
 		const int PROT_READ_WRITE = 3, MAP_PRIVATE_ANONYMOUS = 0x22, MAP_FIXED_NOREPLACE = 0x100000;
-		const long Size = 256L << 20;
+		const long Size = 32L << 20;
 
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void* AllocFn(uint bytes);
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void FreeFn(void* p);
@@ -39,7 +39,7 @@ namespace Interpreter
 
 		public Workspace()
 		{
-			for (long at = 0x20000000; next == null && at < 0x70000000; at += Size)
+			for (long at = 0x20000000; next == null && at < 0x7e000000; at += Size)
 			{
 				IntPtr p = mmap((IntPtr)at, (UIntPtr)(ulong)Size, PROT_READ_WRITE, MAP_PRIVATE_ANONYMOUS | MAP_FIXED_NOREPLACE, -1, IntPtr.Zero);
 				if ((long)p == at) next = (byte*)p;

@@ -67,10 +67,8 @@ namespace Bridge121.Tests
 		[Fact]
 		public void AnUnknownAssemblyIsShownAndLeavesTheListAsItWas()
 		{
-			string shown = null;
-			s.B.Ws.Output = t => shown = t;
 			Assert.Equal("not loaded", s.Run("using No.Such.Assembly"));
-			Assert.StartsWith("System.IO.FileNotFoundException", shown);
+			Assert.StartsWith("System.IO.FileNotFoundException", s.Shown[s.Shown.Count - 1]);
 			Type("System.Xml.XmlDocument");
 		}
 

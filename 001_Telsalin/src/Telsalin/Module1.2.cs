@@ -981,6 +981,18 @@ namespace Telsalin
 
         private Type _type;
 
+        /// <summary>
+        /// A by-reference argument that starts as value; the new value a callee gives it is
+        /// converted to value's type, and an array is updated in place.
+        /// </summary>
+        public ByRef(object value)
+        {
+            this._original = value;
+            this._value = value;
+            this._type = value != null ? value.GetType() : typeof(object);
+            this._flags = value is Array ? 4u : 0u;
+        }
+
         public object Value
         {
             get

@@ -986,7 +986,7 @@ unsafe internal static string AVToString(byte *buf, uint len) {
 	object o=null;
      try{
        // A zero handle means no object; an invalid handle is caught and also gives null.
-       if((IntPtr)i!=IntPtr.Zero) {
+       if((IntPtr)i!=IntPtr.Zero && !IsFreed(i)) {
           GCHandle gch=GCHandle.FromIntPtr((IntPtr)i);
 
           return ( gch.Target);
