@@ -251,6 +251,53 @@ namespace Interpreter
 					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, int>)b["Equality"])(sd, first, V.Handle(rest)).ToString();
 				case "inuse":
 					return ((delegate* unmanaged[Cdecl]<void*, int>)b["InUse"])(V.Handle(rest)).ToString();
+				case "each":
+					return V.Ref(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*>)b["EnumeratorCreate"])(sd, V.Handle(rest)));
+				case "next":
+					LOCALP* item = Slot();
+					int more = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, LOCALP*, int>)b["EnumeratorGetNext"])(sd, V.Handle(rest), item);
+					return more == 0 ? "end" : V.Format(item->val);
+				case "all":
+					LOCALP* items = Slot();
+					((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, LOCALP*, int>)b["EnumeratorGetAll"])(sd, V.Handle(rest), items);
+					return V.Format(items->val);
+				case "op":
+					string left = Word(ref rest), fn = Word(ref rest);
+					LOCALP* operand = Slot(), opResult = Slot();
+					if (!left.StartsWith("#")) operand->val = V.Parse(left);
+					if (!rest.StartsWith("#")) operand->val = V.Parse(rest);
+					int ran = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, LOCALP*, void*, void*, LOCALP*, int, int>)b["RunOperator"])(sd, operand, left.StartsWith("#") ? V.Handle(left) : null, rest.StartsWith("#") ? V.Handle(rest) : null, opResult, fn[0]);
+					return ran == 0 ? "no operator" : V.Format(opResult->val);
+				case "mop":
+					string mfn = Word(ref rest);
+					LOCALP* mResult = Slot();
+					int mran = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, LOCALP*, void*, int, int>)b["RunmOperator"])(sd, mResult, V.Handle(rest), mfn[0]);
+					return mran == 0 ? "no operator" : V.Format(mResult->val);
+				case "sort":
+					bool down = rest.EndsWith(" down");
+					string[] refs = (down ? rest.Substring(0, rest.Length - 5) : rest).Split(' ');
+					void** sorted = (void**)b.Ws.Alloc((uint)(refs.Length * sizeof(void*)));
+					for (int i = 0; i < refs.Length; i++) sorted[i] = V.Handle(refs[i]);
+					if (((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void**, int, int, int>)b["SortRefArray"])(sd, sorted, refs.Length, down ? 0 : 1) == 0) return "no operator";
+					StringBuilder order = new StringBuilder();
+					for (int i = 0; i < refs.Length; i++) order.Append(i == 0 ? "" : " ").Append(V.Ref(sorted[i]));
+					return order.ToString();
+				case "gettable":
+				case "settable":
+					void* table = V.Handle(Word(ref rest));
+					LOCALP* rows = Slot(), tflags = Slot();
+					if (cmd == "gettable")
+					{
+						tflags->val = rest == "" ? null : V.Parse(rest);
+						((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, LOCALP*, LOCALP*, int>)b["GetDataTableContents"])(sd, table, rows, tflags);
+						return V.Format(rows->val);
+					}
+					bool replace = rest.StartsWith("replace ");
+					rows->val = V.Parse(replace ? rest.Substring(8) : rest);
+					tflags->val = V.Parse(replace ? "1" : "0");
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, LOCALP*, LOCALP*, int>)b["SetDataTableContents"])(sd, table, rows, tflags).ToString();
+				case "stack":
+					return V.Format(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, int, Pocket*>)b["GetNthStackSection"])(sd, int.Parse(rest)));
 				case "Error":
 					return b.Ws.Error + " " + V.Ref(b.Ws.Exception);
 				case "As":
