@@ -931,7 +931,7 @@ internal partial class Module1
             bn = ie.Key as string;
             de = ie.Value as System.Delegate;
             // Each key must name an event on the object's type; mi[0] throws if none is found.
-            mi = o.GetType().FindMembers(System.Reflection.MemberTypes.Event, System.Reflection.BindingFlags.Default, System.Type.FilterName, bn);
+            mi = o.GetType().FindMembers(System.Reflection.MemberTypes.Event, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static, System.Type.FilterName, bn);
             ei = mi[0] as System.Reflection.EventInfo;
             ei.RemoveEventHandler(o, de);
         }

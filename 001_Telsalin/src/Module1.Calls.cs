@@ -180,16 +180,18 @@ internal partial class Module1
 	/// holds the LOCALP of the argument pocket on entry) and readies the request for the invoke:
 	/// the overload's index, the converted arguments and the ByRef arguments, saved. A ByRef
 	/// object given for a parameter passes its value, and gets the new one back after the call.
+	/// A delegate type is made from the interpreter's instance, class and function name instead.
 	/// </summary>
 	static unsafe void MatchRequest(sTelsalinInterfaces* sdyalog, tagNET_FROM_APL* from_apl)
 	{
 		MethodBase[] ms = (MethodBase[])GetSavedObject(from_apl->Method);
 		LOCALP* args = (LOCALP*)from_apl->Args;
 		from_apl->fn_cmd = 0;
-		int i = FindMatch(sdyalog, ms, args, 1);
+		bool named = ms.Length > 0 && ms[0] is ConstructorInfo && IsDelegate(ms[0].DeclaringType) != 0;
+		int i = named ? 0 : FindMatch(sdyalog, ms, args, 1);
 		if (i < 0) throw new MissingMethodException("No overload of " + (ms.Length > 0 ? ms[0].DeclaringType + "." + ms[0].Name : "the member") + " fits the arguments");
 		from_apl->method_indx = i;
-		object[] a = CoerceParameters(sdyalog, ms[i], args);
+		object[] a = named ? (object[])PockToType(sdyalog, args->val, -1, typeof(object[])) : CoerceParameters(sdyalog, ms[i], args);
 		ParameterInfo[] ps = ms[i].GetParameters();
 		ByRef[] byrefs = new ByRef[a.Length];
 		bool any = false;
@@ -416,11 +418,6 @@ internal partial class Module1
 			return Failed(sdyalog, e, map);
 		}
 		return Returned(sdyalog, value, args, map);
-	}
-
-	internal unsafe static Delegate CreateNamedDelegate(sTelsalinInterfaces* sdyalog, int inst, int cls, Type t, string fn)
-	{
-		throw new NotImplementedException("events");
 	}
 
 	/// <summary>

@@ -35,6 +35,12 @@ unsafe public struct ITelsalin
     public void* Show;
     /// <summary>&lt;int error, void* exception, void&gt;: keeps a saved exception as the interpreter's error.</summary>
     public void* SetException;
+    /// <summary>
+    /// &lt;char* fn, int inst, int cls, Pocket* args, LOCALP* result, int&gt;: calls the interpreter
+    /// function fn (of the instance and class given) with args; its result in *result, and 0 or
+    /// the interpreter's error number back.
+    /// </summary>
+    public void* Call;
 }
 
 unsafe public struct ITelsalinObjects

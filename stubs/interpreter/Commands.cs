@@ -1,5 +1,6 @@
 // Stand-in for the interpreter: the commands that call the bridge's slots.
 using System;
+using System.Collections.Generic;
 using System.Text;
 
 namespace Interpreter
@@ -12,10 +13,17 @@ namespace Interpreter
 		/// <summary>The saved array of the session's assemblies, as `using` leaves it.</summary>
 		public void* Assemblies;
 
+		/// <summary>The workspace's functions: each shows its arguments and gives them back (one alone, several as they came).</summary>
+		readonly HashSet<string> functions = new HashSet<string>();
+
+		/// <summary>The saved Hashtable of the handlers hooked to each object's events.</summary>
+		readonly Dictionary<IntPtr, IntPtr> events = new Dictionary<IntPtr, IntPtr>();
+
 		public Commands(Bridge bridge)
 		{
 			b = bridge;
 			V = new Values(bridge.Ws);
+			bridge.Ws.Function = Function;
 			Run("AV");
 			Run("using");
 		}
@@ -28,6 +36,22 @@ namespace Interpreter
 		{
 			((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, int, int>)b["DisplayException"])(b.Sd, b.Ws.Exception, 0);
 			return "EXCEPTION " + code;
+		}
+
+		IntPtr Function(string name, IntPtr args)
+		{
+			if (!functions.Contains(name)) return IntPtr.Zero;
+			Pocket* p = (Pocket*)args;
+			b.Ws.Output(name + " " + V.Format(p));
+			return p->Type.ATYP == 6 && p->Dims[0] == 1 ? (IntPtr)p->data[1] : args;
+		}
+
+		void* Events(void* obj)
+		{
+			IntPtr table;
+			if (!events.TryGetValue((IntPtr)obj, out table))
+				events[(IntPtr)obj] = table = (IntPtr)V.Handle(Run("new System.Collections.Hashtable"));
+			return (void*)table;
 		}
 
 		/// <summary>Whether the handle's object is a type (the interpreter knows its class refs).</summary>
@@ -298,6 +322,23 @@ namespace Interpreter
 					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, LOCALP*, LOCALP*, int>)b["SetDataTableContents"])(sd, table, rows, tflags).ToString();
 				case "stack":
 					return V.Format(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, int, Pocket*>)b["GetNthStackSection"])(sd, int.Parse(rest)));
+				case "def":
+					functions.UnionWith(rest.Split(' '));
+					return "";
+				case "on":
+					void* source = V.Handle(Word(ref rest));
+					string evt = Word(ref rest);
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, int, void*, int, int, byte*, byte*, int>)b["SetEventHandler"])(sd, source, 0, Events(source), 0, 0, Text(evt), rest == "" ? null : Text(rest)).ToString();
+				case "off":
+					void* hooked = V.Handle(rest);
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, int>)b["RemoveAllEvents"])(sd, hooked, Events(hooked)).ToString();
+				case "raise":
+					void* raiser = V.Handle(Word(ref rest));
+					string raised = Word(ref rest);
+					LOCALP* eventArgs = Slot();
+					eventArgs->val = rest == "" ? null : V.Parse(rest);
+					int raiseCode = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, byte*, LOCALP*, int>)b["RaiseEvent"])(sd, raiser, Text(raised), eventArgs);
+					return raiseCode == 0 ? "0" : Failure(raiseCode);
 				case "Error":
 					return b.Ws.Error + " " + V.Ref(b.Ws.Exception);
 				case "As":

@@ -19,6 +19,13 @@ namespace Interpreter
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void ShowFn(char* text);
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void SetExceptionFn(int error, void* exception);
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void AddTypeFn(char* assembly, char* type);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate int CallFn(char* fn, int inst, int cls, Pocket* args, LOCALP* result);
+
+		/// <summary>
+		/// The interpreter's side of a call from .NET: a function of the workspace is given the
+		/// arguments and gives a result (or an error number); null when the name is no function.
+		/// </summary>
+		public Func<string, IntPtr, IntPtr> Function = (name, args) => IntPtr.Zero;
 
 		/// <summary>The types .NET has told the interpreter of, by assembly.</summary>
 		public readonly Dictionary<string, List<string>> Types = new Dictionary<string, List<string>>();
@@ -56,7 +63,16 @@ namespace Interpreter
 			Interfaces->memory->Free = Export(new FreeFn(Free));
 			Interfaces->telsalin->Show = Export(new ShowFn(t => Output(new string(t))));
 			Interfaces->objects->AddType = Export(new AddTypeFn(AddType));
+			Interfaces->telsalin->Call = Export(new CallFn(Call));
 			Interfaces->telsalin->SetException = Export(new SetExceptionFn((n, e) => { Error = n; Exception = e; }));
+		}
+
+		int Call(char* fn, int inst, int cls, Pocket* args, LOCALP* result)
+		{
+			IntPtr r = Function(new string(fn), (IntPtr)args);
+			if (r == IntPtr.Zero) return 6;
+			result->val = (Pocket*)r;
+			return 0;
 		}
 
 		void AddType(char* assembly, char* type)

@@ -239,7 +239,7 @@ unsafe partial class Module1{
      n=new string((sbyte*)name);//2.71
      m=null;
      m=t.FindMembers(System.Reflection.MemberTypes.Event,
-                     System.Reflection.BindingFlags.Default,
+                     System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static,
                      System.Type.FilterName,n);
      return(m.Length);
    }
