@@ -168,16 +168,27 @@ unsafe public struct tagNET_FROM_APL
 
 /// <summary>
 /// The block that an interpreter thread and a .NET thread share; the offsets 20, 52, 60 and 88
-/// are also read raw.
+/// are also read raw. The interpreter makes the two semaphores and CreateNetThread the thread.
+/// A request: the interpreter sets request (a RequestKind), target, members and args as the
+/// slot of that kind takes them, releases hSecondRequest and waits on hAnswer. The thread runs
+/// the slot and releases hAnswer; then handle holds the result's saved handle, or mTelsalinCode
+/// 90 and mcookie the saved exception. AbortNetThread ends the thread.
 /// </summary>
 [StructLayout(LayoutKind.Explicit)]
 unsafe public struct ThreadMap
 {
+    public enum RequestKind { CallMethod = 1, GetProperty, SetProperty, GetField, SetField, Load }
+
     [FieldOffset(0)] public int pfn;
     [FieldOffset(4)] public int delegates;
     [FieldOffset(8)] public uint return_thread;
     [FieldOffset(12)] public int hSecondRequest;
+    [FieldOffset(16)] public int hAnswer;
     [FieldOffset(20)] public void* thread;
+    [FieldOffset(28)] public RequestKind request;
+    [FieldOffset(32)] public void* target;
+    [FieldOffset(40)] public void* members;
+    [FieldOffset(48)] public LOCALP* args;
     [FieldOffset(52)] public void* handle;
     [FieldOffset(60)] public int mcookie;
     [FieldOffset(88)] public int mTelsalinCode;

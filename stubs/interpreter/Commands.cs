@@ -1,6 +1,7 @@
 // Stand-in for the interpreter: the commands that call the bridge's slots.
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace Interpreter
@@ -15,6 +16,13 @@ namespace Interpreter
 
 		/// <summary>The workspace's functions: each shows its arguments and gives them back (one alone, several as they came).</summary>
 		readonly HashSet<string> functions = new HashSet<string>();
+
+		/// <summary>The maps of the .NET threads started; thread n is maps[n-1].</summary>
+		readonly List<IntPtr> maps = new List<IntPtr>();
+
+		[DllImport("win32")] static extern void* CreateSemaphoreA(void* attributes, int initial, int maximum, byte* name);
+		[DllImport("win32")] static extern int ReleaseSemaphore(void* h, int count, int* previous);
+		[DllImport("win32")] static extern uint WaitForSingleObject(void* h, uint ms);
 
 		/// <summary>The saved Hashtable of the handlers hooked to each object's events.</summary>
 		readonly Dictionary<IntPtr, IntPtr> events = new Dictionary<IntPtr, IntPtr>();
@@ -339,6 +347,35 @@ namespace Interpreter
 					eventArgs->val = rest == "" ? null : V.Parse(rest);
 					int raiseCode = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, byte*, LOCALP*, int>)b["RaiseEvent"])(sd, raiser, Text(raised), eventArgs);
 					return raiseCode == 0 ? "0" : Failure(raiseCode);
+				case "thread":
+					ThreadMap* map = (ThreadMap*)b.Ws.Alloc((uint)sizeof(ThreadMap));
+					map->hSecondRequest = (int)CreateSemaphoreA(null, 0, int.MaxValue, null);
+					map->hAnswer = (int)CreateSemaphoreA(null, 0, int.MaxValue, null);
+					maps.Add((IntPtr)map);
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, int>)b["CreateNetThread"])(sd, map) == 0 ? "0" : "thread " + maps.Count;
+				case "on-thread":
+					ThreadMap* m = (ThreadMap*)maps[int.Parse(Word(ref rest)) - 1];
+					string head = Word(ref rest);
+					int dot = head.LastIndexOf('.');
+					string on = head.Substring(0, dot);
+					m->target = on.StartsWith("#") ? V.Handle(on) : null;
+					int msyn = 0;
+					void* mlist = null;
+					int mkind = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, byte*, int*, void**, int, int>)b["IsMember"])(sd, m->target, m->target == null ? TypeOrHandle(on) : null, Text(head.Substring(dot + 1)), &msyn, &mlist, 0);
+					m->members = mlist;
+					m->request = new[] { (ThreadMap.RequestKind)0, ThreadMap.RequestKind.CallMethod, ThreadMap.RequestKind.GetProperty, ThreadMap.RequestKind.GetField }[mkind];
+					m->args = Slot();
+					m->args->val = rest == "" ? null : V.Parse(rest);
+					ReleaseSemaphore((void*)m->hSecondRequest, 1, null);
+					if (WaitForSingleObject((void*)m->hAnswer, 10000) != 0) return "no answer";
+					if (m->mTelsalinCode != 0)
+					{
+						b.Ws.Exception = (void*)m->mcookie;
+						return Failure(m->mTelsalinCode);
+					}
+					return m->handle == null ? "" : V.Format(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, int, Pocket*>)b["delObjectToPock"])(sd, m->handle, 1));
+				case "abort":
+					return ((delegate* unmanaged[Cdecl]<void*, int>)b["AbortNetThread"])((void*)maps[int.Parse(rest) - 1]).ToString();
 				case "Error":
 					return b.Ws.Error + " " + V.Ref(b.Ws.Exception);
 				case "As":

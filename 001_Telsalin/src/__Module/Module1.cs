@@ -182,10 +182,10 @@
 			map = (ThreadMap*)vp;
 			
 			// The saved object is removed and the slot cleared before Abort is called, so a second
-			// abort on the same map reads a zero handle.
+			// abort on the same map reads a zero handle and returns 0.
 			_this = (ThreadSync)DeleteSavedObject((void*)*((int*)((byte*)map + 20)));
 			*((int*)((byte*)map + 20)) = 0;
-			value = _this.Abort();
+			value = _this != null ? _this.Abort() : 0;
 			return value;
 		}
 
