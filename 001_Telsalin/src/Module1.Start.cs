@@ -34,6 +34,7 @@ public partial class ToTelsalinDelegates
 	{
 		this._sdyalog = sdyalog;
 		this.failed = 0;
+		Module1.Session = sdyalog;
 		FieldInfo[] slots = typeof(delegates_DotNetFns).GetFields().OrderBy(f => f.MetadataToken).ToArray();
 		void** table = (void**)((delegate* unmanaged[Cdecl]<uint, void*>)sdyalog->memory->Alloc)((uint)(slots.Length * sizeof(void*)));
 		object fns = this.Fns;
@@ -46,6 +47,7 @@ public partial class ToTelsalinDelegates
 		}
 		this.Fns = (delegates_DotNetFns)fns;
 		this.thunks = (int)table;
+		Module1.SessionThunks = this.thunks;
 	}
 
 	public unsafe void SetThunks(int idyalog)

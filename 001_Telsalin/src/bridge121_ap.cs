@@ -63,6 +63,19 @@ unsafe public struct ITelsalinTranslate
 
 unsafe public struct ITelsalinSync
 {
+    /// <summary>
+    /// &lt;char* fn, int inst, int cls, Pocket* args, LOCALP* result, int&gt;: a member of an
+    /// exported class calls the interpreter function fn of class cls; its result in *result, and 0
+    /// or the interpreter's error number back.
+    /// </summary>
+    public void* Call;
+    /// <summary>
+    /// &lt;char* field, int inst, int cls, Pocket* value, LOCALP* result, int&gt;: reads (value
+    /// null, the value in *result) or writes a field of an exported class that the interpreter keeps.
+    /// </summary>
+    public void* AccessField;
+    /// <summary>&lt;byte* domain, byte* assembly, void&gt;: the domain of an exported assembly unloads.</summary>
+    public void* UnloadDomain;
 }
 
 /// <summary>

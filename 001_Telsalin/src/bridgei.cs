@@ -679,12 +679,11 @@ internal partial class TelsalinNamespace
         String result = null;
         Pocket* h;
         Pocket* l;
-        // Reads pointers at fixed byte offsets 12 and 8 of the function pocket; these assume
-        // 32-bit pointer layout.
-        l = *(Pocket**)((byte*)fn + 12);
-        h = *(Pocket**)((byte*)fn + 8);
+        // Reads the 32-bit pocket pointers at byte offsets 12 and 8 of the function pocket.
+        l = (Pocket*)*(int*)((byte*)fn + 12);
+        h = (Pocket*)*(int*)((byte*)fn + 8);
         /// funname
-        h = *(Pocket**)((byte*)h + 8 + (int)(get_lab(l, 0) * 4));
+        h = (Pocket*)*(int*)((byte*)h + 8 + (int)(get_lab(l, 0) * 4));
         result = Module1.SymToString(h);
         return result;
     }

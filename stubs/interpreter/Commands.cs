@@ -14,8 +14,14 @@ namespace Interpreter
 		/// <summary>The saved array of the session's assemblies, as `using` leaves it.</summary>
 		public void* Assemblies;
 
-		/// <summary>The workspace's functions: each shows its arguments and gives them back (one alone, several as they came).</summary>
+		/// <summary>The workspace's functions: each shows its arguments and gives back the first (or the only one; with none, its name).</summary>
 		readonly HashSet<string> functions = new HashSet<string>();
+
+		/// <summary>The workspace file each export workspace carries.</summary>
+		readonly Dictionary<IntPtr, string> workspaceFiles = new Dictionary<IntPtr, string>();
+
+		/// <summary>The number of classes defined for export so far.</summary>
+		int classCount;
 
 		/// <summary>The maps of the .NET threads started; thread n is maps[n-1].</summary>
 		readonly List<IntPtr> maps = new List<IntPtr>();
@@ -32,6 +38,7 @@ namespace Interpreter
 			b = bridge;
 			V = new Values(bridge.Ws);
 			bridge.Ws.Function = Function;
+			bridge.Ws.Field = Field;
 			Run("AV");
 			Run("using");
 		}
@@ -51,7 +58,58 @@ namespace Interpreter
 			if (!functions.Contains(name)) return IntPtr.Zero;
 			Pocket* p = (Pocket*)args;
 			b.Ws.Output(name + " " + V.Format(p));
-			return p->Type.ATYP == 6 && p->Dims[0] == 1 ? (IntPtr)p->data[1] : args;
+			if (p->Type.ATYP == 6 && p->Type.NDIM == 1)
+				return p->Dims[0] > 0 ? (IntPtr)p->data[1] : (IntPtr)V.Parse("'" + name + "'");
+			return args;
+		}
+
+		/// <summary>The fields of exported classes, as the interpreter keeps them.</summary>
+		readonly Dictionary<string, IntPtr> fields = new Dictionary<string, IntPtr>();
+
+		IntPtr Field(string name, IntPtr value)
+		{
+			if (value != IntPtr.Zero)
+			{
+				b.Ws.Output(name + " ← " + V.Format((Pocket*)value));
+				return fields[name] = value;
+			}
+			b.Ws.Output(name);
+			return fields.TryGetValue(name, out value) ? value : (IntPtr)V.Parse("0");
+		}
+
+		/// <summary>
+		/// A function as the interpreter lays it out for export (see Module1.Export.cs): its name
+		/// through the names and labels tables, its .NET signatures, its attribute cells.
+		/// </summary>
+		Pocket* ExportedFunction(string name, string rest)
+		{
+			string[] parts = rest.Split('|');
+			Pocket* sym = (Pocket*)b.Ws.Alloc((uint)(9 + name.Length));
+			for (int i = 0; i < name.Length; i++) ((byte*)sym)[8 + i] = (byte)Array.IndexOf(V.Av, name[i]);
+			int* names = (int*)b.Ws.Alloc(12), labels = (int*)b.Ws.Alloc(12), fn = (int*)b.Ws.Alloc(24);
+			names[2] = (int)sym;
+			labels[2] = 112 << 8;
+			fn[1] = 3;
+			fn[2] = (int)names;
+			fn[3] = (int)labels;
+			fn[4] = (int)V.Parse(parts[0].Trim());
+			for (int i = parts.Length - 1; i > 0; i--)
+			{
+				string a = parts[i].Trim();
+				int eq = a.IndexOf('=');
+				int* cell = (int*)b.Ws.Alloc(20);
+				cell[2] = eq > 0 && a[0] != '(' && a[0] != '\'' ? (int)V.Parse("'" + a.Substring(0, eq) + "'") : 0;
+				cell[3] = fn[5];
+				cell[4] = (int)V.Parse(cell[2] != 0 ? a.Substring(eq + 1) : a);
+				fn[5] = (int)cell;
+			}
+			return (Pocket*)fn;
+		}
+
+		/// <summary>The lines that define the workspace's functions, as a workspace file holds them.</summary>
+		public string WorkspaceText()
+		{
+			return functions.Count == 0 ? "" : "def " + string.Join(" ", functions) + "\n";
 		}
 
 		void* Events(void* obj)
@@ -376,6 +434,40 @@ namespace Interpreter
 					return m->handle == null ? "" : V.Format(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, int, Pocket*>)b["delObjectToPock"])(sd, m->handle, 1));
 				case "abort":
 					return ((delegate* unmanaged[Cdecl]<void*, int>)b["AbortNetThread"])((void*)maps[int.Parse(rest) - 1]).ToString();
+				case "workspace":
+					string wsName = Word(ref rest);
+					System.IO.File.WriteAllText(rest + ".ws", WorkspaceText());
+					void* nws = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, byte*, byte*, byte*, int, int, int, void*>)b["NewWorkspace"])(sd, Text(wsName), Text(rest + ".ws"), Text(rest), 0, (int)b.Thunks, 0);
+					workspaceFiles[(IntPtr)nws] = rest + ".ws";
+					return V.Ref(nws);
+				case "class":
+					void* cws = V.Handle(Word(ref rest));
+					void* outer = rest.StartsWith("#") ? V.Handle(Word(ref rest)) : null;
+					string className = Word(ref rest), baseName = Word(ref rest);
+					LOCALP* classSlot = Slot();
+					void* ns = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, LOCALP*, int, byte*, byte*, byte*, byte*, void*, int, void*>)b["NewNamespace"])(sd, cws, outer, classSlot, ++classCount, Text(className), Text(baseName), Text(rest), Text(""), Assemblies, 0);
+					return ns == null ? Failure(b.Ws.Error) : V.Ref(ns);
+				case "fn":
+				case "field":
+				case "event":
+					void* ews = V.Handle(Word(ref rest)), ens = V.Handle(Word(ref rest));
+					LOCALP* member = Slot();
+					if (cmd == "fn")
+					{
+						string fname = Word(ref rest);
+						member->val = ExportedFunction(fname, rest);
+						return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, LOCALP*, int>)b["EmitFunction"])(sd, ews, ens, member).ToString();
+					}
+					bool isStatic = rest.EndsWith(" static");
+					member->val = V.Parse(isStatic ? rest.Substring(0, rest.Length - 7) : rest);
+					if (cmd == "field")
+						return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, LOCALP*, uint, int>)b["EmitField"])(sd, ews, ens, member, isStatic ? 0x40u : 0).ToString();
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, LOCALP*, int>)b["EmitEvent"])(sd, ews, ens, member).ToString();
+				case "finish":
+					return ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, int>)b["FinalizeNamespace"])(sd, V.Handle(rest)).ToString();
+				case "save":
+					void* sws = V.Handle(Word(ref rest));
+					return V.Ref(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, byte*, byte*, byte*, void*>)b["FinalizeWorkspace"])(sd, sws, Text(""), Text(""), Text(rest == "" ? workspaceFiles[(IntPtr)sws] : rest)));
 				case "Error":
 					return b.Ws.Error + " " + V.Ref(b.Ws.Exception);
 				case "As":

@@ -8,6 +8,21 @@ namespace Interpreter
 {
 	public static unsafe class Program
 	{
+		static Commands served;
+
+		/// <summary>
+		/// Started by an exported class in a program of its own: the interpreter runs the workspace
+		/// the class's assembly carries and serves its calls, from this domain.
+		/// </summary>
+		public static void Serve(string name, byte[] workspace)
+		{
+			Workspace ws = new Workspace();
+			served = new Commands(new Bridge(ws, name));
+			foreach (string line in Encoding.UTF8.GetString(workspace).Split('\n'))
+				if (line.Trim().Length > 0) served.Run(line.Trim());
+			Bridge.Host("GetDelegateThunks", (IntPtr)ws.Interfaces);
+		}
+
 		public static int Main(string[] args)
 		{
 			Workspace ws = new Workspace();

@@ -27,6 +27,12 @@ namespace Interpreter
 		/// </summary>
 		public Func<string, IntPtr, IntPtr> Function = (name, args) => IntPtr.Zero;
 
+		/// <summary>The interpreter's side of an exported class's field: written (value not zero) or read.</summary>
+		public Func<string, IntPtr, IntPtr> Field = (name, value) => IntPtr.Zero;
+
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate int FieldFn(char* field, int inst, int cls, Pocket* value, LOCALP* result);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate void UnloadFn(byte* domain, byte* assembly);
+
 		/// <summary>The types .NET has told the interpreter of, by assembly.</summary>
 		public readonly Dictionary<string, List<string>> Types = new Dictionary<string, List<string>>();
 
@@ -64,6 +70,9 @@ namespace Interpreter
 			Interfaces->telsalin->Show = Export(new ShowFn(t => Output(new string(t))));
 			Interfaces->objects->AddType = Export(new AddTypeFn(AddType));
 			Interfaces->telsalin->Call = Export(new CallFn(Call));
+			Interfaces->sync->Call = Export(new CallFn(Call));
+			Interfaces->sync->AccessField = Export(new FieldFn((f, inst, cls, value, result) => { result->val = (Pocket*)Field(new string(f), (IntPtr)value); return 0; }));
+			Interfaces->sync->UnloadDomain = Export(new UnloadFn((d, a) => Output("unloaded " + new string((sbyte*)d) + " (" + new string((sbyte*)a) + ")")));
 			Interfaces->telsalin->SetException = Export(new SetExceptionFn((n, e) => { Error = n; Exception = e; }));
 		}
 
