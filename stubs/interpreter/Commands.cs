@@ -20,6 +20,9 @@ namespace Interpreter
 		/// <summary>The workspace file each export workspace carries.</summary>
 		readonly Dictionary<IntPtr, string> workspaceFiles = new Dictionary<IntPtr, string>();
 
+		/// <summary>The control inside each container that NetControlLoad made.</summary>
+		readonly Dictionary<IntPtr, IntPtr> inners = new Dictionary<IntPtr, IntPtr>();
+
 		/// <summary>The number of classes defined for export so far.</summary>
 		int classCount;
 
@@ -468,6 +471,34 @@ namespace Interpreter
 				case "save":
 					void* sws = V.Handle(Word(ref rest));
 					return V.Ref(((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, byte*, byte*, byte*, void*>)b["FinalizeWorkspace"])(sd, sws, Text(""), Text(""), Text(rest == "" ? workspaceFiles[(IntPtr)sws] : rest)));
+				case "control":
+					string controlType = Word(ref rest);
+					LOCALP* controlArgs = Slot();
+					controlArgs->val = rest == "" ? null : V.Parse(rest);
+					void* inner = null;
+					void* outerControl = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, byte*, LOCALP*, void**, void*>)b["NetControlLoad"])(sd, Assemblies, Text(controlType), controlArgs, &inner);
+					if (outerControl == null) return "null";
+					inners[(IntPtr)outerControl] = (IntPtr)inner;
+					return V.Ref(outerControl) + " " + V.Ref(inner);
+				case "resize":
+					string container = Word(ref rest), width = Word(ref rest);
+					Run(container + ".Width ← " + width);
+					Run(container + ".Height ← " + rest);
+					string innerRef = V.Ref((void*)inners[(IntPtr)V.Handle(container)]);
+					void* hwnd = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*>)b["GetControlHandle"])(sd, V.Handle(innerRef));
+					return Run(innerRef + ".Width") + " " + Run(innerRef + ".Height") + " handle " + ((long)hwnd).ToString("x");
+				case "IUnknown":
+					void* unknown = null;
+					int hr = ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void**, int>)b["NetControlGetIUnknown"])(sd, V.Handle(rest), &unknown);
+					// The interpreter holds the interface no longer than the command: it releases it (IUnknown::Release).
+					uint unknownRefs = unknown == null ? 0 : ((delegate* unmanaged[Cdecl]<void*, uint>)(*(void***)unknown)[2])(unknown);
+					return hr.ToString("x") + " " + ((long)unknown).ToString("x") + " released, " + unknownRefs + " left";
+				case "AddAPLSupport":
+					return Bridge.Host(rest == "64" ? "AddAPLSupport64" : "AddAPLSupport", IntPtr.Zero).ToString();
+				case "GetNetConfigFile":
+					byte* config = (byte*)b.Ws.Alloc(1024);
+					Bridge.Host(cmd, (IntPtr)config, 1024);
+					return new string((sbyte*)config);
 				case "Error":
 					return b.Ws.Error + " " + V.Ref(b.Ws.Exception);
 				case "As":

@@ -2,7 +2,7 @@
  * Stand-in for the Win32 functions the bridge imports from kernel32, user32 and advapi32 (the
  * bridge's dllmap config points those names here). Each does the real work with POSIX calls:
  * thread ids, counting semaphores (handles are small numbers), thread message queues, and file
- * copy and delete.
+ * copy and delete, and the registry value that locates the .NET Framework.
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -10,6 +10,8 @@
 #include <semaphore.h>
 #include <stdio.h>
 #include <stdlib.h>
+#include <string.h>
+#include <strings.h>
 #include <sys/syscall.h>
 #include <time.h>
 #include <unistd.h>
@@ -151,4 +153,38 @@ int CopyFileA(const char *from, const char *to, int fail_if_exists)
     fclose(in);
     ok &= fclose(out) == 0;
     return ok;
+}
+
+/* The registry: only the .NET Framework's InstallRoot is known, read from the setting
+   NETFRAMEWORK_INSTALLROOT (a folder of this machine), with Framework64 or Framework below it for
+   the 64-bit or 32-bit view. A key handle is the view it was opened in. */
+#define KEY_WOW64_64KEY 0x100
+#define ERROR_FILE_NOT_FOUND 2
+#define ERROR_MORE_DATA 234
+
+int RegOpenKeyExA(void *parent, const char *name, unsigned options, unsigned access, void **key)
+{
+    if (!getenv("NETFRAMEWORK_INSTALLROOT") || strcasecmp(name, "SOFTWARE\\Microsoft\\.NETFramework") != 0)
+        return ERROR_FILE_NOT_FOUND;
+    *key = (void *)(long)(access & KEY_WOW64_64KEY ? 64 : 32);
+    return 0;
+}
+
+int RegQueryValueExA(void *key, const char *name, unsigned *reserved, unsigned *type, unsigned char *data, unsigned *size)
+{
+    const char *root = getenv("NETFRAMEWORK_INSTALLROOT");
+    if (!root || strcasecmp(name, "InstallRoot") != 0) return ERROR_FILE_NOT_FOUND;
+    char value[4096];
+    snprintf(value, sizeof value, "%s/%s/", root, (long)key == 64 ? "Framework64" : "Framework");
+    unsigned n = (unsigned)strlen(value) + 1;
+    if (type) *type = 1; /* REG_SZ */
+    if (data && *size < n) { *size = n; return ERROR_MORE_DATA; }
+    if (data) memcpy(data, value, n);
+    *size = n;
+    return 0;
+}
+
+int RegCloseKey(void *key)
+{
+    return 0;
 }
