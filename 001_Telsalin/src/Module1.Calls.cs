@@ -1,12 +1,7 @@
 using System;
-using System.Collections;
-using System.IO;
 using System.Reflection;
-using System.Reflection.Emit;
-using System.Runtime.InteropServices;
 using Telsalin;
 using TelsalinNet;
-
 
 internal partial class Module1
 {
