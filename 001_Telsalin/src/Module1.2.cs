@@ -1225,11 +1225,9 @@ internal partial class Module1
             else
             {
                 ushort s0;
-                // Raw byte path: each byte becomes one char and data moves forward one byte per
-                // element.
                 s0 = *data;
                 data = data + 1;
-                array.SetValue((char)s0, aux);
+                array.SetValue(TelsalinNet.AV.ToUnicode(s0), aux);
             }
             if (cn < (count - 1))
             {

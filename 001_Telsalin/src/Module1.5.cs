@@ -227,9 +227,7 @@ internal partial class Module1
             }
             else
             {
-                // Each element is read as an unsigned byte and widened, so a stored byte 0xFF
-                // gives 255, not -1.
-                byte* iParms = (byte*)((byte*)p + 8 + 4 * (((p->Type >> 4) & 15)));
+                sbyte* iParms = (sbyte*)((byte*)p + 8 + 4 * (((p->Type >> 4) & 15)));
                 a = (short)(iParms[el]);
             }
 

@@ -99,7 +99,15 @@ internal partial class Module1
 		if (len == 0) return 1;
 		MethodInfo lt = FindOperator("op_LessThan", refs[0], refs[0]), gt = FindOperator("op_GreaterThan", refs[0], refs[0]);
 		if (lt == null || gt == null) return 0;
-		Array.Sort(order, new RefComparer(refs, lt, gt));
+		try
+		{
+			Array.Sort(order, new RefComparer(refs, lt, gt));
+		}
+		catch (Exception e)
+		{
+			_DisplayException(sdyalog, e.InnerException ?? e, 0);
+			return 0;
+		}
 		for (int i = 0; i < len; i++)
 			handles[i] = old[order[up != 0 ? i : len - 1 - i]];
 		return 1;
@@ -134,18 +142,25 @@ internal partial class Module1
 		DataTable t = (DataTable)GetSavedObject(handle);
 		if (flags != null && flags->val != null && nthint(flags->val, 0, 0) != 0) t.Rows.Clear();
 		Array m = (Array)PockToObject(sdyalog, data->val);
-		int rows = m.Rank == 2 ? m.GetLength(0) : 0;
-		for (int r = 0; r < rows; r++)
+		int rows = m.Rank == 2 ? m.GetLength(0) : 0, r = 0;
+		try
 		{
-			object[] values = new object[t.Columns.Count];
-			for (int c = 0; c < values.Length; c++)
+			for (; r < rows; r++)
 			{
-				object v = m.GetValue(r, c);
-				values[c] = v == null ? DBNull.Value : FitTo(v, t.Columns[c].DataType);
+				object[] values = new object[t.Columns.Count];
+				for (int c = 0; c < values.Length; c++)
+				{
+					object v = m.GetValue(r, c);
+					values[c] = v == null ? DBNull.Value : FitTo(v, t.Columns[c].DataType);
+				}
+				t.Rows.Add(values);
 			}
-			t.Rows.Add(values);
 		}
-		return rows;
+		catch (Exception e)
+		{
+			_DisplayException(sdyalog, e, 0);
+		}
+		return r;
 	}
 
 	/// <summary>

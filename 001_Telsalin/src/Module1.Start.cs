@@ -28,13 +28,15 @@ public partial class ToTelsalinDelegates
 {
 	/// <summary>
 	/// Binds a delegate of each slot's del_ type to the wrapper of the slot's name, and lays their
-	/// function pointers out in field order in a table of interpreter memory.
+	/// function pointers out in field order in a table of interpreter memory. A later call keeps
+	/// the table and delegates that the interpreter already holds.
 	/// </summary>
 	public unsafe void SetThunks(sTelsalinInterfaces* sdyalog)
 	{
 		this._sdyalog = sdyalog;
 		this.failed = 0;
 		Module1.Session = sdyalog;
+		if (this.thunks != 0) return;
 		FieldInfo[] slots = typeof(delegates_DotNetFns).GetFields().OrderBy(f => f.MetadataToken).ToArray();
 		void** table = (void**)((delegate* unmanaged[Cdecl]<uint, void*>)sdyalog->memory->Alloc)((uint)(slots.Length * sizeof(void*)));
 		object fns = this.Fns;

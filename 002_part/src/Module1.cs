@@ -282,9 +282,7 @@ internal partial class Module1 : global::Module1
     n = new string(name);
 
     mInfo = null;
-    // BindingFlags.Default with no Instance, Static or Public flag normally finds no members, so
-    // the count may always be 0.
-    mInfo = t.FindMembers(MemberTypes.Event, BindingFlags.Default, Type.FilterName, n);
+    mInfo = t.FindMembers(MemberTypes.Event, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static, Type.FilterName, n);
 
     return mInfo.Length;
   }

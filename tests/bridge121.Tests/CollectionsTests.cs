@@ -83,6 +83,20 @@ namespace Bridge121.Tests
 		}
 
 		[Fact]
+		public void ASortOrATableFillThatThrowsShowsTheErrorAndGivesWhatItDid()
+		{
+			string version = s.Run("System.Version.Parse '1.2'"), builder = s.Run("new System.Text.StringBuilder");
+			Assert.Equal("no operator", s.Run("sort " + version + " " + builder));
+			Assert.StartsWith("System.ArgumentException", s.Shown[s.Shown.Count - 1]);
+			string table = s.Run("new System.Data.DataTable");
+			string columns = s.Run(table + ".Columns");
+			s.Run(columns + ".Add 'Name'");
+			s.Run(columns + ".Add 'Score' " + s.Run("System.Type.GetType 'System.Double'"));
+			Assert.Equal("0", s.Run("settable " + table + " 2 2⍴'Bad' 'notanumber' 'Ann' 1"));
+			Assert.StartsWith("TelsalinNoConversionException", s.Shown[s.Shown.Count - 1]);
+		}
+
+		[Fact]
 		public void StackSectionsRunFromOneEntryIntoTheBridgeToTheNext()
 		{
 			Assert.Equal("'ToTelsalinDelegates.GetNthStackSection'", s.Run("stack 0"));

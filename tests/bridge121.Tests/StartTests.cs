@@ -1,3 +1,5 @@
+using System;
+using System.Threading;
 using Interpreter;
 using Xunit;
 
@@ -16,6 +18,26 @@ namespace Bridge121.Tests
 			Assert.Equal("1", c.Run("BridgeStop"));
 			Assert.Equal(1, b.BinAppDomain());
 			Assert.Equal(0, b.BinAppDomain());
+		}
+
+		[Fact]
+		public void SetThunksKeepsTheTableTheInterpreterHolds()
+		{
+			Bridge b = new Bridge(new Workspace(), "RESET");
+			Commands c = new Commands(b);
+			// From a thread that then ends, so that no stale word on a stack keeps the old delegates.
+			Thread t = new Thread(() => c.Run("SetThunks"));
+			t.Start();
+			t.Join();
+			for (int i = 0; i < 3; i++)
+			{
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+			}
+			Assert.Equal("ok", c.Run("SetThunks"));
+			Assert.Equal("1", c.Run("Compact"));
+			Assert.Equal("0", c.Run("CheckThreadAbort"));
+			Assert.Equal(1, b.BinAppDomain());
 		}
 
 		[Fact]

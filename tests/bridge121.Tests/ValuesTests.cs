@@ -25,6 +25,7 @@ namespace Bridge121.Tests
 			Assert.Equal("System.Double 3", RoundTrip("System.Double", "3"));
 			Assert.Equal("System.Int32 ¯7", RoundTrip("System.Int32", "¯7"));
 			Assert.Equal("System.Double 2.5", RoundTrip(null, "2.5"));
+			Assert.Equal("System.Int16 ¯7", RoundTrip("System.Object", "¯7"));
 		}
 
 		[Fact]
@@ -76,6 +77,7 @@ namespace Bridge121.Tests
 			Assert.Equal(0, back->Type.ATYP);
 			Assert.Equal(200, ((byte*)(back->data + 1))[1]);
 			Assert.Equal("'a⍴'", s.C.V.Format(back));
+			Assert.Equal("System.Char[,] 2 2⍴'a⍴bc'", RoundTrip(null, "2 2⍴'a⍴bc'"));
 		}
 
 		[Fact]
