@@ -177,7 +177,6 @@ internal partial class TelsalinNamespace
 {
 	const uint FieldStatic = 0x40;
 	TelsalinWorkspace _Workspace;
-	FieldBuilder _idxField;
 
 	/// <summary>
 	/// Begins the class: its base type and interfaces, its class index _idx and ToTelsalin in
@@ -209,13 +208,13 @@ internal partial class TelsalinNamespace
 			_TypeBuilder.SetCustomAttribute(new CustomAttributeBuilder(typeof(TelsalinSourceFileAttribute).GetConstructor(new Type[] { typeof(string) }), new object[] { new string((sbyte*)file) }));
 		_TypeBuilder.SetCustomAttribute(new CustomAttributeBuilder(typeof(TelsalinDebugAttribute).GetConstructor(new Type[] { typeof(int) }), new object[] { dbg }));
 		if (IsInterface() != 0) return;
-		_idxField = _TypeBuilder.DefineField("_idx", typeof(int), FieldAttributes.Public | FieldAttributes.Static);
+		_idxBuilder = _TypeBuilder.DefineField("_idx", typeof(int), FieldAttributes.Public | FieldAttributes.Static);
 		_ToTelsalinBuilder = _TypeBuilder.DefineField("_ToTelsalin", typeof(ToTelsalin), FieldAttributes.Public | FieldAttributes.Static);
 		_InitializeInstanceFields = _TypeBuilder.DefineMethod("_InitializeInstanceFields", MethodAttributes.Private, null, Type.EmptyTypes);
 		_InitializeSharedFields = _TypeBuilder.DefineMethod("_InitializeSharedFields", MethodAttributes.Private | MethodAttributes.Static, null, Type.EmptyTypes);
 		ILGenerator cctor = _TypeBuilder.DefineTypeInitializer().GetILGenerator();
 		cctor.Emit(OpCodes.Ldc_I4, id);
-		cctor.Emit(OpCodes.Stsfld, _idxField);
+		cctor.Emit(OpCodes.Stsfld, _idxBuilder);
 		cctor.Emit(OpCodes.Ldtoken, _TypeBuilder);
 		cctor.Emit(OpCodes.Call, typeof(Type).GetMethod("GetTypeFromHandle"));
 		cctor.Emit(OpCodes.Callvirt, typeof(Type).GetProperty("Assembly").GetGetMethod());

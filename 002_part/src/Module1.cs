@@ -5,7 +5,8 @@ using Telsalin;
 
 namespace Wide
 {
-// The wide-string (UTF-16) repeats of the interpreter-facing functions; see shared/DESIGN.md.
+// The wide-string (UTF-16) repeats of the interpreter-facing functions; every entry point uses
+// the one-byte forms of the global Module1.
 internal partial class Module1 : global::Module1
 {
 

@@ -94,8 +94,6 @@ int CloseHandle(void *h)
     return s != NULL;
 }
 
-/* Thread message queues: each message posted to a thread id is kept until that thread takes it
-   with PeekMessageA. */
 #define MAX_MESSAGES 256
 static struct { unsigned thread, message, wparam; int lparam; } messages[MAX_MESSAGES];
 static int message_count;
@@ -113,24 +111,6 @@ int PostThreadMessageA(unsigned thread, unsigned message, unsigned wparam, int l
     }
     pthread_mutex_unlock(&lock);
     return ok;
-}
-
-/* Takes the oldest message posted to the calling thread: its number, or -1 when there is none. */
-int PeekMessageA(void)
-{
-    unsigned me = GetCurrentThreadId();
-    int found = -1;
-    pthread_mutex_lock(&lock);
-    for (int i = 0; i < message_count; i++) {
-        if (messages[i].thread == me) {
-            found = (int)messages[i].message;
-            for (int j = i + 1; j < message_count; j++) messages[j - 1] = messages[j];
-            message_count--;
-            break;
-        }
-    }
-    pthread_mutex_unlock(&lock);
-    return found;
 }
 
 int DeleteFileA(const char *path)

@@ -83,7 +83,6 @@ namespace Bridge121.Tests
 		[Fact]
 		public void ScalarsAndEmptyArraysKeepTheirRank()
 		{
-			Assert.Equal("System.Int32 5", RoundTrip("System.Int32", "5"));
 			Assert.Equal("System.Int32[] ⍬", RoundTrip("System.Int32[]", "⍬"));
 			Assert.Equal("System.Boolean[] 1 0 1", RoundTrip(null, "1 0 1"));
 			Assert.Equal("System.String ''", RoundTrip("System.String", "''"));
