@@ -1125,18 +1125,17 @@ internal partial class Module1
         p = new int[cp];
         for (cn = 0; cn < cp; cn++)
         {
-            // Extents are upper minus lower plus one, so a dimension with lower bound 3 and upper
-            // bound 5 has extent 3; p counts from zero against these extents.
-            s[cn] = old.GetUpperBound(cn) + 1 - old.GetLowerBound(cn);
+            // Each index runs from its lower bound up to, but not including, the upper bound plus
+            // one, so a dimension with bounds 3 and 5 takes 3, 4 and 5.
+            s[cn] = old.GetUpperBound(cn) + 1;
         }
         for (j = 0; j < cp; j++)
         {
-            p[j] = 0;
+            p[j] = old.GetLowerBound(j);
         }
         for (i = 0; i < ln; i++)
         {
-            // p holds zero-based positions, so GetValue and SetValue land on the intended element
-            // only when every lower bound is zero.
+            // p holds the indices themselves, within the bounds that CreateArrayCopy kept.
             o = old.GetValue(p);
             // Each element is converted to et one at a time; a value Convert cannot change throws
             // and aborts the whole copy.
@@ -1147,15 +1146,15 @@ internal partial class Module1
             if (i < (ln - 1))
             {
                 // Odometer step: bump the last index, then carry right to left; each carry resets
-                // the digit to zero and bumps the one before it, so p walks every element in
-                // row-major order.
+                // the digit to its lower bound and bumps the one before it, so p walks every
+                // element in row-major order.
                 p[cp - 1] = p[cp - 1] + 1;
                 for (cn = cp - 1; cn >= 0; cn--)
                 {
                     if (p[cn] >= s[cn])
                     {
                         p[cn - 1] = p[cn - 1] + 1;
-                        p[cn] = 0;
+                        p[cn] = old.GetLowerBound(cn);
                     }
                 }
             }

@@ -298,7 +298,7 @@ internal partial class TelsalinNamespace
 		{
 			IL.Emit(OpCodes.Dup);
 			IL.Emit(OpCodes.Ldc_I4, i);
-			IL.Emit(OpCodes.Ldarg, i + first);
+			IL.Emit(OpCodes.Ldarg, (short)(i + first));
 			if (args[i].IsValueType) IL.Emit(OpCodes.Box, args[i]);
 			IL.Emit(OpCodes.Stelem_Ref);
 		}
@@ -347,7 +347,7 @@ internal partial class TelsalinNamespace
 		IL.Emit(OpCodes.Ldsfld, _ToTelsalinBuilder);
 		IL.Emit(OpCodes.Ldc_I4_0);
 		IL.Emit(OpCodes.Ldstr, name);
-		IL.Emit(OpCodes.Ldarg, first);
+		IL.Emit(OpCodes.Ldarg, (short)first);
 		if (t.IsValueType) IL.Emit(OpCodes.Box, t);
 		EmitTypeOf(IL, t);
 		IL.Emit(OpCodes.Callvirt, typeof(ToTelsalin).GetMethod("SetTriggeredField"));
@@ -392,7 +392,7 @@ internal partial class TelsalinNamespace
 		raise.Emit(OpCodes.Brfalse, none);
 		raise.Emit(OpCodes.Ldarg_0);
 		raise.Emit(OpCodes.Ldfld, field);
-		for (int i = 0; i < args.Length; i++) raise.Emit(OpCodes.Ldarg, i + 1);
+		for (int i = 0; i < args.Length; i++) raise.Emit(OpCodes.Ldarg, (short)(i + 1));
 		raise.Emit(OpCodes.Callvirt, invoke);
 		raise.MarkLabel(none);
 		raise.Emit(OpCodes.Ret);

@@ -258,9 +258,9 @@ internal partial class Module1 {
 			p = p->arg;
 		}
 		// The result is the pocket that ends the chain if its low nibble is 3 or its low 16 bits
-		// equal 20805, and null otherwise. A chain ending in any other kind of pocket gives null,
-		// never the wrapper it started from.
-		return ((p->type & 0xf) == 3 || (short)p->type == 20805) ?  p : null;
+		// equal 20805, and null otherwise. A chain ending in any other kind of pocket, or in a
+		// value below 512, gives null, never the wrapper it started from.
+		return ((uint)p >= 512 && ((p->type & 0xf) == 3 || (short)p->type == 20805)) ?  p : null;
 	} // End of _IsFunction()
 
 

@@ -472,7 +472,7 @@ internal partial class TelsalinNamespace
         {
             /// Load this on the stack and then call the constructor.
             IL.Emit(OpCodes.Ldarg_0);
-            IL.Emit(OpCodes.Callvirt, BaseConstructorInfo);
+            IL.Emit(OpCodes.Call, BaseConstructorInfo);
         }
         return BaseConstructorInfo != null ? 1 : 0;
     }
@@ -646,7 +646,7 @@ internal partial class TelsalinNamespace
                 // The bound is inclusive because argument 0 is this: n arguments need n+1 loads.
                 for (int i = 0; i <= ArgTypes.Length; ++i)
                 {
-                    IL.Emit(OpCodes.Ldarg, i);
+                    IL.Emit(OpCodes.Ldarg, (short)i);
                 }
 
                 // A non-virtual call is used so that the base body runs rather than the override.
@@ -791,8 +791,6 @@ public partial class ThreadSync
         // Releases the semaphore in case the thread is blocked waiting on it, so that it can see
         // the abort.
         Module1.ReleaseSemaphore((void*)_map->hSecondRequest, 1, null);
-        _delegates.Free();
-        Module1.DeleteSavedObject((void*)_map->pfn);
         if (false == _thread.Join(2000))
         {
             Module1.PostThreadMessageA((uint)_map->return_thread, 0, 0, 0);
@@ -800,6 +798,14 @@ public partial class ThreadSync
             {
                 success = 0;
             }
+        }
+        // The thunks and their saved handle are freed only once the thread has ended, since a
+        // thread still inside native code may call through them; a thread aborted before
+        // StartSync ran made none.
+        if (success != 0 && _delegates != null)
+        {
+            _delegates.Free();
+            Module1.DeleteSavedObject((void*)_map->pfn);
         }
 
         return success;

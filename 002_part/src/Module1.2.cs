@@ -73,6 +73,8 @@ internal partial class Module1
 				fs.Close();
 			}
 		} catch (Exception){
+			// A read or decode that fails after the open still closes the file.
+			if (fs!=null) fs.Close();
 		}
 		return chars;
 	}
@@ -662,6 +664,7 @@ internal partial class Module1
 			} catch (Exception e0) {
 				e=e0;
 				e=GetInnerException(e);
+				ReturnException(sdyalog, e);
 			}
 		}
 		return(x);

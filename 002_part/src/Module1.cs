@@ -62,7 +62,7 @@ internal partial class Module1 : global::Module1
           String baseMethodName = "$BASE" + Method.Name;
           for (i = 0; i < parameterTypes.Length; i++)
             parameterTypes[i] = parameterInfos[i].ParameterType;
-          MethodInfo bm = Method.DeclaringType.GetMethod(baseMethodName);
+          MethodInfo bm = Method.DeclaringType.GetMethod(baseMethodName, parameterTypes);
           Method = bm;
         }
 
@@ -425,7 +425,7 @@ internal partial class Module1 : global::Module1
     return;
   }
 
-  internal unsafe static void
+  internal unsafe static int
   _SetDefaultProperty(sTelsalinInterfaces* sdyalog, object o, Type t, LOCALP* lp)
   {
     PropertyInfo p = null;
@@ -446,10 +446,11 @@ internal partial class Module1 : global::Module1
 
       }
     }
-    catch (Exception)
+    catch (Exception e)
     {
+      return ReturnException(sdyalog, e);
     }
-    return;
+    return 0;
   }
 
   internal unsafe static int
@@ -889,7 +890,7 @@ internal partial class Module1 : global::Module1
 
     flags = 0;
 
-    mi = t.FindMembers(MemberTypes.Method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,        Type.FilterName, n);
+    mi = t.FindMembers(MemberTypes.Method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic,        Type.FilterName, n);
 
     if (mi.Length > 0)
     {
@@ -903,7 +904,7 @@ internal partial class Module1 : global::Module1
       if (0 != (mb[0].Attributes & MethodAttributes.Static))
         flags |= 0x0040; //(1 <<  6);
 
-      if (0 != (mb[0].Attributes & MethodAttributes.Public))
+      if ((mb[0].Attributes & MethodAttributes.MemberAccessMask) == MethodAttributes.Public)
         flags |= 0x0001; //1 << 0;
     }
     return flags;

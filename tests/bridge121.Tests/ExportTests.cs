@@ -7,7 +7,8 @@ namespace Bridge121.Tests
 {
 	/// <summary>
 	/// A session that exports a class Calculator (an Add method with an attribute, a ToString
-	/// override, IComparable's CompareTo, a field and an event) and saves it to a file.
+	/// override, IComparable's CompareTo, a field and an event) and a class Writer (two overloads
+	/// of StringWriter's Write) and saves them to a file.
 	/// </summary>
 	public class ExportSession : Session
 	{
@@ -25,12 +26,16 @@ namespace Bridge121.Tests
 			Run("field " + ws + " " + cls + " 'Int32 Count'");
 			Run("event " + ws + " " + cls + " 'System.EventHandler Changed'");
 			Run("finish " + cls);
+			string writer = Run("class " + ws + " Writer System.IO.StringWriter");
+			Run("fn " + ws + " " + writer + " Greet 'Void Write(Char value)'");
+			Run("fn " + ws + " " + writer + " Greet 'Void Write(String value)'");
+			Run("finish " + writer);
 			Run("save " + ws);
 			Run("using Calc");
 		}
 	}
 
-	public class ExportTests : IClassFixture<ExportSession>
+	public unsafe class ExportTests : IClassFixture<ExportSession>
 	{
 		readonly ExportSession s;
 
@@ -81,6 +86,17 @@ namespace Bridge121.Tests
 			Assert.Equal("'Greet'", s.Run(c + ".ToString"));
 			Assert.Equal("Greet ⍬", s.Shown[0]);
 			Assert.StartsWith("'Calculator'", s.Run(c + ".$BASEToString"));
+		}
+
+		[Fact]
+		public void ABaseCallRunsTheBaseOverloadThatTheArgumentsFit()
+		{
+			string w = s.Run("new Writer");
+			string[] member = s.Run("IsMember " + w + " Write").Split(' ');
+			LOCALP* args = (LOCALP*)s.B.Ws.Alloc((uint)sizeof(LOCALP));
+			args->val = s.C.V.Parse("'x'");
+			Assert.Equal(0, s.On(() => ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, LOCALP*, int, int>)s.B["CallMethod"])(s.B.Sd, s.C.V.Handle(w), s.C.V.Handle(member[2]), args, 1)));
+			Assert.Equal("1⍴'x'", s.Run(w + ".ToString"));
 		}
 
 		[Fact]

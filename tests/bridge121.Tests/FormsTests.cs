@@ -32,6 +32,13 @@ namespace Bridge121.Tests
 			Assert.Equal("null", s.Run("control No.Such.Control"));
 		}
 
+		[Fact]
+		public void AControlThatCannotBeHostedIsAnError()
+		{
+			Assert.Equal("null", s.Run("control System.Windows.Forms.Form"));
+			Assert.StartsWith("System.ArgumentException", s.Run("GetDesc " + s.Run("Error").Split(' ')[1]));
+		}
+
 		/// <summary>A .NET installation under a folder of its own, as the registry stand-in finds it.</summary>
 		static string Installation(string config)
 		{

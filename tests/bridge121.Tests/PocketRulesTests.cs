@@ -31,6 +31,17 @@ namespace Bridge121.Tests
 		}
 
 		[Fact]
+		public void AWrapperChainEndingInNoPocketIsNoFunction()
+		{
+			Assert.True(Module1._IsFunction(null) == null);
+			int[] words = { 0, 9, 5 };
+			fixed (int* w = words)
+			{
+				Assert.True(Module1._IsFunction((Pocket*)w) == null);
+			}
+		}
+
+		[Fact]
 		public void FillArrayWalksARank2PocketInRowMajorOrder()
 		{
 			int[] words = Pockets.Make(3, new[] { 2, 3 }, Pockets.Int16s(1, 2, 3, -4, 5, 6));

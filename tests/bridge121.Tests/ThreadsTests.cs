@@ -40,6 +40,7 @@ namespace Bridge121.Tests
 			Assert.Equal("1", s.Run("on-thread " + t + " System.Math.Sign ¯5").Replace("¯", ""));
 			Assert.Equal("1", s.Run("abort " + t));
 			Assert.Equal("0", s.Run("abort " + t));
+			Assert.Equal("1", s.Run("abort " + s.Run("thread").Split(' ')[1]));
 		}
 	}
 }

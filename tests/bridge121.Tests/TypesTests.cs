@@ -53,6 +53,8 @@ namespace Bridge121.Tests
 			Assert.StartsWith("4 1 #", s.Run("IsMember " + doc + " NodeInserted"));
 			Assert.Equal("0 0 null", s.Run("IsMember " + doc + " NoSuchMember"));
 			Assert.Equal("32769", s.Run("GetMemberFlags " + doc + " LoadXml"));
+			Assert.Equal("0", s.Run("GetMemberFlags " + doc + " MemberwiseClone"));
+			Assert.Equal("65", s.Run("GetMemberFlags " + Type("System.Math") + " Max"));
 		}
 
 		[Fact]

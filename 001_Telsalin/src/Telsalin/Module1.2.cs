@@ -114,7 +114,7 @@ internal partial class Module1
         if (num != 0)
         {
             IntPtr handle = new IntPtr(num);
-            return (ValueType)GCHandle.FromIntPtr(handle);
+            return (ValueType)GCHandle.FromIntPtr(handle).Target;
         }
         return null;
     }
@@ -867,8 +867,7 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
         object savedObject = Module1.GetSavedObject(handle);
         Type type2 = null;
         type2 = Module1.GetSavedType(savedObject, type);
-        Module1._SetDefaultProperty(sdyalog, savedObject, type2, lp);
-        int result = 0;
+        int result = Module1._SetDefaultProperty(sdyalog, savedObject, type2, lp);
         return result;
     }
 

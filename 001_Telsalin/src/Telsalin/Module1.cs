@@ -72,7 +72,7 @@ unsafe partial class Module1{
                for(i=0;i<ptypes.Length;i++)
                    ptypes[i]=pinfos[i].ParameterType;
                mtfy="$BASE"+m.Name;
-               bmi=m.DeclaringType.GetMethod(mtfy);
+               bmi=m.DeclaringType.GetMethod(mtfy,ptypes);
                m=bmi;
            }
            result=((MethodInfo)m).Invoke(obj,args);
@@ -335,7 +335,7 @@ unsafe partial class Module1{
       }catch(System.Exception e){}   
    }
 
-    unsafe internal static void _SetDefaultProperty(sTelsalinInterfaces *sdyalog, object o, System.Type t, LOCALP*lp) {
+    unsafe internal static int _SetDefaultProperty(sTelsalinInterfaces *sdyalog, object o, System.Type t, LOCALP*lp) {
       string dp=null;
       System.Reflection.PropertyInfo pi=null;
       object val=null;
@@ -349,7 +349,8 @@ unsafe partial class Module1{
             pi.SetValue(o,val,null);
          }
       }
-      }catch(System.Exception e){}
+      }catch(System.Exception e){ return ReturnException(sdyalog, e); }
+      return 0;
     }
    ///////////////////////////////////////////////////////////////////////////////////////////////
 
@@ -691,7 +692,7 @@ internal static void _InSysError(){
       rc=0;
       m=t.FindMembers(
                       System.Reflection.MemberTypes.Method,
-                      System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance,
+                      System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static,
                       System.Type.FilterName,name_str);
 
         if (m.Length > 0) {
@@ -704,7 +705,7 @@ internal static void _InSysError(){
             if ((mb[0].Attributes & System.Reflection.MethodAttributes.Static) != 0) {
                 rc |= 0x40;
             }
-            if ((mb[0].Attributes & System.Reflection.MethodAttributes.Public) != 0) {
+            if ((mb[0].Attributes & System.Reflection.MethodAttributes.MemberAccessMask) == System.Reflection.MethodAttributes.Public) {
                 rc |= 0x1;
             }
         }

@@ -98,7 +98,11 @@
 				}
 			}
 			catch (System.Exception)
-			{ }
+			{
+				// A read or decode that fails after the open still closes the file.
+				if (stream != null)
+					stream.Close();
+			}
 			return s;
 		}
 
@@ -1376,7 +1380,7 @@
 			outer = null;
 			
 			// Returns null with *pInner null when the type is unknown or construction throws. The
-			// exception is unwrapped but not reported.
+			// exception is kept as the interpreter's error.
 			type = _IsType(ass, name);
 			*pInner = null;
 			
@@ -1411,7 +1415,7 @@
 				{
 					e = e0;
 					e = GetInnerException(e);
-					
+					ReturnException(sdyalog, e);
 					
 				}
 				
