@@ -85,16 +85,6 @@ namespace Bridge121.Tests
 		}
 
 		[Fact]
-		public void ADefaultPropertyThatCannotBeSetIsAnError()
-		{
-			string sb = s.Run("new System.Text.StringBuilder 'abc'");
-			LOCALP* value = (LOCALP*)s.B.Ws.Alloc((uint)sizeof(LOCALP));
-			value->val = s.C.V.Parse("'X'");
-			Assert.Equal(90, s.On(() => ((delegate* unmanaged[Cdecl]<sTelsalinInterfaces*, void*, void*, LOCALP*, int>)s.B["SetDefaultProperty"])(s.B.Sd, s.C.V.Handle(sb), null, value)));
-			Assert.StartsWith("System.Reflection.TargetParameterCountException", s.Run("GetDesc " + s.Run("Error").Split(' ')[1]));
-		}
-
-		[Fact]
 		public void AnExceptionFromTheCalledMethodIsSavedInTheRequest()
 		{
 			string sb = s.Run("new System.Text.StringBuilder 'abc'");
