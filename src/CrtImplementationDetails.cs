@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 /// The start-up plumbing of a mixed-mode module: its state, its exit lists and the handles that
 /// keep managed objects for native code. Nothing in the bridge's jobs calls it.
 /// </summary>
-namespace f
+namespace CrtImplementationDetails
 {
 	public class Progress
 	{
@@ -19,7 +19,7 @@ namespace f
 
 	public unsafe struct LanguageSupport
 	{
-		public hq handle;
+		public MessageRoot handle;
 	}
 
 	public struct hv
@@ -53,7 +53,7 @@ public struct StringRoot
 /// <summary>
 /// Its first word holds a GCHandle that targets the message of the step being run.
 /// </summary>
-public unsafe struct hq
+public unsafe struct MessageRoot
 {
 	public void* handle;
 }
@@ -70,59 +70,59 @@ internal partial class Module1
 	internal static uint __native_dllmain_reason = 0xffffffffu;
 	internal static uint __native_vcclrit_reason = 0xffffffffu;
 	internal static __enative_startup_state __native_startup_state;
-	internal static bool vv, vw, vx, wg;
-	internal static int vy;
-	internal static int km, ko, kp, kn;
+	internal static bool InitializedPerProcess, Initialized, InitializedNative, NativeStartedHere;
+	internal static int LoadedDomainCount;
+	internal static int ReportSum, ReportDump, ReportCmp, ReportSnap;
 	internal unsafe static delegate*<void>* __onexitbegin_m;
 	internal unsafe static delegate*<void>* __onexitend_m;
 	internal static uint __exit_list_size;
 
-	internal static bool yu()
+	internal static bool HasPerProcess()
 	{
 		return true;
 	}
 
-	internal static bool yv()
+	internal static bool HasNative()
 	{
 		return true;
 	}
 
 	internal static void Initialize()
 	{
-		vv = true;
-		vw = true;
+		InitializedPerProcess = true;
+		Initialized = true;
 	}
 
-	internal static void yy()
+	internal static void InitializeNative()
 	{
 		__native_startup_state = __enative_startup_state.__initialized;
-		vx = true;
-		wg = true;
+		InitializedNative = true;
+		NativeStartedHere = true;
 	}
 
-	internal unsafe static void zm(f.LanguageSupport* a)
+	internal unsafe static void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* a)
 	{
 		Initialize();
 	}
 
-	internal static void zp()
+	internal static void Uninitialize()
 	{
-		vw = false;
+		Initialized = false;
 	}
 
-	internal unsafe static void zw(hq* a)
+	internal unsafe static void FreeMessage(MessageRoot* a)
 	{
 		GCHandle.FromIntPtr((IntPtr)a->handle).Free();
 		a->handle = null;
 	}
 
-	internal unsafe static void zx(hq* a, string message)
+	internal unsafe static void SetMessage(MessageRoot* a, string message)
 	{
 		GCHandle h = GCHandle.FromIntPtr((IntPtr)a->handle);
 		h.Target = message;
 	}
 
-	internal unsafe static string zy(hq* a)
+	internal unsafe static string GetMessage(MessageRoot* a)
 	{
 		return (string)GCHandle.FromIntPtr((IntPtr)a->handle).Target;
 	}

@@ -41,7 +41,7 @@ partial class Module1
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
 				// Each nested item is converted on its own. The value returned must be storable in
 				// the array's element type, or SetValue throws.
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				// Booleans are read through nthint by element number rather than through data_ptr,
 				// so data_ptr stays put. Any nonzero value becomes 1.
@@ -92,7 +92,7 @@ internal static unsafe void APLWCHAR16FillArrayChar
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cW = ((0!=nthint(p, (int)i, 0))?(char)1:(char)0);
 				array.SetValue(cW, idx);
@@ -140,7 +140,7 @@ internal static unsafe void APLWCHAR32FillArrayChar
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cW = ((0!=nthint(p, (int)i, 0))?(char)1:(char)0);
 				array.SetValue(cW, idx);
@@ -188,7 +188,7 @@ internal static unsafe void APLSINTFillArrayByte
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cB = ((0!=nthint(p, (int)i, 0))?(byte)1:(byte)0);
 				array.SetValue(cB, idx);
@@ -235,7 +235,7 @@ internal static unsafe void APLSINTFillArrayInt16
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cS = ((0!=nthint(p, (int)i, 0))?(short)1:(short)0);
 				array.SetValue(cS, idx);
@@ -282,7 +282,7 @@ internal static unsafe void APLSINTFillArrayUInt16
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cU = ((0!=nthint(p, (int)i, 0))?(ushort)1:(ushort)0);
 				array.SetValue(cU, idx);
@@ -330,7 +330,7 @@ internal static unsafe void APLSINTFillArrayInt32
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cI = ((0!=nthint(p, (int)i, 0))?(int)1:(int)0);
 				array.SetValue(cI, idx);
@@ -377,7 +377,7 @@ internal static unsafe void APLSINTFillArrayUInt32
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cU = ((0!=nthint(p, (int)i, 0))?(uint)1U:(uint)0U);
 				array.SetValue(cU, idx);
@@ -424,7 +424,7 @@ internal static unsafe void APLSINTFillArrayDouble
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cD = ((0!=nthint(p, (int)i, 0))?(double)1.0:(double)0.0);
 				array.SetValue(cD, idx);
@@ -471,7 +471,7 @@ internal static unsafe void APLSINTFillArraySingle
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cF = ((0!=nthint(p, (int)i, 0))?(float)1.0F:(float)0.0F);
 				array.SetValue(cF, idx);
@@ -516,7 +516,7 @@ internal static unsafe void APLINTGFillArrayByte
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cB = ((0!=nthint(p, (int)i, 0))?(byte)1:(byte)0);
 				array.SetValue(cB, idx);
@@ -563,7 +563,7 @@ internal static unsafe void APLINTGFillArrayInt16
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cS = ((0!=nthint(p, (int)i, 0))?(short)1:(short)0);
 				array.SetValue(cS, idx);
@@ -609,7 +609,7 @@ internal static unsafe void APLINTGFillArrayUInt16
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cU = ((0!=nthint(p, (int)i, 0))?(ushort)1:(ushort)0);
 				array.SetValue(cU, idx);
@@ -656,7 +656,7 @@ internal static unsafe void APLINTGFillArrayInt32
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cI = ((0!=nthint(p, (int)i, 0))?(int)1:(int)0);
 				array.SetValue(cI, idx);
@@ -703,7 +703,7 @@ internal static unsafe void APLINTGFillArrayUInt32
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cU = ((0!=nthint(p, (int)i, 0))?(uint)1U:(uint)0U);
 				array.SetValue(cU, idx);
@@ -751,7 +751,7 @@ internal static unsafe void APLINTGFillArrayDouble
 		for (i=0; i < r; i++) {
 			if (PO_TYPE(p)==PO_TOK) {		// pocket is really token
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
-				array.SetValue(PockToType(sdyalog, tp, -1, xt(t, p)), idx);	// parameter: token and rank
+				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
 				cD = ((0!=nthint(p, (int)i, 0))?(double)1.0:(double)0.0);
 				array.SetValue(cD, idx);

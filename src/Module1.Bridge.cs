@@ -92,7 +92,7 @@ unsafe partial class Module1{
        }   
        catch(System.Exception ex){
           e=ex;
-          wq(e,(from_apl)); /*write error message to tagNET_TO_APL, which is 
+          ReportException(e,(from_apl)); /*write error message to tagNET_TO_APL, which is 
 				        		   returned to possible APL                     */
        }
        return 0;
@@ -137,7 +137,7 @@ unsafe partial class Module1{
        }   
        catch(System.Exception ex){
           e=ex;
-          wq(e,(from_apl)); /*write error message to tagNET_TO_APL, which is 
+          ReportException(e,(from_apl)); /*write error message to tagNET_TO_APL, which is 
 				        		   returned to possible APL                     */
        }
        return 0;
@@ -802,13 +802,13 @@ static unsafe void InitArrayBounds(Array a, Pocket *p, int[] lower, int[] upper,
  * Makes a Pocket from a CLR object.   *
  ***************************************/
   unsafe internal static Pocket * ObjectToPock(sTelsalinInterfaces *sdyalog, Object obj) {
-    return(xa(sdyalog, obj,1));
+    return(ValueToPock(sdyalog, obj,1));
 
   }
 
 
   unsafe internal static Pocket * ObjectToNewPock(sTelsalinInterfaces *sdyalog, Object obj) {
-    return(xa(sdyalog, obj,0));
+    return(ValueToPock(sdyalog, obj,0));
   }
 
 

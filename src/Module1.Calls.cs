@@ -7,32 +7,33 @@ internal partial class Module1
 {
 	/// <summary>
 	/// The score of a pocket as an argument for a parameter of type t (higher fits better, 0 not
-	/// at all), by the pocket's kind: a function for a delegate (xh), numbers (xi, xn),
-	/// characters (xj), a nested array (xo), an object reference (xp). An array parameter takes
-	/// a simple array scored by its element type; an integer other than 0 or 1 is no Boolean; a
-	/// value no scorer takes fits a conversion operator of t (2), or Object (4).
+	/// at all), by the pocket's kind: a function for a delegate (ScoreFunction), numbers
+	/// (ScoreNumber, ScoreReal), characters (ScoreCharacters), a nested array (ScoreNested), an
+	/// object reference (ScoreObjectReference). An array parameter takes a simple array scored by
+	/// its element type; an integer other than 0 or 1 is no Boolean; a value no scorer takes fits
+	/// a conversion operator of t (2), or Object (4).
 	/// </summary>
 	internal unsafe static int CallCanCoerce(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, TypeCode tcode)
 	{
 		p = Unwrap(p);
 		if (p == null) return 0;
-		if (p->Type.PER == Pocket.NSR) return xp(sdyalog, p, t, tcode);
+		if (p->Type.PER == Pocket.NSR) return ScoreObjectReference(sdyalog, p, t, tcode);
 		if (t.IsByRef)
 		{
 			t = t.GetElementType();
 			tcode = Type.GetTypeCode(t);
 		}
-		if (_IsFunction(p) != null) return xh(p, t, tcode);
+		if (_IsFunction(p) != null) return ScoreFunction(p, t, tcode);
 		if (p->Type.PER != 15 && p->Type.PER != 7) return 0;
 		int atyp = p->Type.ATYP;
 		if (t.IsArray && atyp != 6) tcode = Type.GetTypeCode(t.GetElementType());
 		int score;
-		if (atyp == 0 || atyp >= 7) score = xj(p, t, tcode);
-		else if (atyp == 5) score = t.IsArray ? xn(p, t.GetElementType(), tcode) : xn(p, t, tcode);
-		else if (atyp == 6) score = xo(sdyalog, p, t, tcode);
-		else score = t.IsArray ? xi(p, t.GetElementType(), tcode) : xi(p, t, tcode);
+		if (atyp == 0 || atyp >= 7) score = ScoreCharacters(p, t, tcode);
+		else if (atyp == 5) score = t.IsArray ? ScoreReal(p, t.GetElementType(), tcode) : ScoreReal(p, t, tcode);
+		else if (atyp == 6) score = ScoreNested(sdyalog, p, t, tcode);
+		else score = t.IsArray ? ScoreNumber(p, t.GetElementType(), tcode) : ScoreNumber(p, t, tcode);
 		if (atyp >= 2 && atyp <= 4 && tcode == TypeCode.Boolean) score = 0;
-		if (score == 0 && xg(sdyalog, p, t, tcode) != 0) score = 2;
+		if (score == 0 && HasConversionOperator(sdyalog, p, t, tcode) != 0) score = 2;
 		if (score == 0 && t == typeof(object)) score = 4;
 		return score;
 	}
@@ -40,7 +41,7 @@ internal partial class Module1
 	/// <summary>
 	/// 1 when a conversion operator (op_Implicit or op_Explicit) of t takes the pocket's value.
 	/// </summary>
-	internal unsafe static int xg(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, TypeCode tcode)
+	internal unsafe static int HasConversionOperator(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, TypeCode tcode)
 	{
 		object o = NSRtoObject(sdyalog, p);
 		return o != null && ConversionOperator(t, o.GetType()) != null ? 1 : 0;
@@ -108,8 +109,8 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// The index of the method or constructor whose parameters the arguments fit best (by xr), or
-	/// -1 when none scores at least n.
+	/// The index of the method or constructor whose parameters the arguments fit best (by
+	/// ScoreArguments), or -1 when none scores at least n.
 	/// </summary>
 	internal unsafe static int FindMatch(sTelsalinInterfaces* sdyalog, MethodBase[] methods, LOCALP* args, int n)
 	{
@@ -119,7 +120,7 @@ internal partial class Module1
 		{
 			ParameterInfo[] ps = methods[i].GetParameters();
 			Pocket* p = ps.Length == 0 ? null : Arguments(args, ps.Length, enclosure);
-			int s = ps.Length == 0 ? (NoArguments(args) ? 1 : 0) : p == null || !ScalarsFit(p, ps) ? 0 : xr(sdyalog, p, ps);
+			int s = ps.Length == 0 ? (NoArguments(args) ? 1 : 0) : p == null || !ScalarsFit(p, ps) ? 0 : ScoreArguments(sdyalog, p, ps);
 			if (s > score)
 			{
 				best = i;
@@ -150,7 +151,7 @@ internal partial class Module1
 	{
 		ParameterInfo[] ps = method.GetParameters();
 		int* enclosure = stackalloc int[4];
-		return ps.Length == 0 ? new object[0] : xs(sdyalog, Arguments(args, ps.Length, enclosure), ps);
+		return ps.Length == 0 ? new object[0] : ArgumentsFor(sdyalog, Arguments(args, ps.Length, enclosure), ps);
 	}
 
 	/// <summary>
@@ -212,7 +213,7 @@ internal partial class Module1
 		}
 		catch (Exception e)
 		{
-			wq(e, from_apl);
+			ReportException(e, from_apl);
 			return 0;
 		}
 		return _InvokeMethodMatch(sdyalog, from_apl);
@@ -228,7 +229,7 @@ internal partial class Module1
 		{
 			DeleteSavedObject(from_apl->Method);
 			from_apl->Method = null;
-			wq(e, from_apl);
+			ReportException(e, from_apl);
 			return 0;
 		}
 		return _InvokePropMatch(sdyalog, from_apl);

@@ -35,7 +35,7 @@ partial class Module1{
 		for (index = 0;(unchecked((int)(index))) < (unchecked((long)(n)));(index)++) {
 			float val2;
 			// When bits 8 to 11 of ARSVDAR equal 6, each data slot holds a pointer to a nested
-			// pocket. That item is converted on its own, using xt(t,p) as the target type, rather
+			// pocket. That item is converted on its own, using ElementTypeOf(t,p) as the target type, rather
 			// than being read as a number.
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
@@ -43,7 +43,7 @@ partial class Module1{
 				// counted in Int32 units from the header. This is the same offset the data pointer
 				// uses.
 				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
-				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
+				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				// When the type field equals 1, elements are read through nthint by index rather
@@ -108,7 +108,7 @@ partial class Module1{
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
 				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
-				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
+				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
@@ -163,7 +163,7 @@ partial class Module1{
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
 				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
-				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
+				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
@@ -219,7 +219,7 @@ partial class Module1{
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
 				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
-				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
+				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
@@ -275,7 +275,7 @@ partial class Module1{
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
 				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
-				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
+				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
@@ -333,7 +333,7 @@ partial class Module1{
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
 				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
-				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
+				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
@@ -388,7 +388,7 @@ partial class Module1{
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
 				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
-				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
+				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
@@ -444,7 +444,7 @@ partial class Module1{
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
 				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
-				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
+				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
@@ -500,7 +500,7 @@ partial class Module1{
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
 				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
-				array.SetValue(PockToType(sdyalog, item, -1, xt(t,p)),subs);
+				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){

@@ -399,28 +399,28 @@
 		internal unsafe static byte* strchr(byte* _Str, int _Ch)
 		{
 			byte* value;
-			value = aaw(_Str, _Ch);
+			value = crt_strchr(_Str, _Ch);
 			return value;
 		}
 
 		internal unsafe static byte* strpbrk(byte* _Str, byte* _Control)
 		{
 			byte* value;
-			value = aax(_Str, _Control);
+			value = crt_strpbrk(_Str, _Control);
 			return value;
 		}
 
 		internal unsafe static byte* strrchr(byte* _Str, int _Ch)
 		{
 			byte* value;
-			value = aay(_Str, _Ch);
+			value = crt_strrchr(_Str, _Ch);
 			return value;
 		}
 
 		internal unsafe static byte* strstr(byte* _Str, byte* _SubStr)
 		{
 			byte* value;
-			value = aaz(_Str, _SubStr);
+			value = crt_strstr(_Str, _SubStr);
 			return value;
 		}
 
@@ -1486,7 +1486,7 @@
 		internal static bool NeedsInitialization()
 		{
 			bool value;
-			value = ((yu() && !vv) || (yv() && !vx && __enative_startup_state.__uninitialized == __native_startup_state));
+			value = ((HasPerProcess() && !InitializedPerProcess) || (HasNative() && !InitializedNative && __enative_startup_state.__uninitialized == __native_startup_state));
 			return value;
 		}
 
@@ -1494,56 +1494,56 @@
 		internal static bool IsInitialized()
 		{
 			bool value;
-			value = vw;
+			value = Initialized;
 			return value;
 		}
 
 		internal static void ResetInitializedFlag()
 		{
-			vm = 0;
+			InitializedFlag = 0;
 		}
 
 		internal static void ResetExitFlag()
 		{
-			vc = 0;
+			ExitFlag = 0;
 		}
 
 		internal static void ResetStartupFlag()
 		{
-			vh = false;
+			StartupFlag = false;
 		}
 
 		internal static void ResetProgressState1()
 		{
-			vq = f.Progress.State.NotStarted;
+			ProgressState1 = CrtImplementationDetails.Progress.State.NotStarted;
 		}
 
 		internal static void ResetProgressState2()
 		{
-			vk = f.Progress.State.NotStarted;
+			ProgressState2 = CrtImplementationDetails.Progress.State.NotStarted;
 		}
 
 		internal static void ResetProgressState3()
 		{
-			vt = f.Progress.State.NotStarted;
+			ProgressState3 = CrtImplementationDetails.Progress.State.NotStarted;
 		}
 
 		internal static void ResetProgressState4()
 		{
-			vf = f.Progress.State.NotStarted;
+			ProgressState4 = CrtImplementationDetails.Progress.State.NotStarted;
 		}
 
-		internal unsafe static void InitializeDefaultAppDomain(f.LanguageSupport* a)
+		internal unsafe static void InitializeDefaultAppDomain(CrtImplementationDetails.LanguageSupport* a)
 		{
-			zx((hq*)a, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-			yy();
+			SetMessage((MessageRoot*)a, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+			InitializeNative();
 		}
 
 		[System.Diagnostics.DebuggerStepThrough()]
-		internal unsafe static void RegisterUnloadEvents(f.LanguageSupport* a)
+		internal unsafe static void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* a)
 		{
-			zx((hq*)a, "The C++ module failed to load during registration for the unload events.\n");
-			aas(new EventHandler(DomainUnload));
+			SetMessage((MessageRoot*)a, "The C++ module failed to load during registration for the unload events.\n");
+			RegisterModuleUninitializer(new EventHandler(DomainUnload));
 		}
 
 		internal static void InvokeAppExitCallback()
@@ -1554,15 +1554,15 @@
 		internal unsafe static int UninitializeCallback(void* cookie)
 		{
 			_exit_callback();
-			vv = false;
-			if (wg)
+			InitializedPerProcess = false;
+			if (NativeStartedHere)
 			{
 				_cexit();
 				__native_startup_state = __enative_startup_state.__uninitialized;
-				wg = false;
+				NativeStartedHere = false;
 			}
 			
-			vx = false;
+			InitializedNative = false;
 			return 0;
 		}
 
@@ -1570,15 +1570,15 @@
 		[System.Runtime.ConstrainedExecution.PrePrepareMethod()]
 		internal static void DomainUnload(object source, System.EventArgs arguments)
 		{
-			// The exchange on vc lets only the first unload event run exit callbacks. The last
-			// holder of vy also runs zp.
-			if (0 != vm && 0 == System.Threading.Interlocked.Exchange(ref vc, 1))
+			// The exchange on ExitFlag lets only the first unload event run exit callbacks. The last
+			// holder of LoadedDomainCount also runs Uninitialize.
+			if (0 != InitializedFlag && 0 == System.Threading.Interlocked.Exchange(ref ExitFlag, 1))
 			{
-				bool last = 0 == System.Threading.Interlocked.Decrement(ref vy);
+				bool last = 0 == System.Threading.Interlocked.Decrement(ref LoadedDomainCount);
 				
 				_app_exit_callback();
 				if (last)
-					zp();
+					Uninitialize();
 				
 			}
 			
@@ -1586,20 +1586,20 @@
 
 		[System.Diagnostics.DebuggerStepThrough()]
 		[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
-		internal unsafe static void Cleanup(f.LanguageSupport* a, System.Exception innerException)
+		internal unsafe static void Cleanup(CrtImplementationDetails.LanguageSupport* a, System.Exception innerException)
 		{
 			
 			try
 			{
-				bool last = 0 == System.Threading.Interlocked.Decrement(ref vy);
+				bool last = 0 == System.Threading.Interlocked.Decrement(ref LoadedDomainCount);
 				InvokeAppExitCallback();
 				if (last)
-					zp();
+					Uninitialize();
 				
 			}
 			catch (System.Exception e0)
 			{
-				aar(innerException, e0);
+				ThrowNestedModuleLoadException(innerException, e0);
 				
 			}
 			
@@ -1607,14 +1607,14 @@
 
 		[System.Diagnostics.DebuggerStepThrough()]
 		[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
-		internal unsafe static void InitializeModule(f.LanguageSupport* a)
+		internal unsafe static void InitializeModule(CrtImplementationDetails.LanguageSupport* a)
 		{
 			
 			bool revertFlag = false;
 			System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
-				zx((hq*)a, "The C++ module failed to load.\n");
+				SetMessage((MessageRoot*)a, "The C++ module failed to load.\n");
 				// The increment sits in a finally of a constrained region so that it cannot be
 				// interrupted between the count and revertFlag being set. This keeps Cleanup's
 				// decrement matched.
@@ -1623,42 +1623,42 @@
 				{}
 				finally
 				{
-					System.Threading.Interlocked.Increment(ref vy);
+					System.Threading.Interlocked.Increment(ref LoadedDomainCount);
 					revertFlag = true;
 				}
-				zm(a);
+				InitializeLanguageSupport(a);
 			}
 			
 			catch (System.Exception e0)
 			{
 				// The count is undone only if it was taken, so a failure before the increment does
-				// not unbalance vy.
+				// not unbalance LoadedDomainCount.
 				if (revertFlag)
 					Cleanup(a, e0);
 				
-				aap(zy((hq*)a), e0);
+				ThrowModuleLoadException(GetMessage((MessageRoot*)a), e0);
 				
 			}
 			
 		}
 
-		internal unsafe static f.LanguageSupport* ConstructLanguageSupport(f.LanguageSupport* a)
+		internal unsafe static CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(CrtImplementationDetails.LanguageSupport* a)
 		{
-			f.LanguageSupport* value;
-			AllocateHandle((hq*)a);
+			CrtImplementationDetails.LanguageSupport* value;
+			AllocateHandle((MessageRoot*)a);
 			value = a;
 			return value;
 		}
 
-		internal unsafe static void DestructLanguageSupport(f.LanguageSupport* a)
+		internal unsafe static void DestructLanguageSupport(CrtImplementationDetails.LanguageSupport* a)
 		{
-			zw((hq*)a);
+			FreeMessage((MessageRoot*)a);
 		}
 
 		[System.Diagnostics.DebuggerStepThrough()]
-		internal unsafe static hq* AllocateHandle(hq* a)
+		internal unsafe static MessageRoot* AllocateHandle(MessageRoot* a)
 		{
-			hq* value;
+			MessageRoot* value;
 			System.IntPtr ptr = default(System.IntPtr);
 			GCHandle h;
 			

@@ -31,27 +31,27 @@ internal partial class Module1
             // The handle is also recorded in SavedList so that count, sum, dump, cmp and snap can
             // see it; removal must go through the matching free paths.
             SavedList.add(@object, handle);
-            // The km, ko, kp and kn flags each fire their SavedList report once, then reset to
-            // zero.
-            if (km != 0)
+            // The ReportSum, ReportDump, ReportCmp and ReportSnap flags each fire their SavedList
+            // report once, then reset to zero.
+            if (ReportSum != 0)
             {
                 SavedList.sum();
-                km = 0;
+                ReportSum = 0;
             }
-            if (ko != 0)
+            if (ReportDump != 0)
             {
                 SavedList.dump();
-                ko = 0;
+                ReportDump = 0;
             }
-            if (kp != 0)
+            if (ReportCmp != 0)
             {
                 SavedList.cmp();
-                kp = 0;
+                ReportCmp = 0;
             }
-            if (kn != 0)
+            if (ReportSnap != 0)
             {
                 SavedList.snap();
-                kn = 0;
+                ReportSnap = 0;
             }
         }
         void* ReturnValue = handle;
@@ -67,21 +67,21 @@ internal partial class Module1
         object v = null;
         v = null;
         object ReturnValue;
-        System.IntPtr vh;
+        System.IntPtr ptr;
         System.Runtime.InteropServices.GCHandle g;
         int c = SavedList.count();
         if (i != null && !IsFreed(i))
         {
             try
             {
-                vh = new System.IntPtr(i);
-                g = (System.Runtime.InteropServices.GCHandle)vh;
+                ptr = new System.IntPtr(i);
+                g = (System.Runtime.InteropServices.GCHandle)ptr;
                 v = g.Target;
                 // Removal comes before Free because Target can no longer be read once the handle
                 // is freed.
                 SavedList.remove(v, i);
                 g.Free();
-                lock (Freed) Freed.Add(vh);
+                lock (Freed) Freed.Add(ptr);
             }
             catch (System.Exception)
             {
@@ -466,7 +466,7 @@ internal partial class Module1
         return returnValue;
     }
 
-    internal static System.Reflection.Emit.AssemblyBuilder xf()
+    internal static System.Reflection.Emit.AssemblyBuilder DelegateAssembly()
     {
         System.Reflection.Emit.AssemblyBuilder ReturnValue = TelsalinDelegateAssembly.GetAssembly();
         return ReturnValue;
@@ -493,11 +493,11 @@ internal partial class Module1
     internal static unsafe System.Delegate CreateDelegate(sTelsalinInterfaces* sdyalog, System.Type t, object[] Args)
     {
         System.Delegate ReturnValue;
-        int vd;
+        int cls;
         // Args must hold two integer-convertible values and then a string name at index 2.
-        int vw = System.Convert.ToInt32(Args[0]);
-        vd = System.Convert.ToInt32(Args[1]);
-        ReturnValue = CreateNamedDelegate(sdyalog, vw, vd, t, (string)Args[2]);
+        int inst = System.Convert.ToInt32(Args[0]);
+        cls = System.Convert.ToInt32(Args[1]);
+        ReturnValue = CreateNamedDelegate(sdyalog, inst, cls, t, (string)Args[2]);
         return ReturnValue;
     }
 
@@ -608,7 +608,7 @@ internal partial class Module1
     /// <summary>
     /// Scores a fit from IsDelegate; pocket and type code are not used.
     /// </summary>
-    internal static unsafe int xh(Pocket* P, System.Type t, System.TypeCode tcode)
+    internal static unsafe int ScoreFunction(Pocket* P, System.Type t, System.TypeCode tcode)
     {
         int ReturnValue = IsDelegate(t);
         return ReturnValue;
@@ -618,7 +618,7 @@ internal partial class Module1
     /// Fit scores: higher is a better match, and 0 means no fit. Boolean scores 200, an enum 75,
     /// common numeric types 50.
     /// </summary>
-    internal static unsafe int xi(Pocket* p, System.Type t, System.TypeCode tcode)
+    internal static unsafe int ScoreNumber(Pocket* p, System.Type t, System.TypeCode tcode)
     {
         int ReturnValue;
         if (tcode == System.TypeCode.Boolean)
@@ -653,7 +653,7 @@ internal partial class Module1
         return ReturnValue;
     }
 
-    internal static unsafe int xj(Pocket* p, System.Type t, System.TypeCode tcode)
+    internal static unsafe int ScoreCharacters(Pocket* p, System.Type t, System.TypeCode tcode)
     {
         int ReturnValue = 0;
         uint t2;
@@ -714,7 +714,7 @@ internal partial class Module1
         return ui;
     }
 
-    internal static unsafe int xn(Pocket* p, System.Type t, System.TypeCode tcode)
+    internal static unsafe int ScoreReal(Pocket* p, System.Type t, System.TypeCode tcode)
     {
         int ReturnValue;
         // Double is preferred at 210 over single at 60; other targets score 0.
@@ -733,7 +733,7 @@ internal partial class Module1
         return ReturnValue;
     }
 
-    internal static unsafe int xo(sTelsalinInterfaces* sdyalog, Pocket* p, System.Type t, System.TypeCode tcode)
+    internal static unsafe int ScoreNested(sTelsalinInterfaces* sdyalog, Pocket* p, System.Type t, System.TypeCode tcode)
     {
         int ReturnValue;
         System.Type et = null;
@@ -747,13 +747,13 @@ internal partial class Module1
         else if (t.IsArray)
         {
             et = t.GetElementType();
-            ReturnValue = xq(sdyalog, (Pocket*)p->data[((p->t >> 4) & 15)], et, System.Type.GetTypeCode(et));
+            ReturnValue = ScoreElement(sdyalog, (Pocket*)p->data[((p->t >> 4) & 15)], et, System.Type.GetTypeCode(et));
         }
         int o = ReturnValue;
         return o;
     }
 
-    internal static unsafe int xp(sTelsalinInterfaces* sdyalog, Pocket* p, System.Type t, System.TypeCode tcode)
+    internal static unsafe int ScoreObjectReference(sTelsalinInterfaces* sdyalog, Pocket* p, System.Type t, System.TypeCode tcode)
     {
         object o = null;
         int ReturnValue;
@@ -790,7 +790,7 @@ internal partial class Module1
             }
             ReturnValue = uu;
         }
-        else if (0 != xg(sdyalog, p, t, tcode))
+        else if (0 != HasConversionOperator(sdyalog, p, t, tcode))
         {
             ReturnValue = 2;
         }
@@ -805,7 +805,7 @@ internal partial class Module1
         return ReturnValue;
     }
 
-    internal static unsafe int xq(sTelsalinInterfaces* sdyalog, Pocket* p, System.Type t, System.TypeCode tcode)
+    internal static unsafe int ScoreElement(sTelsalinInterfaces* sdyalog, Pocket* p, System.Type t, System.TypeCode tcode)
     {
         int ReturnValue = CallCanCoerce(sdyalog, p, t, tcode);
         return ReturnValue;
@@ -815,7 +815,7 @@ internal partial class Module1
     /// Sums per-parameter fit scores; any parameter scoring 0 makes the whole call 0. A character
     /// or nested array of rank above 1 never fits.
     /// </summary>
-    internal static unsafe int xr(sTelsalinInterfaces* sdyalog, Pocket* p, System.Reflection.ParameterInfo[] @params)
+    internal static unsafe int ScoreArguments(sTelsalinInterfaces* sdyalog, Pocket* p, System.Reflection.ParameterInfo[] @params)
     {
         int i;
         int ret;
@@ -877,7 +877,7 @@ internal partial class Module1
         return ReturnValue;
     }
 
-    internal static unsafe object[] xs(sTelsalinInterfaces* sdyalog, Pocket* p, System.Reflection.ParameterInfo[] @params)
+    internal static unsafe object[] ArgumentsFor(sTelsalinInterfaces* sdyalog, Pocket* p, System.Reflection.ParameterInfo[] @params)
     {
         int i;
         object[] o = null;
@@ -1174,7 +1174,7 @@ internal partial class Module1
         {
             rank[i] = p->data[i];
         }
-        System.Array ReturnValue = System.Array.CreateInstance(xt(t, p), rank);
+        System.Array ReturnValue = System.Array.CreateInstance(ElementTypeOf(t, p), rank);
         return ReturnValue;
     }
 
@@ -1206,7 +1206,7 @@ internal partial class Module1
                 // Element pointers follow the rank words in data, so element cn sits at index rank
                 // + cn.
                 Pocket* ps = (Pocket*)p->data[(((p->t >> 4) & 15) + cn)];
-                array.SetValue(PockToType(sdyalog, ps, -1, xt(t, p)), aux);
+                array.SetValue(PockToType(sdyalog, ps, -1, ElementTypeOf(t, p)), aux);
             }
             else if ((((uint)(p->t >> 8) & 15) == 1))
             {

@@ -88,7 +88,7 @@ internal partial class Module1
 		int atyp = p->Type.ATYP;
 		if (atyp >= ElementNames.Length)
 			throw new TelsalinNoConversionException("No conversion from element type " + atyp + " to " + t);
-		Conversion c = FindConversion("APL" + ElementNames[atyp] + "To" + TargetName(xt(t, p)));
+		Conversion c = FindConversion("APL" + ElementNames[atyp] + "To" + TargetName(ElementTypeOf(t, p)));
 		object o;
 		if (c != null)
 			o = c(sdyalog, p, el, t);
@@ -141,7 +141,7 @@ internal partial class Module1
 	/// <summary>
 	/// The type of each element of an array target; any other target is its own element type.
 	/// </summary>
-	internal unsafe static Type xt(Type t, Pocket* p)
+	internal unsafe static Type ElementTypeOf(Type t, Pocket* p)
 	{
 		return t.IsArray ? t.GetElementType() : t;
 	}
@@ -217,7 +217,7 @@ internal partial class Module1
 	/// CharsToPock makes them, arrays of any rank, arrays of other objects as nested pockets, and
 	/// any other object, null too, as an object reference. n is handed on to nested items.
 	/// </summary>
-	internal unsafe static Pocket* xa(sTelsalinInterfaces* sdyalog, object obj, int n)
+	internal unsafe static Pocket* ValueToPock(sTelsalinInterfaces* sdyalog, object obj, int n)
 	{
 		if (obj is string) return CharsToPock(sdyalog, (string)obj, new int[] { ((string)obj).Length });
 		if (obj is char) return CharsToPock(sdyalog, obj.ToString(), new int[0]);
@@ -277,7 +277,7 @@ internal partial class Module1
 		{
 			p = NewPocket(sdyalog, 6, dims, count * 4);
 			int* d = (int*)(p->data + dims.Length);
-			foreach (object v in values) d[i++] = (int)xa(sdyalog, v, n);
+			foreach (object v in values) d[i++] = (int)ValueToPock(sdyalog, v, n);
 		}
 		else
 		{

@@ -16,19 +16,19 @@ internal partial class Module1 {
 	/// and native code can hold a pointer to it without it being moved by the collector.
 	/// </summary>
 	[FixedAddressValueType]
-	internal static int vc;
+	internal static int ExitFlag;
 	[FixedAddressValueType]
-	internal static f.Progress.State vf;
+	internal static CrtImplementationDetails.Progress.State ProgressState4;
 	[FixedAddressValueType]
-	internal static bool vh;
+	internal static bool StartupFlag;
 	[FixedAddressValueType]
-	internal static f.Progress.State vk;
+	internal static CrtImplementationDetails.Progress.State ProgressState2;
 	[FixedAddressValueType]
-	internal static int vm;
+	internal static int InitializedFlag;
 	[FixedAddressValueType]
-	internal static f.Progress.State vq;
+	internal static CrtImplementationDetails.Progress.State ProgressState1;
 	[FixedAddressValueType]
-	internal static f.Progress.State vt;
+	internal static CrtImplementationDetails.Progress.State ProgressState3;
 	/// <summary>
 	/// The exit list fields record routines to run when the application domain is torn down. The
 	/// list is bounded by the begin and end pointers, and the size value is its capacity.
@@ -36,7 +36,7 @@ internal partial class Module1 {
 	[FixedAddressValueType]
 	internal static uint __exit_list_size_app_domain;
 	[FixedAddressValueType]
-	internal static f.hv wk;
+	internal static CrtImplementationDetails.hv wk;
 	[FixedAddressValueType]
 	internal unsafe static delegate*<void>* __onexitbegin_app_domain;
 	[FixedAddressValueType]
@@ -87,7 +87,7 @@ internal partial class Module1 {
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe extern static byte* strcat(byte* p0, byte* p1);
 	[DllImport("msvcrt", EntryPoint = "strpbrk", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-	public unsafe extern static byte* aax(byte* p0, byte* p1);
+	public unsafe extern static byte* crt_strpbrk(byte* p0, byte* p1);
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe extern static uint strtoul(byte* p0, byte** p1, int p2);
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
@@ -103,7 +103,7 @@ internal partial class Module1 {
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
 	public extern static int toupper(int p0);
 	[DllImport("msvcrt", EntryPoint = "strrchr", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-	public unsafe extern static byte* aay(byte* p0, int p1);
+	public unsafe extern static byte* crt_strrchr(byte* p0, int p1);
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe extern static int strnicmp(byte* p0, byte* p1, uint p2);
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
@@ -133,11 +133,11 @@ internal partial class Module1 {
 	[DllImport("kernel32", SetLastError = true, CallingConvention = CallingConvention.StdCall), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe extern static uint FormatMessageA(uint p0, void* p1, uint p2, uint p3, byte* p4, uint p5, byte** p6);
 	[DllImport("msvcrt", EntryPoint = "strchr", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-	public unsafe extern static byte* aaw(byte* p0, int p1);
+	public unsafe extern static byte* crt_strchr(byte* p0, int p1);
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe extern static byte* strcpy(byte* p0, byte* p1);
 	[DllImport("msvcrt", EntryPoint = "strstr", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-	public unsafe extern static byte* aaz(byte* p0, byte* p1);
+	public unsafe extern static byte* crt_strstr(byte* p0, byte* p1);
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe extern static byte* itoa(int p0, byte* p1, int p2);
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
@@ -174,15 +174,15 @@ internal partial class Module1 {
 	/// references the routine can keep.
 	/// </summary>
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-	public extern static void aap(string p0, Exception p1);
+	public extern static void ThrowModuleLoadException(string p0, Exception p1);
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-	public extern static void aap(string p0);
+	public extern static void ThrowModuleLoadException(string p0);
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
 	public extern static void aaq();
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-	public extern static void aar(Exception p0, Exception p1);
+	public extern static void ThrowNestedModuleLoadException(Exception p0, Exception p1);
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-	public extern static void aas(EventHandler p0);
+	public extern static void RegisterModuleUninitializer(EventHandler p0);
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
 	public extern static void _cexit();
 	[DllImport("msvcrt", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
@@ -198,10 +198,10 @@ internal partial class Module1 {
 	/// Thin wrapper over the C runtime memcpy; it returns s1. The regions must not overlap, and len
 	/// is a byte count.
 	/// </summary>
-	internal unsafe static byte* wp(byte* s1, byte* s2, uint len) {
+	internal unsafe static byte* amemcpy(byte* s1, byte* s2, uint len) {
 		byte* r = (byte*)memcpy(s1, s2, len);
 		return r;
-	} // End of wp()
+	} // End of amemcpy()
 
 	internal static Exception GetInnerException(Exception e) {
 		// Only a target-invocation exception that carries an inner exception is unwrapped, and
@@ -217,7 +217,7 @@ internal partial class Module1 {
 	/// exception is saved and fn_cmd is set to 90, so the interpreter sees an exception in obj
 	/// rather than a normal value.
 	/// </summary>
-	internal unsafe static void wq(Exception e, tagNET_FROM_APL* from_apl) {
+	internal unsafe static void ReportException(Exception e, tagNET_FROM_APL* from_apl) {
 	Exception ex = null;
 	// Unwraps one level of reflection wrapping first, so both the abort test and the saved object
 	// see the exception the invoked member threw, not the invocation wrapper around it.
@@ -228,7 +228,7 @@ internal partial class Module1 {
 			(*from_apl).obj = SaveObject(ex);
 			(*from_apl).fn_cmd = 90;
 		}
-	} // End of wq()
+	} // End of ReportException()
 
 	/// <summary>
 	/// The copy is ANSI, so characters outside the current code page are lost in the conversion.

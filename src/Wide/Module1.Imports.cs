@@ -4,27 +4,10 @@ using System.Security;
 
 namespace Wide
 {
-// What the wide-string repeats call and part 001 holds under other names or for one-byte strings.
+// What the wide-string repeats call and the bridge holds for one-byte strings.
 internal partial class Module1
 {
-	// The saved-object report flags under the names part 002 reads; part 001's km, ko, kp and kn
-	// hold them.
-	internal static int lj { get { return km; } set { km = value; } }
-	internal static int ll { get { return ko; } set { ko = value; } }
-	internal static int lm { get { return kp; } set { kp = value; } }
-	internal static int lk { get { return kn; } set { kn = value; } }
-
-	internal static unsafe Pocket* xx(sTelsalinInterfaces* sdyalog, object obj, int n)
-	{
-		return xa(sdyalog, obj, n);
-	}
-
-	internal static unsafe void xo(Exception e, tagNET_FROM_APL* from_apl)
-	{
-		wq(e, from_apl);
-	}
-
-	// The wide-name forms hand on to part 001's one-byte ones.
+	// The wide-name forms hand on to the one-byte ones.
 	internal static unsafe int _InitBridge(int sdyalog, char* name, void** idomain)
 	{
 		byte* b = global::Module1.StringToHGlobal(new string(name));
@@ -51,12 +34,12 @@ internal partial class Module1
 		Marshal.FreeHGlobal((IntPtr)gp);
 	}
 
-	[DllImport("msvcrt", EntryPoint = "wmemmove"), SuppressUnmanagedCodeSecurity]
-	public extern static unsafe char* xn(char* p0, char* p1, uint p2);
+	[DllImport("msvcrt"), SuppressUnmanagedCodeSecurity]
+	public extern static unsafe char* wmemmove(char* p0, char* p1, uint p2);
 	[DllImport("msvcrt", EntryPoint = "wcschr"), SuppressUnmanagedCodeSecurity]
-	public extern static unsafe char* abt(char* p0, char p1);
+	public extern static unsafe char* crt_wcschr(char* p0, char p1);
 	[DllImport("msvcrt", EntryPoint = "wcsrchr"), SuppressUnmanagedCodeSecurity]
-	public extern static unsafe char* abu(char* p0, char p1);
+	public extern static unsafe char* crt_wcsrchr(char* p0, char p1);
 	[DllImport("msvcrt", EntryPoint = "_wcserror"), SuppressUnmanagedCodeSecurity]
 	public extern static unsafe new char* werror(int p0);
 	[DllImport("kernel32", SetLastError = true), SuppressUnmanagedCodeSecurity]

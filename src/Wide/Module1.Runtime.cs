@@ -244,11 +244,11 @@ internal partial class Module1
 	}
 	internal static unsafe char *wcschr(char *_Str, [MarshalAs(UnmanagedType.U2)] char _Ch)
 	{
-		return(abt(_Str, _Ch));
+		return(crt_wcschr(_Str, _Ch));
 	}
 	internal static unsafe char *wcsrchr(char *_Str, [MarshalAs(UnmanagedType.U2)] char _Ch)
 	{
-		return(abu(_Str, _Ch));
+		return(crt_wcsrchr(_Str, _Ch));
 	}
 	internal static unsafe uint FormatMessage(uint dwFlags, void* lpSource, uint dwMessageId, uint dwLanguageId, char* lpBuffer, uint nSize, byte** Arguments)
 	{

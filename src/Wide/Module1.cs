@@ -13,7 +13,7 @@ internal partial class Module1 : global::Module1
   /// <summary>
   /// Runs the overload the interpreter picked (method_index into the saved MethodBase array) on the
   /// saved target and returns the result as a new saved handle in from_apl-&gt;function. Exceptions
-  /// are reported through xo, so the return value is always 0.
+  /// are reported through ReportException, so the return value is always 0.
   /// </summary>
   internal unsafe static int
   _InvokeMethodMatch(sTelsalinInterfaces* sdyalog, tagNET_FROM_APL* from_apl)
@@ -85,7 +85,7 @@ internal partial class Module1 : global::Module1
     }
     catch (Exception e)
     {
-      xo(e, from_apl);
+      ReportException(e, from_apl);
     }
     return 0;
   }
@@ -137,7 +137,7 @@ internal partial class Module1 : global::Module1
     }
     catch (Exception e)
     {
-      xo(e, from_apl);
+      ReportException(e, from_apl);
     }
     return 0;
   }
@@ -536,7 +536,7 @@ internal partial class Module1 : global::Module1
       stype = StringToHGlobal(name);
       n = (len < name.Length) ? len : name.Length;
 
-      xn(cp, stype, (uint)n);
+      wmemmove(cp, stype, (uint)n);
       cp = cp + n;
       len = len - n;
 
@@ -565,7 +565,7 @@ internal partial class Module1 : global::Module1
           // added.
           if (i > (len - 6))
           {
-            xn(cp, cp2, (uint)(len - 6));
+            wmemmove(cp, cp2, (uint)(len - 6));
             cp = cp + (len - 6);
             *cp = '.';
             cp = cp + 1;
@@ -576,7 +576,7 @@ internal partial class Module1 : global::Module1
           }
           else
           {
-            xn(cp, cp2, (uint)i);
+            wmemmove(cp, cp2, (uint)i);
             cp = cp + i;
           }
           *cp = '\'';
@@ -1000,14 +1000,14 @@ internal partial class Module1 : global::Module1
   internal unsafe static Pocket*
   ObjectToPock(sTelsalinInterfaces* sdyalog, Object obj)
   {
-    Pocket* r = xx(sdyalog, obj, 1);
+    Pocket* r = ValueToPock(sdyalog, obj, 1);
     return r;
   }
 
   internal unsafe static Pocket*
   ObjectToNewPock(sTelsalinInterfaces* sdyalog, Object obj)
   {
-    Pocket* r = xx(sdyalog, obj, 0);
+    Pocket* r = ValueToPock(sdyalog, obj, 0);
     return r;
   }
 
@@ -1210,25 +1210,25 @@ internal partial class Module1 : global::Module1
       type = @object.ToString();
 
       SavedList.add(@object, rslt);
-      if (lj != 0)
+      if (ReportSum != 0)
       {
         SavedList.sum();
-        lj = 0;
+        ReportSum = 0;
       }
-      if (ll != 0)
+      if (ReportDump != 0)
       {
         SavedList.dump();
-        ll= 0;
+        ReportDump= 0;
       }
-      if (lm != 0)
+      if (ReportCmp != 0)
       {
         SavedList.cmp();
-        lm = 0;
+        ReportCmp = 0;
       }
-      if (lk != 0)
+      if (ReportSnap != 0)
       {
         SavedList.snap();
-        lk = 0;
+        ReportSnap = 0;
       }
 
     }
