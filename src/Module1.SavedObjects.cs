@@ -100,7 +100,6 @@ internal partial class Module1
         object o = null;
         System.IDisposable iD = null;
         int ReturnValue;
-        int ex;
         System.IntPtr handleh;
         System.Runtime.InteropServices.GCHandle g;
         int c = SavedList.count();
@@ -120,8 +119,7 @@ internal partial class Module1
             }
             catch (System.Exception)
             {
-                ex = -1;
-                ReturnValue = ex;
+                ReturnValue = -1;
                 return ReturnValue;
             }
             if (o != null && dispose != 0)
@@ -163,32 +161,28 @@ internal partial class Module1
     internal static unsafe uint IsAllocated(void* i)
     {
         uint ReturnValue = 1;
-        uint ny;
-        uint nx;
         if (i != null)
         {
             if (IsFreed(i)) return 0;
             try
             {
                 System.IntPtr h = new System.IntPtr(i);
-                System.Runtime.InteropServices.GCHandle o = (System.Runtime.InteropServices.GCHandle)h;
-                if (o.IsAllocated && null != o.Target)
+                System.Runtime.InteropServices.GCHandle g = (System.Runtime.InteropServices.GCHandle)h;
+                if (g.IsAllocated && null != g.Target)
                 {
-                    ny = 1;
+                    ReturnValue = 1;
                 }
                 else
                 {
-                    ny = 0;
+                    ReturnValue = 0;
                 }
-                ReturnValue = ny;
             }
             catch (System.Exception)
             {
                 ReturnValue = uint.MaxValue;
             }
         }
-        nx = ReturnValue;
-        return nx;
+        return ReturnValue;
     }
 
     /// <summary>
@@ -204,8 +198,7 @@ internal partial class Module1
             o = GetSavedObject(handle);
             ReturnValue = SaveObject(o);
         }
-        void* o1 = ReturnValue;
-        return o1;
+        return ReturnValue;
     }
 
     /// <summary>
@@ -247,8 +240,7 @@ internal partial class Module1
             buf++;
             ReturnValue = ReturnValue + 1;
         }
-        int o = ReturnValue;
-        return o;
+        return ReturnValue;
     }
 
     internal static unsafe int ReadAssembly(sTelsalinInterfaces* sdyalog, System.Reflection.Assembly Ass)
@@ -274,8 +266,7 @@ internal partial class Module1
                 ReturnValue = ReadAssembly(sdyalog, a);
             }
         }
-        int o = ReturnValue;
-        return o;
+        return ReturnValue;
     }
 
     internal static unsafe int _ListAllMetaData(sTelsalinInterfaces* sdyalog)
@@ -305,8 +296,7 @@ internal partial class Module1
         {
             ReturnValue = ReadMetadata(sdyalog, t);
         }
-        int o = ReturnValue;
-        return o;
+        return ReturnValue;
     }
 
     internal static unsafe int DeleteFile(byte* lpFileName)
@@ -325,8 +315,7 @@ internal partial class Module1
     {
         System.Reflection.Assembly ReturnValue = null;
         ReturnValue = ab as System.Reflection.Assembly;
-        System.Reflection.Assembly a = ReturnValue;
-        return a;
+        return ReturnValue;
     }
 
     /// <summary>
@@ -517,7 +506,7 @@ internal partial class Module1
         System.Type t;
         System.Reflection.MethodInfo mi;
         uint n;
-        int rcn;
+        int defTypeMissing;
         System.Type at;
         TelsalinNamespace dn = null;
         at = null;
@@ -534,24 +523,24 @@ internal partial class Module1
             if (null != mi)
             {
                 t = mi.ReturnType;
-                int cn;
+                int typeMissing;
                 if (null == t)
                 {
-                    cn = 1;
+                    typeMissing = 1;
                 }
                 else
                 {
-                    cn = 0;
+                    typeMissing = 0;
                 }
                 if (null == fDef[i].ReturnType)
                 {
-                    rcn = 1;
+                    defTypeMissing = 1;
                 }
                 else
                 {
-                    rcn = 0;
+                    defTypeMissing = 0;
                 }
-                if (cn != rcn)
+                if (typeMissing != defTypeMissing)
                 {
                     continue;
                 }
@@ -656,38 +645,34 @@ internal partial class Module1
     internal static unsafe int ScoreCharacters(Pocket* p, System.Type t, System.TypeCode tcode)
     {
         int ReturnValue = 0;
-        uint t2;
+        uint rank;
         if (t.IsArray)
         {
-            int a5;
             if (tcode == System.TypeCode.Char)
             {
-                a5 = 200;
+                ReturnValue = 200;
             }
             else
             {
-                a5 = 0;
+                ReturnValue = 0;
             }
-            ReturnValue = a5;
         }
         else
         {
             // Bits 4-7 of the pocket type give its rank; rank 0 fits char, while rank 1 fits
             // string at 150 and char at 200.
-            t2 = (uint)((p->t >> 4) & 15);
-            switch (t2)
+            rank = (uint)p->Type.NDIM;
+            switch (rank)
             {
             case 0:
-                int a6;
                 if (tcode == System.TypeCode.Char)
                 {
-                    a6 = 200;
+                    ReturnValue = 200;
                 }
                 else
                 {
-                    a6 = 0;
+                    ReturnValue = 0;
                 }
-                ReturnValue = a6;
                 break;
             case 1:
                 {
@@ -710,8 +695,7 @@ internal partial class Module1
 
             }
         }
-        int ui = ReturnValue;
-        return ui;
+        return ReturnValue;
     }
 
     internal static unsafe int ScoreReal(Pocket* p, System.Type t, System.TypeCode tcode)
@@ -740,17 +724,16 @@ internal partial class Module1
         ReturnValue = 0;
         // A scalar (rank 0) is scored by its first nested pocket; otherwise an array target is
         // scored element-wise from the data past the rank words.
-        if ((((uint)(p->t >> 4) & 15) == 0))
+        if (p->Type.NDIM == 0)
         {
             ReturnValue = CallCanCoerce(sdyalog, (Pocket*)p->data[0], t, tcode);
         }
         else if (t.IsArray)
         {
             et = t.GetElementType();
-            ReturnValue = ScoreElement(sdyalog, (Pocket*)p->data[((p->t >> 4) & 15)], et, System.Type.GetTypeCode(et));
+            ReturnValue = ScoreElement(sdyalog, (Pocket*)p->data[p->Type.NDIM], et, System.Type.GetTypeCode(et));
         }
-        int o = ReturnValue;
-        return o;
+        return ReturnValue;
     }
 
     internal static unsafe int ScoreObjectReference(sTelsalinInterfaces* sdyalog, Pocket* p, System.Type t, System.TypeCode tcode)
@@ -762,7 +745,6 @@ internal partial class Module1
         // A ByRef wrapper fits any by-ref or array parameter at full score.
         if (t.IsByRef || TelsalinNet.Utils.Type_IsArray(t))
         {
-            br = null;
             br = Telsalin.ByRef.Convert(o);
             if (null != br)
             {
@@ -777,18 +759,16 @@ internal partial class Module1
         }
         else if (t.IsInstanceOfType(o))
         {
-            int uu;
             // Any value is an instance of object, so object scores only 4 to let a more specific
             // overload win.
             if (t.Equals(TelsalinNet.Utils.typeof_Object()))
             {
-                uu = 4;
+                ReturnValue = 4;
             }
             else
             {
-                uu = 200;
+                ReturnValue = 200;
             }
-            ReturnValue = uu;
         }
         else if (0 != HasConversionOperator(sdyalog, p, t, tcode))
         {
@@ -822,10 +802,10 @@ internal partial class Module1
         int ReturnValue;
         System.Type t = null;
         System.TypeCode tcode;
-        int rcn = 0;
-        if ((15 == (p->t & 15) || 7 == (p->t & 15)))
+        int total = 0;
+        if (15 == p->Type.PER || 7 == p->Type.PER)
         {
-            if ((((uint)(p->t >> 4) & 15) > 1))
+            if (p->Type.NDIM > 1)
             {
                 ReturnValue = 0;
                 return ReturnValue;
@@ -835,17 +815,17 @@ internal partial class Module1
         {
             t = @params[i].ParameterType;
             tcode = System.Type.GetTypeCode(t);
-            if ((15 == (p->t & 15) || 7 == (p->t & 15)))
+            if (15 == p->Type.PER || 7 == p->Type.PER)
             {
-                uint qd;
-                qd = (uint)((p->t >> 4) & 15);
-                if (qd <= 1)
+                uint rank;
+                rank = (uint)p->Type.NDIM;
+                if (rank <= 1)
                 {
                     // A nested vector supplies one element per parameter, at data[rank + i];
                     // otherwise the whole pocket is scored against each parameter.
-                    if ((((uint)(p->t >> 8) & 15) == 6))
+                    if (p->Type.ATYP == 6)
                     {
-                        ret = CallCanCoerce(sdyalog, (Pocket*)p->data[(qd + i)], t, tcode);
+                        ret = CallCanCoerce(sdyalog, (Pocket*)p->data[(rank + i)], t, tcode);
                         if (0 == ret)
                         {
                             ReturnValue = 0;
@@ -861,7 +841,7 @@ internal partial class Module1
                             return ReturnValue;
                         }
                     }
-                    rcn += ret;
+                    total += ret;
                     continue;
                 }
             }
@@ -871,10 +851,9 @@ internal partial class Module1
                 ReturnValue = 0;
                 return ReturnValue;
             }
-            rcn += ret;
+            total += ret;
         }
-        ReturnValue = rcn;
-        return ReturnValue;
+        return total;
     }
 
     internal static unsafe object[] ArgumentsFor(sTelsalinInterfaces* sdyalog, Pocket* p, System.Reflection.ParameterInfo[] @params)
@@ -882,17 +861,17 @@ internal partial class Module1
         int i;
         object[] o = null;
         o = new object[@params.Length];
-        uint t;
+        uint rank;
         for (i = 0; i < @params.Length; i++)
         {
             // Nested vectors of rank 0 or 1 give one element per parameter; other pockets are
             // passed whole with index i.
-            if ((((uint)(p->t >> 8) & 15) == 6))
+            if (p->Type.ATYP == 6)
             {
-                t = (uint)((p->t >> 4) & 15);
-                if (t <= 1)
+                rank = (uint)p->Type.NDIM;
+                if (rank <= 1)
                 {
-                    o[i] = PockToType(sdyalog, (Pocket*)p->data[(t + i)], -1, @params[i].ParameterType);
+                    o[i] = PockToType(sdyalog, (Pocket*)p->data[(rank + i)], -1, @params[i].ParameterType);
                     continue;
                 }
             }
@@ -986,33 +965,29 @@ internal partial class Module1
     internal static unsafe int nthint(Pocket* p, int n, int def)
     {
         int ReturnValue;
-        if (null != p && 15 == (p->t & 15))
+        if (null != p && 15 == p->Type.PER)
         {
             void* data;
             byte* s0;
             uint st;
             int size;
-            uint rt;
             // Rank 1 keeps its length in data[0]; rank 0 is a scalar with one element; higher
             // ranks use Bound for the total count.
-            if (1 == ((p->t >> 4) & 15))
+            if (1 == p->Type.NDIM)
             {
-                rt = (uint)(p->data[0]);
+                size = p->data[0];
             }
             else
             {
-                int rx;
-                if (0 == ((p->t >> 4) & 15))
+                if (0 == p->Type.NDIM)
                 {
-                    rx = 1;
+                    size = 1;
                 }
                 else
                 {
-                    rx = (int)Bound(p);
+                    size = (int)Bound(p);
                 }
-                rt = (uint)rx;
             }
-            size = (int)rt;
             // A single element is treated as a scalar, so any n reads element 0 instead of falling
             // back to def.
             if (1 == size)
@@ -1025,28 +1000,26 @@ internal partial class Module1
                 return ReturnValue;
             }
             // Element data starts after the rank words, one word per dimension.
-            data = (void*)(p->data + ((p->t >> 4) & 15));
-            st = (uint)((p->t >> 8) & 15);
+            data = (void*)(p->data + p->Type.NDIM);
+            st = (uint)p->Type.ATYP;
             // The storage kind is shifted down by one, so kind 1 maps to case 0, the bit case.
             st--;
             switch (st)
             {
             case 0:
                 {
-                    int at;
                     s0 = (byte*)data;
                     s0 = s0 + (n >> 3);
                     // Bits are packed most significant first, so element n is bit 7 - (n mod 8) of
                     // byte n / 8; for example n = 10 reads mask 0x20 of byte 1.
                     if (0 != (*s0 & 128 >> (n & 7)))
                     {
-                        at = 1;
+                        ReturnValue = 1;
                     }
                     else
                     {
-                        at = 0;
+                        ReturnValue = 0;
                     }
-                    ReturnValue = at;
                     return ReturnValue;
                 }
 
@@ -1168,7 +1141,7 @@ internal partial class Module1
         int i;
         int[] rank = null;
         // Dimensions come from the rank words of the pocket header.
-        int rc = (int)((p->t >> 4) & 15);
+        int rc = p->Type.NDIM;
         rank = new int[rc];
         for (i = 0; i < rc; i++)
         {
@@ -1186,9 +1159,9 @@ internal partial class Module1
         int size;
         byte* data;
         int[] offset = null;
-        data = (byte*)(p->data + ((p->t >> 4) & 15));
+        data = (byte*)(p->data + p->Type.NDIM);
         uint count = Bound(p);
-        size = (int)((p->t >> 4) & 15);
+        size = p->Type.NDIM;
         aux = new int[size];
         offset = new int[size];
         for (bound = 0; bound < size; bound++)
@@ -1201,14 +1174,14 @@ internal partial class Module1
             // The storage kind in bits 8-11 picks the source: 6 means each element is a nested
             // pocket pointer, 1 means bits read through nthint, anything else means one byte per
             // element.
-            if ((((uint)(p->t >> 8) & 15) == 6))
+            if (p->Type.ATYP == 6)
             {
                 // Element pointers follow the rank words in data, so element cn sits at index rank
                 // + cn.
-                Pocket* ps = (Pocket*)p->data[(((p->t >> 4) & 15) + cn)];
+                Pocket* ps = (Pocket*)p->data[(p->Type.NDIM + cn)];
                 array.SetValue(PockToType(sdyalog, ps, -1, ElementTypeOf(t, p)), aux);
             }
-            else if ((((uint)(p->t >> 8) & 15) == 1))
+            else if (p->Type.ATYP == 1)
             {
                 ushort s;
                 if (0 != nthint(p, (int)cn, 0))
