@@ -332,7 +332,7 @@ internal static unsafe void APLSINTFillArrayInt32
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
 				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
-				cI = ((0!=nthint(p, (int)i, 0))?(int)1:(int)0);
+				cI = ((0!=nthint(p, (int)i, 0))?1:0);
 				array.SetValue(cI, idx);
 			} else {				// assume pocket is 1-byte integer
 				// Sign-extends, so -5 stays -5.
@@ -379,7 +379,7 @@ internal static unsafe void APLSINTFillArrayUInt32
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
 				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
-				cU = ((0!=nthint(p, (int)i, 0))?(uint)1U:(uint)0U);
+				cU = ((0!=nthint(p, (int)i, 0))?1U:0U);
 				array.SetValue(cU, idx);
 			} else {				// assume pocket is 1-byte integer
 				// Results range from 0 to 255. A stored -1 gives 255.
@@ -426,7 +426,7 @@ internal static unsafe void APLSINTFillArrayDouble
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
 				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
-				cD = ((0!=nthint(p, (int)i, 0))?(double)1.0:(double)0.0);
+				cD = ((0!=nthint(p, (int)i, 0))?1.0:0.0);
 				array.SetValue(cD, idx);
 			} else {				// assume pocket is 1-byte integer
 				// Sign-extends, and the result is exact, so -128 becomes -128.0.
@@ -473,7 +473,7 @@ internal static unsafe void APLSINTFillArraySingle
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
 				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
-				cF = ((0!=nthint(p, (int)i, 0))?(float)1.0F:(float)0.0F);
+				cF = ((0!=nthint(p, (int)i, 0))?1.0F:0.0F);
 				array.SetValue(cF, idx);
 			} else {				// assume pocket is 1-byte integer
 				cF = ((float)*data_ptr++);
@@ -658,7 +658,7 @@ internal static unsafe void APLINTGFillArrayInt32
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
 				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
-				cI = ((0!=nthint(p, (int)i, 0))?(int)1:(int)0);
+				cI = ((0!=nthint(p, (int)i, 0))?1:0);
 				array.SetValue(cI, idx);
 			} else {				// assume pocket is 2-byte integer
 				// Sign-extends, so -1 stays -1 and 32767 stays 32767.
@@ -705,7 +705,7 @@ internal static unsafe void APLINTGFillArrayUInt32
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
 				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
-				cU = ((0!=nthint(p, (int)i, 0))?(uint)1U:(uint)0U);
+				cU = ((0!=nthint(p, (int)i, 0))?1U:0U);
 				array.SetValue(cU, idx);
 			} else {				// assume pocket is 2-byte integer
 				// Because the value is read unsigned, results range from 0 to 65535. For example,
@@ -753,7 +753,7 @@ internal static unsafe void APLINTGFillArrayDouble
 				Pocket *tp = PO_N(p, PO_RANK(p)+(int)i);
 				array.SetValue(PockToType(sdyalog, tp, -1, ElementTypeOf(t, p)), idx);	// parameter: token and rank
 			} else if (PO_TYPE(p)==PO_BOOL) {  // pocket is boolean
-				cD = ((0!=nthint(p, (int)i, 0))?(double)1.0:(double)0.0);
+				cD = ((0!=nthint(p, (int)i, 0))?1.0:0.0);
 				array.SetValue(cD, idx);
 			} else {				// assume pocket is 2-byte integer
 				cD = ((double)*data_ptr++);
@@ -782,12 +782,12 @@ internal static unsafe void APLINTGFillArrayDouble
 	/// The 4-bit mask limits rank to the range 0 to 15. A rank of 0 gives empty idx and dims
 	/// arrays.
 	/// </summary>
-	private static unsafe int PO_RANK(Pocket *p) { return (*(int *)((byte *)p + 4) >> 4) & 15; }
+	private static unsafe int PO_RANK(Pocket *p) { return p->Type.NDIM; }
 
 	/// <summary>
 	/// The 4-bit mask gives type codes from 0 to 15.
 	/// </summary>
-	private static unsafe int PO_TYPE(Pocket *p) { return (*(int *)((byte *)p + 4) >> 8) & 15; }
+	private static unsafe int PO_TYPE(Pocket *p) { return p->Type.ATYP; }
 
 	/// <summary>
 	/// Axis j's length is stored at int slot j after the header. For example, axis 1 is at byte 12.

@@ -18,7 +18,7 @@ partial class Module1{
 		// Data starts after an 8-byte header and one Int32 per dimension. For rank 2 the first
 		// element is at p+16; for a scalar (rank 0) it is at p+8.
 		val = (Int16 *) ((IntPtr) p + 8 + (((p -> ARSVDAR) >> 4) & 15) * sizeof (Int32));
-	int null63;
+	int bit;
 		uint n= Bound(p);
 		// The rank comes from bits 4 to 7 of ARSVDAR, so it is always between 0 and 15.
 		rank= (((p -> ARSVDAR) >> 4) & 15);
@@ -42,7 +42,7 @@ partial class Module1{
 				// The nested pocket's pointer is read from the slot at word index rank+index,
 				// counted in Int32 units from the header. This is the same offset the data pointer
 				// uses.
-				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (p -> Type.NDIM + (int)index) * sizeof (Int32))));
 				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
@@ -50,11 +50,11 @@ partial class Module1{
 				// than through the data pointer. Any nonzero result becomes 1, so only 0 or 1 is
 				// stored.
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
-					null63=1;
+					bit=1;
 				} else {
-					null63=0;
+					bit=0;
 				}
-				array.SetValue((float) null63, subs);
+				array.SetValue((float) bit, subs);
 			}
 			else {
 				val2= * val;
@@ -94,7 +94,7 @@ partial class Module1{
 		Int32 * val;
 		uint [] dims = null;
 		val = (Int32 *) ((IntPtr) p + 8 + (((p -> ARSVDAR) >> 4) & 15) * sizeof (Int32));
-	int null64;
+	int bit;
 		uint n= Bound(p);
 		rank= (((p -> ARSVDAR) >> 4) & 15);
 		subs= new int[rank];
@@ -107,21 +107,21 @@ partial class Module1{
 			int val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (p -> Type.NDIM + (int)index) * sizeof (Int32))));
 				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
-					null64=1;
+					bit=1;
 				} else {
-					null64=0;
+					bit=0;
 				}
-				array.SetValue((Int32) null64, subs);
+				array.SetValue(bit, subs);
 			}
 			else {
 				val2= * val;
 				val= (Int32 *) ((IntPtr) val + sizeof (Int32));
-				array.SetValue((Int32) val2, subs);
+				array.SetValue(val2, subs);
 			}
 			if ((unchecked((long)(index))) < (unchecked((long)(n - 1)))) {
 				subs[rank - 1] += 1;
@@ -149,7 +149,7 @@ partial class Module1{
 		UInt32 * val;
 		uint [] dims = null;
 		val = (UInt32 *) ((IntPtr) p + 8 + (((p -> ARSVDAR) >> 4) & 15) * sizeof (Int32));
-	uint null65;
+	uint bit;
 		uint n= Bound(p);
 		rank= (((p -> ARSVDAR) >> 4) & 15);
 		subs= new int[rank];
@@ -162,21 +162,21 @@ partial class Module1{
 			uint val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (p -> Type.NDIM + (int)index) * sizeof (Int32))));
 				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
-					null65=1;
+					bit=1;
 				} else {
-					null65=0;
+					bit=0;
 				}
-				array.SetValue((UInt32) null65, subs);
+				array.SetValue(bit, subs);
 			}
 			else {
-				val2= (UInt32) (* val);
+				val2= * val;
 				val= (UInt32 *) ((IntPtr) val + sizeof (UInt32));
-				array.SetValue((UInt32) val2, subs);
+				array.SetValue(val2, subs);
 			}
 			if ((unchecked((long)(index))) < (unchecked((long)(n - 1)))) {
 				subs[rank - 1] += 1;
@@ -205,7 +205,7 @@ partial class Module1{
 		Int32 * val;
 		uint [] dims = null;
 		val = (Int32 *) ((IntPtr) p + 8 + (((p -> ARSVDAR) >> 4) & 15) * sizeof (Int32));
-	int null66;
+	int bit;
 		uint n= Bound(p);
 		rank= (((p -> ARSVDAR) >> 4) & 15);
 		subs= new int[rank];
@@ -218,21 +218,21 @@ partial class Module1{
 			double val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (p -> Type.NDIM + (int)index) * sizeof (Int32))));
 				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
-					null66=1;
+					bit=1;
 				} else {
-					null66=0;
+					bit=0;
 				}
-				array.SetValue((double) null66, subs);
+				array.SetValue((double) bit, subs);
 			}
 			else {
 				val2=* val;
 				val= (Int32 *) ((IntPtr) val + sizeof (Int32));
-				array.SetValue((double) val2, subs);
+				array.SetValue(val2, subs);
 			}
 			if ((unchecked((long)(index))) < (unchecked((long)(n - 1)))) {
 				subs[rank - 1] += 1;
@@ -261,7 +261,7 @@ partial class Module1{
 		Int32 * val;
 		uint [] dims = null;
 		val = (Int32 *) ((IntPtr) p + 8 + (((p -> ARSVDAR) >> 4) & 15) * sizeof (Int32));
-	int null67;
+	int bit;
 		uint n= Bound(p);
 		rank= (((p -> ARSVDAR) >> 4) & 15);
 		subs= new int[rank];
@@ -274,16 +274,16 @@ partial class Module1{
 			float val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (p -> Type.NDIM + (int)index) * sizeof (Int32))));
 				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
-					null67=1;
+					bit=1;
 				} else {
-					null67=0;
+					bit=0;
 				}
-				array.SetValue((float) null67, subs);
+				array.SetValue((float) bit, subs);
 			}
 			else {
 				val2=(float) (* val);
@@ -319,7 +319,7 @@ partial class Module1{
 		// The header is still counted in Int32 words, but the data pointer steps by
 		// sizeof(double).
 		val = (double *) ((IntPtr) p + 8 + (((p -> ARSVDAR) >> 4) & 15) * sizeof (Int32));
-	int null68;
+	int bit;
 		uint n= Bound(p);
 		rank= (((p -> ARSVDAR) >> 4) & 15);
 		subs= new int[rank];
@@ -332,16 +332,16 @@ partial class Module1{
 			float val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (p -> Type.NDIM + (int)index) * sizeof (Int32))));
 				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
-					null68=1;
+					bit=1;
 				} else {
-					null68=0;
+					bit=0;
 				}
-				array.SetValue((float) null68, subs);
+				array.SetValue((float) bit, subs);
 			}
 			else {
 				val2=(float) (* val);
@@ -374,7 +374,7 @@ partial class Module1{
 		double * val;
 		uint [] dims = null;
 		val = (double *) ((IntPtr) p + 8 + (((p -> ARSVDAR) >> 4) & 15) * sizeof (Int32));
-	int null69;
+	int bit;
 		uint n= Bound(p);
 		rank= (((p -> ARSVDAR) >> 4) & 15);
 		subs= new int[rank];
@@ -387,21 +387,21 @@ partial class Module1{
 			double val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (p -> Type.NDIM + (int)index) * sizeof (Int32))));
 				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
-					null69=1;
+					bit=1;
 				} else {
-					null69=0;
+					bit=0;
 				}
-				array.SetValue((double) null69, subs);
+				array.SetValue((double) bit, subs);
 			}
 			else {
 				val2= * val;
 				val= (double *) ((IntPtr) val + sizeof (double));
-				array.SetValue((double) val2, subs);
+				array.SetValue(val2, subs);
 			}
 			if ((unchecked((long)(index))) < (unchecked((long)(n - 1)))) {
 				subs[rank - 1] += 1;
@@ -430,7 +430,7 @@ partial class Module1{
 		Int32 * val;
 		uint [] dims = null;
 		val = (Int32 *) ((IntPtr) p + 8 + (((p -> ARSVDAR) >> 4) & 15) * sizeof (Int32));
-	int null70;
+	int bit;
 		uint n= Bound(p);
 		rank= (((p -> ARSVDAR) >> 4) & 15);
 		subs= new int[rank];
@@ -443,21 +443,21 @@ partial class Module1{
 			int val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (p -> Type.NDIM + (int)index) * sizeof (Int32))));
 				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
-					null70=1;
+					bit=1;
 				} else {
-					null70=0;
+					bit=0;
 				}
-				array.SetValue((int) null70, subs);
+				array.SetValue(bit, subs);
 			}
 			else {
 				val2= * val;
 				val= (Int32 *) ((IntPtr) val + sizeof (Int32));
-				array.SetValue((int) val2, subs);
+				array.SetValue(val2, subs);
 			}
 			if ((unchecked((long)(index))) < (unchecked((long)(n - 1)))) {
 				subs[rank - 1] += 1;
@@ -485,8 +485,8 @@ partial class Module1{
 		Byte * val;
 		uint [] dims = null;
 		val = (Byte *) ((IntPtr) p + 8 + (((p -> ARSVDAR) >> 4) & 15) * sizeof (Int32));
-		byte null1;
-		byte null71;
+		byte nonzero;
+		byte bit;
 		uint n= Bound(p);
 		rank= (((p -> ARSVDAR) >> 4) & 15);
 		subs= new int[rank];
@@ -499,26 +499,26 @@ partial class Module1{
 			byte val2;
 			if (((((p -> ARSVDAR) >> 8) & 15) == 6)) {
 				Pocket * item;
-				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((((p -> ARSVDAR) >> 4) & 15) + (int)index))))) * sizeof (Int32)))));
+				item= (Pocket *) (* (int *) ((IntPtr)p + (8 + (p -> Type.NDIM + (int)index) * sizeof (Int32))));
 				array.SetValue(PockToType(sdyalog, item, -1, ElementTypeOf(t,p)),subs);
 			}
 			else if (((((p -> ARSVDAR) >> 8) & 15) == 1)) {
 				if ((0!=nthint ( p , ((int)(index)) , 0 )) ){
-					null71=1;
+					bit=1;
 				} else {
-					null71=0;
+					bit=0;
 				}
-				array.SetValue(null71!=0, subs);
+				array.SetValue(bit!=0, subs);
 			}
 			else {
 				val2= * val;
 				val= (Byte *) ((IntPtr) val + sizeof (Byte));
 				if ((val2 != 0)) {
-					null1=1;
+					nonzero=1;
 				} else {
-					null1=0;
+					nonzero=0;
 				}
-				array.SetValue(null1!=0, subs);
+				array.SetValue(nonzero!=0, subs);
 			}
 			if ((unchecked((long)(index))) < (unchecked((long)(n - 1)))) {
 				subs[rank - 1] += 1;
@@ -540,7 +540,6 @@ partial class Module1{
 	internal unsafe static object APLPNTRToObject (sTelsalinInterfaces * sdyalog,Pocket * p, int el, Type t) {
 		Object o= null;
 		System.Array a= null;
-		o = null;
 		if ((t.IsArray) )
 		{
 			a = CreateSimpleArray(p, t);
@@ -552,7 +551,7 @@ partial class Module1{
 			// The item pointer for position el is found by the same rank+el word offset used in
 			// the fill loops. The nested item is then converted with el 0.
 			o=
-			PockToType(sdyalog, (Pocket *) (* (int *) ((IntPtr)p + (8 + (((((((p -> ARSVDAR) >> 4) & 15) + el))) * sizeof (Int32)))))
+			PockToType(sdyalog, (Pocket *) (* (int *) ((IntPtr)p + (8 + (p -> Type.NDIM + el) * sizeof (Int32))))
 			, 0
 			, t);
 		}
@@ -569,15 +568,10 @@ partial class Module1{
 	/// ignored.
 	/// </summary>
 	internal unsafe static Object APLCHARToString (sTelsalinInterfaces * sdyalog,Pocket * p, int el, Type t) {
-		Object ret= null;
 		String v= null;
 		String [] a= null;
 		Object result= null;
 
-		ret = null;
-		v = null;
-		a = null;
-		result = null;
 		v = PockToString(p);
 
 		result = v;
@@ -588,8 +582,7 @@ partial class Module1{
 			result = a;
 		}
 
-		ret = result;
-		return ret;
+		return result;
 	}
 
 	/// <summary>
@@ -597,36 +590,26 @@ partial class Module1{
 	/// PockToString.
 	/// </summary>
 	internal unsafe static Object APLNCHARToString (sTelsalinInterfaces * sdyalog,Pocket * p, int el, Type t) {
-		Object result= null;
-		result= APLCHARToString(sdyalog, p, el, t);
-		return result;
+		return APLCHARToString(sdyalog, p, el, t);
 	}
 
 
 	internal unsafe static object APLWCHAR8ToString (sTelsalinInterfaces * sdyalog,Pocket * p, int el, Type t) {
-		Object result= null;
-		result= APLCHARToString(sdyalog, p, el, t);
-		return result;
+		return APLCHARToString(sdyalog, p, el, t);
 	}
 
 	internal unsafe static object APLWCHAR16ToString (sTelsalinInterfaces * sdyalog,Pocket * p, int el, Type t) {
-		Object result= null;
-		result= APLCHARToString(sdyalog, p, el, t);
-		return result;
+		return APLCHARToString(sdyalog, p, el, t);
 	}
 
 	internal unsafe static Object APLWCHAR32ToString (sTelsalinInterfaces * sdyalog,Pocket * p, int el, Type t) {
-		Object result= null;
-		result= APLCHARToString(sdyalog, p, el, t);
-		return result;
+		return APLCHARToString(sdyalog, p, el, t);
 	}
 	/// <summary>
 	/// Pointer pockets go through the general object conversion even when a string is requested.
 	/// </summary>
 	internal unsafe static Object APLPNTRToString (sTelsalinInterfaces * sdyalog,Pocket * p, int el, Type t) {
-		Object result= null;
-		result= APLPNTRToObject(sdyalog, p, el, t);
-		return result;
+		return APLPNTRToObject(sdyalog, p, el, t);
 	}
 
 	/// <summary>
@@ -635,7 +618,6 @@ partial class Module1{
 	/// element el, or the first element when el is negative.
 	/// </summary>
 	internal unsafe static object APLNCHARToChar (sTelsalinInterfaces * sdyalog,Pocket * p, int el, Type t) {
-		Object ret= null;
 		Char[] a= null;
 		int index;
 		int len;
@@ -643,9 +625,6 @@ partial class Module1{
 		Char v;
 		Object result= null;
 
-		ret = null;
-		a = null;
-		result = null;
 		if ((t.IsArray) )
 		{
 			// Only rank 1 is flattened here. For a vector, Bound(p) equals the length.
@@ -682,8 +661,7 @@ partial class Module1{
 			result = v;
 		}
 
-		ret = result;
-		return ret;
+		return result;
 	}
 
 
@@ -694,7 +672,6 @@ partial class Module1{
 	/// layout is otherwise the same as APLNCHARToChar.
 	/// </summary>
 	internal unsafe static object APLWCHAR8ToChar (sTelsalinInterfaces * sdyalog,Pocket * p, int el, Type t) {
-		Object ret= null;
 		Char[] a= null;
 		int index;
 		int len;
@@ -702,9 +679,6 @@ partial class Module1{
 		Char v;
 		Object result= null;
 
-		ret = null;
-		a = null;
-		result = null;
 		if ((t.IsArray) )
 		{
 			if ((((((p -> ARSVDAR) >> 4) & 15)) == 1) )
@@ -726,7 +700,7 @@ partial class Module1{
 		{
 
 			// A negative el means "no position given" and selects the first element.
-			if (((unchecked((long)(el)) < 0)))
+			if (el < 0)
 			{
 				el = 0;
 			}
@@ -738,8 +712,7 @@ partial class Module1{
 			result = v;
 		}
 
-		ret = result;
-		return ret;
+		return result;
 	}
 
 
@@ -747,7 +720,6 @@ partial class Module1{
 	/// Two-byte characters are cast to char one for one.
 	/// </summary>
 	internal unsafe static object APLWCHAR16ToChar (sTelsalinInterfaces * sdyalog,Pocket * p, int el, Type t) {
-		Object ret= null;
 		Char[] a= null;
 		int index;
 		int len;
@@ -755,9 +727,6 @@ partial class Module1{
 		Char v;
 		Object result= null;
 
-		ret = null;
-		a = null;
-		result = null;
 		if ((t.IsArray) )
 		{
 			if ((((((p -> ARSVDAR) >> 4) & 15)) == 1) )
@@ -778,7 +747,7 @@ partial class Module1{
 		else
 		{
 
-			if (((unchecked((long)(el)) < 0)))
+			if (el < 0)
 			{
 				el = 0;
 			}
@@ -790,8 +759,7 @@ partial class Module1{
 			result = v;
 		}
 
-		ret = result;
-		return ret;
+		return result;
 	}
 
 
@@ -799,7 +767,6 @@ partial class Module1{
 	/// Four-byte characters are cast to char. Code points above U+FFFF keep only their low 16 bits.
 	/// </summary>
 	internal unsafe static object APLWCHAR32ToChar (sTelsalinInterfaces * sdyalog,Pocket * p, int el, Type t) {
-		Object ret= null;
 		Char[] a= null;
 		int index;
 		int len;
@@ -807,9 +774,6 @@ partial class Module1{
 		Char v;
 		Object result= null;
 
-		ret = null;
-		a = null;
-		result = null;
 		if ((t.IsArray) )
 		{
 			if ((((((p -> ARSVDAR) >> 4) & 15)) == 1) )
@@ -830,7 +794,7 @@ partial class Module1{
 		else
 		{
 
-			if (((unchecked((long)(el)) < 0)))
+			if (el < 0)
 			{
 				el = 0;
 			}
@@ -842,8 +806,7 @@ partial class Module1{
 			result = v;
 		}
 
-		ret = result;
-		return ret;
+		return result;
 	}
 
 	/// <summary>
