@@ -183,7 +183,7 @@ internal partial class Module1
         {
             // When the element-type field in bits 8-11 of Type equals 1, elements are read through
             // nthint instead of by direct indexing, and any non-zero result becomes 1.
-            if (((p->Type >> 8) & 15) == (1))
+            if (p->Type.ATYP == PO_BOOL)
             {
                 a = (0 != nthint(p, el, 0) ? ((byte)1) : ((byte)0));
             }
@@ -192,7 +192,7 @@ internal partial class Module1
                 // Element data starts 8 bytes into the pocket, plus 4 bytes for each unit in bits
                 // 4-7 of Type. For example, a field value of 2 puts the first element at byte
                 // offset 16.
-                byte* iParms = (byte*)((byte*)p + 8 + 4 * (((p->Type >> 4) & 15)));
+                byte* iParms = (byte*)p + 8 + 4 * p->Type.NDIM;
                 a = iParms[el];
             }
 
@@ -221,7 +221,7 @@ internal partial class Module1
         }
         else if (el >= 0)
         {
-            if (((p->Type >> 8) & 15) == (1))
+            if (p->Type.ATYP == PO_BOOL)
             {
                 a = (0 != nthint(p, el, 0) ? ((short)1) : ((short)0));
             }
@@ -257,7 +257,7 @@ internal partial class Module1
         }
         else if (el >= 0)
         {
-            if (((p->Type >> 8) & 15) == (1))
+            if (p->Type.ATYP == PO_BOOL)
             {
                 a = (0 != nthint(p, el, 0) ? ((short)1) : ((short)0));
             }
@@ -292,7 +292,7 @@ internal partial class Module1
         }
         else if (el >= 0)
         {
-            if (((p->Type >> 8) & 15) == (1))
+            if (p->Type.ATYP == PO_BOOL)
             {
                 // The bit path boxes an Int32 here, so both paths give the caller the same boxed
                 // type.
@@ -329,7 +329,7 @@ internal partial class Module1
         }
         else if (el >= 0)
         {
-            if (((p->Type >> 8) & 15) == (1))
+            if (p->Type.ATYP == PO_BOOL)
             {
                 // The bit path casts to double, so the boxed type matches the indexed path.
                 a = (0 != nthint(p, el, 0) ? ((double)1) : ((double)0));
@@ -365,7 +365,7 @@ internal partial class Module1
         {
             // Negative el is clamped to 0, so a scalar request always reads the first element.
             el = (el > 0 ? el : 0);
-            if (((p->Type >> 8) & 15) == (1))
+            if (p->Type.ATYP == PO_BOOL)
             {
                 a = ((0 != nthint(p, el, 0) ? ((byte)1) : ((byte)0)) != (byte)0);
             }
@@ -387,28 +387,27 @@ internal partial class Module1
     /// </summary>
     internal static unsafe object APLSINTToByte(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t)
     {
-        Array t1;
+        Array arr;
         object a = null;
-        t1 = null;
-        byte[] t2 = null;
+        byte[] dest = null;
         a = null;
         if (t.IsArray)
         {
-            t1 = CreateSimpleArray(p, t);
-            a = t1;
-            if (t1.Rank == 1)
+            arr = CreateSimpleArray(p, t);
+            a = arr;
+            if (arr.Rank == 1)
             {
-                // The block copy relies on the created array being byte[], so that t1.Length bytes
-                // match t1.Length elements one-to-one.
-                t2 = t1 as byte[];
-                IntPtr t3 = new IntPtr((byte*)p + 8 + 4 * (((p->Type >> 4) & 15)));
+                // The block copy relies on the created array being byte[], so that arr.Length bytes
+                // match arr.Length elements one-to-one.
+                dest = arr as byte[];
+                IntPtr data = new IntPtr((byte*)p + 8 + 4 * p->Type.NDIM);
                 // The copy length is the managed array length, so the pocket must hold at least
                 // that many elements.
-                Marshal.Copy(t3, t2, 0, t1.Length);
+                Marshal.Copy(data, dest, 0, arr.Length);
             }
             else
             {
-                APLSINTFillArrayByte(sdyalog, p, t, t1);
+                APLSINTFillArrayByte(sdyalog, p, t, arr);
             }
 
         }
@@ -418,7 +417,7 @@ internal partial class Module1
             if (el >= 0)
             {
                 // Elements are read unsigned here, so a stored -1 comes back as byte 255.
-                byte* iParms = (byte*)((byte*)p + 8 + 4 * (((p->Type >> 4) & 15)));
+                byte* iParms = (byte*)p + 8 + 4 * p->Type.NDIM;
                 a = iParms[el];
             }
             else
@@ -436,7 +435,6 @@ internal partial class Module1
         Array t4;
         object a = null;
         t4 = null;
-        short[] t5 = null;
         a = null;
         if (t.IsArray)
         {
@@ -472,7 +470,6 @@ internal partial class Module1
         Array t6;
         object a = null;
         t6 = null;
-        short[] t7 = null;
         a = null;
         if (t.IsArray)
         {
@@ -490,7 +487,7 @@ internal partial class Module1
             if (el >= 0)
             {
                 // Elements are read unsigned before the cast, so a stored -1 gives 255, not 65535.
-                byte* iParms = (byte*)((byte*)p + 8 + 4 * (((p->Type >> 4) & 15)));
+                byte* iParms = (byte*)p + 8 + 4 * p->Type.NDIM;
                 a = (ushort)(iParms[el]);
             }
             else
@@ -508,7 +505,6 @@ internal partial class Module1
         Array t8;
         object a = null;
         t8 = null;
-        int[] t9 = null;
         a = null;
         if (t.IsArray)
         {
@@ -544,7 +540,6 @@ internal partial class Module1
         Array t10;
         object a = null;
         t10 = null;
-        uint[] t11 = null;
         a = null;
         if (t.IsArray)
         {
@@ -562,7 +557,7 @@ internal partial class Module1
             if (el >= 0)
             {
                 // The unsigned byte read means a stored -1 becomes 255 as UInt32.
-                byte* iParms = (byte*)((byte*)p + 8 + 4 * (((p->Type >> 4) & 15)));
+                byte* iParms = (byte*)p + 8 + 4 * p->Type.NDIM;
                 a = (uint)(iParms[el]);
             }
             else
@@ -580,7 +575,6 @@ internal partial class Module1
         Array t12;
         object a = null;
         t12 = null;
-        double[] t13 = null;
         a = null;
         if (t.IsArray)
         {
@@ -617,7 +611,6 @@ internal partial class Module1
         Array t14;
         object a = null;
         t14 = null;
-        double[] t15 = null;
         a = null;
         if (t.IsArray)
         {
@@ -662,7 +655,7 @@ internal partial class Module1
         else
         {
             el = (el > 0 ? el : 0);
-            if (((p->Type >> 8) & 15) == (1))
+            if (p->Type.ATYP == PO_BOOL)
             {
                 a = ((0 != nthint(p, el, 0) ? ((byte)1) : ((byte)0)) != (byte)0);
             }
@@ -685,7 +678,6 @@ internal partial class Module1
         Array t16;
         object a = null;
         t16 = null;
-        byte[] t17 = null;
         a = null;
         if (t.IsArray)
         {
@@ -722,26 +714,25 @@ internal partial class Module1
     /// </summary>
     internal static unsafe object APLINTGToInt16(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t)
     {
-        Array t18;
+        Array arr;
         object a = null;
-        t18 = null;
-        short[] t19 = null;
+        short[] dest = null;
         a = null;
         if (t.IsArray)
         {
-            t18 = CreateSimpleArray(p, t);
-            a = t18;
-            if (t18.Rank == 1)
+            arr = CreateSimpleArray(p, t);
+            a = arr;
+            if (arr.Rank == 1)
             {
-                t19 = t18 as short[];
-                IntPtr t20 = new IntPtr((byte*)p + 8 + 4 * (((p->Type >> 4) & 15)));
-                // Marshal.Copy counts elements, not bytes, so t18.Length shorts are copied: 2
+                dest = arr as short[];
+                IntPtr data = new IntPtr((byte*)p + 8 + 4 * p->Type.NDIM);
+                // Marshal.Copy counts elements, not bytes, so arr.Length shorts are copied: 2
                 // bytes each.
-                Marshal.Copy(t20, t19, 0, t18.Length);
+                Marshal.Copy(data, dest, 0, arr.Length);
             }
             else
             {
-                APLINTGFillArrayInt16(sdyalog, p, t, t18);
+                APLINTGFillArrayInt16(sdyalog, p, t, arr);
             }
 
         }
@@ -769,24 +760,23 @@ internal partial class Module1
     /// </summary>
     internal static unsafe object APLINTGToUInt16(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t)
     {
-        Array t21;
+        Array arr;
         object a = null;
-        t21 = null;
-        short[] t22 = null;
+        short[] dest = null;
         a = null;
         if (t.IsArray)
         {
-            t21 = CreateSimpleArray(p, t);
-            a = t21;
-            if (t21.Rank == 1)
+            arr = CreateSimpleArray(p, t);
+            a = arr;
+            if (arr.Rank == 1)
             {
-                t22 = t21 as short[];
-                IntPtr t23 = new IntPtr((byte*)p + 8 + 4 * (((p->Type >> 4) & 15)));
-                Marshal.Copy(t23, t22, 0, t21.Length);
+                dest = arr as short[];
+                IntPtr data = new IntPtr((byte*)p + 8 + 4 * p->Type.NDIM);
+                Marshal.Copy(data, dest, 0, arr.Length);
             }
             else
             {
-                APLINTGFillArrayUInt16(sdyalog, p, t, t21);
+                APLINTGFillArrayUInt16(sdyalog, p, t, arr);
             }
 
         }
@@ -814,7 +804,6 @@ internal partial class Module1
         Array t24;
         object a = null;
         t24 = null;
-        int[] t25 = null;
         a = null;
         if (t.IsArray)
         {
@@ -849,7 +838,6 @@ internal partial class Module1
         Array t26;
         object a = null;
         t26 = null;
-        int[] t27 = null;
         a = null;
         if (t.IsArray)
         {
@@ -885,7 +873,6 @@ internal partial class Module1
         Array t28;
         object a = null;
         t28 = null;
-        double[] t29 = null;
         a = null;
         if (t.IsArray)
         {
@@ -921,7 +908,6 @@ internal partial class Module1
         Array t30;
         object a = null;
         t30 = null;
-        double[] t31 = null;
         a = null;
         if (t.IsArray)
         {
@@ -967,7 +953,7 @@ internal partial class Module1
         else
         {
             el = (el > 0 ? el : 0);
-            if (((p->Type >> 8) & 15) == (1))
+            if (p->Type.ATYP == PO_BOOL)
             {
                 a = ((0 != nthint(p, el, 0) ? ((byte)1) : ((byte)0)) != (byte)0);
             }
@@ -987,25 +973,24 @@ internal partial class Module1
     /// </summary>
     internal static unsafe object APLLONGToInt32(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t)
     {
-        Array t32;
+        Array arr;
         object a = null;
-        t32 = null;
-        int[] t33 = null;
+        int[] dest = null;
         a = null;
         if (t.IsArray)
         {
-            t32 = CreateSimpleArray(p, t);
-            a = t32;
-            if (t32.Rank == 1)
+            arr = CreateSimpleArray(p, t);
+            a = arr;
+            if (arr.Rank == 1)
             {
-                t33 = t32 as int[];
-                IntPtr t34 = new IntPtr((byte*)p + 8 + 4 * (((p->Type >> 4) & 15)));
-                // Copies t32.Length ints (4 bytes each) straight from the pocket data area.
-                Marshal.Copy(t34, t33, 0, t32.Length);
+                dest = arr as int[];
+                IntPtr data = new IntPtr((byte*)p + 8 + 4 * p->Type.NDIM);
+                // Copies arr.Length ints (4 bytes each) straight from the pocket data area.
+                Marshal.Copy(data, dest, 0, arr.Length);
             }
             else
             {
-                APLLONGFillArrayInt32(sdyalog, p, t, t32);
+                APLLONGFillArrayInt32(sdyalog, p, t, arr);
             }
 
         }
@@ -1032,24 +1017,23 @@ internal partial class Module1
     /// </summary>
     internal static unsafe object APLLONGToUInt32(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t)
     {
-        Array t35;
+        Array arr;
         object a = null;
-        t35 = null;
-        int[] t36 = null;
+        int[] dest = null;
         a = null;
         if (t.IsArray)
         {
-            t35 = CreateSimpleArray(p, t);
-            a = t35;
-            if (t35.Rank == 1)
+            arr = CreateSimpleArray(p, t);
+            a = arr;
+            if (arr.Rank == 1)
             {
-                t36 = t35 as int[];
-                IntPtr t37 = new IntPtr((byte*)p + 8 + 4 * (((p->Type >> 4) & 15)));
-                Marshal.Copy(t37, t36, 0, t35.Length);
+                dest = arr as int[];
+                IntPtr data = new IntPtr((byte*)p + 8 + 4 * p->Type.NDIM);
+                Marshal.Copy(data, dest, 0, arr.Length);
             }
             else
             {
-                APLLONGFillArrayUInt32(sdyalog, p, t, t35);
+                APLLONGFillArrayUInt32(sdyalog, p, t, arr);
             }
 
         }
@@ -1077,7 +1061,6 @@ internal partial class Module1
         Array t38;
         object a = null;
         t38 = null;
-        double[] t39 = null;
         a = null;
         if (t.IsArray)
         {
@@ -1113,7 +1096,6 @@ internal partial class Module1
         Array t40;
         object a = null;
         t40 = null;
-        double[] t41 = null;
         a = null;
         if (t.IsArray)
         {
@@ -1150,24 +1132,23 @@ internal partial class Module1
     /// </summary>
     internal static unsafe object APLDOUBToDouble(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t)
     {
-        Array t42;
+        Array arr;
         object a = null;
-        t42 = null;
-        double[] t43 = null;
+        double[] dest = null;
         a = null;
         if (t.IsArray)
         {
-            t42 = CreateSimpleArray(p, t);
-            a = t42;
-            if (t42.Rank == 1)
+            arr = CreateSimpleArray(p, t);
+            a = arr;
+            if (arr.Rank == 1)
             {
-                t43 = t42 as double[];
-                IntPtr t44 = new IntPtr((byte*)p + 8 + 4 * (((p->Type >> 4) & 15)));
-                Marshal.Copy(t44, t43, 0, t42.Length);
+                dest = arr as double[];
+                IntPtr data = new IntPtr((byte*)p + 8 + 4 * p->Type.NDIM);
+                Marshal.Copy(data, dest, 0, arr.Length);
             }
             else
             {
-                APLDOUBFillArrayDouble(sdyalog, p, t, t42);
+                APLDOUBFillArrayDouble(sdyalog, p, t, arr);
             }
 
         }
@@ -1194,7 +1175,6 @@ internal partial class Module1
         Array t45;
         object a = null;
         t45 = null;
-        double[] t46 = null;
         a = null;
         if (t.IsArray)
         {
