@@ -21,7 +21,7 @@ unsafe partial class Module1{
    }
 
     internal static int _InvokeMethodMatch(sTelsalinInterfaces *sdyalog, tagNET_FROM_APL* from_apl) {
-      System.Reflection.MethodBase[] me=null;
+      System.Reflection.MethodBase[] methods=null;
       System.Reflection.MethodBase   m =null;
       object result=null;
       object obj=null;
@@ -31,14 +31,14 @@ unsafe partial class Module1{
       void*ByRefObject;
       System.Exception e=null;
       System.Reflection.MethodInfo mi=null;
-      System.Reflection.MethodInfo bmi=null;
-      string mtfy=null;
+      System.Reflection.MethodInfo baseMethod=null;
+      string name=null;
       ByRef[] byrefs=null;
 
        try{
         args=(object[])GetSavedObject((from_apl->Args));
-        me  =(System.Reflection.MethodBase[])GetSavedObject((from_apl->Method));
-        m=me[from_apl->method_indx];
+        methods=(System.Reflection.MethodBase[])GetSavedObject((from_apl->Method));
+        m=methods[from_apl->method_indx];
 
         obj=GetSavedObject((from_apl->Thing));
         ByRefObject=(from_apl->ByRef);
@@ -49,7 +49,7 @@ unsafe partial class Module1{
         DeleteSavedObject((from_apl->Args));  (from_apl->Args)=null;
         DeleteSavedObject((from_apl->ByRef));  (from_apl->ByRef)=null;
         (from_apl->hnd_ret)=null/*0-IsEmpty*/;
-        mtfy=m.DeclaringType.ToString();
+        name=m.DeclaringType.ToString();
        if(Utils.IsConstructor(m)){
 
            if(IsDelegate(m.DeclaringType)!=0){
@@ -65,15 +65,14 @@ unsafe partial class Module1{
            // the original name on the declaring type; if no such method exists, m becomes null and
            // the Invoke below throws into the catch.
            if((from_apl->baseclass)!=null) {
-               ptypes=null;
                pinfos=m.GetParameters();
                ptypes=new Type[pinfos.Length];
                int i;
                for(i=0;i<ptypes.Length;i++)
                    ptypes[i]=pinfos[i].ParameterType;
-               mtfy="$BASE"+m.Name;
-               bmi=m.DeclaringType.GetMethod(mtfy,ptypes);
-               m=bmi;
+               name="$BASE"+m.Name;
+               baseMethod=m.DeclaringType.GetMethod(name,ptypes);
+               m=baseMethod;
            }
            result=((MethodInfo)m).Invoke(obj,args);
            if(result!=null)
@@ -99,7 +98,7 @@ unsafe partial class Module1{
     }    
 
     internal static int _InvokePropMatch(sTelsalinInterfaces *sdyalog, tagNET_FROM_APL* from_apl) {
-      System.Reflection.MethodBase[] me=null;
+      System.Reflection.MethodBase[] methods=null;
       System.Reflection.MethodBase   m =null;
       object result=null;
       object obj=null;
@@ -111,8 +110,8 @@ unsafe partial class Module1{
        try{
         
         args=(object[])GetSavedObject((from_apl->Args));
-        me  =(System.Reflection.MethodBase[])GetSavedObject((from_apl->Method));
-        m=me[from_apl->method_indx];
+        methods=(System.Reflection.MethodBase[])GetSavedObject((from_apl->Method));
+        m=methods[from_apl->method_indx];
 
         obj=GetSavedObject((from_apl->Thing));
         ByRefObject=(from_apl->ByRef);
@@ -146,10 +145,8 @@ unsafe partial class Module1{
 
     unsafe internal static string MethodName(void* methods){
       System.Reflection.MethodBase[] m=null;
-      Object me;
       try{
-        me=GetSavedObject(methods);
-        m=(System.Reflection.MethodBase[]) me;
+        m=(System.Reflection.MethodBase[])GetSavedObject(methods);
         if(m!=null)
           return(m[0].Name);
       }catch(System.Exception e){}
@@ -158,7 +155,7 @@ unsafe partial class Module1{
 
     internal static int _SetField(sTelsalinInterfaces *sdyalog,void*handle,void*method,LOCALP*args,ThreadMap *map){//2.71
        Object obj=null;
-       Object myset=null;
+       Object value=null;
        System.Reflection.FieldInfo[] fi=null;
        System.Exception e=null;
       try{
@@ -166,8 +163,8 @@ unsafe partial class Module1{
         fi=(System.Reflection.FieldInfo[])GetSavedObject(method);//2.71
         // The value is converted to the field's declared type, using only the first field of the
         // saved array.
-        myset=PockToType(sdyalog,*(Pocket**)args,-1, fi[0].FieldType);
-        fi[0].SetValue(obj,myset);
+        value=PockToType(sdyalog,*(Pocket**)args,-1, fi[0].FieldType);
+        fi[0].SetValue(obj,value);
        }catch(System.Exception ex){
           e=ex;
           e=GetInnerException(e);
@@ -199,45 +196,44 @@ unsafe partial class Module1{
     //Exported functions
     internal static System.Reflection.MethodInfo[] FindMethods(System.Type t,System.Reflection.BindingFlags binding,string name){
      System.Reflection.MemberInfo[] m=null;
-     System.Reflection.MethodInfo[] _m=null;
+     System.Reflection.MethodInfo[] methods=null;
      int i;
      m=t.FindMembers(System.Reflection.MemberTypes.Method,
                      binding,
                      System.Type.FilterName,name);
-     _m=new System.Reflection.MethodInfo[m.Length];
+     methods=new System.Reflection.MethodInfo[m.Length];
      /*Can't use .CopyTo because we don't know if it's a _constructor*/
      for(i=0;i<m.Length;i++)
-         _m[i]=m[i] as System.Reflection.MethodInfo;
-     return(_m);
+         methods[i]=m[i] as System.Reflection.MethodInfo;
+     return(methods);
     }
 
    unsafe internal static System.Reflection.MethodInfo[] FindMethodsReturning(byte*which,System.Type t,System.Type target){
     int i,j,cnt=0; 
     System.Reflection.MethodInfo[] m=null;
-    System.Reflection.MethodInfo[] _m=null;
+    System.Reflection.MethodInfo[] matches=null;
     m=FindMethods(t,System.Reflection.BindingFlags.Public|System.Reflection.BindingFlags.Instance |System.Reflection.BindingFlags.Static,new string((sbyte*)which));//2.71
     for(i=0;i<m.Length;i++){
       if(m[i].ReturnType.Equals(target)){
             cnt++;  
       }
     }  
-    _m=new System.Reflection.MethodInfo[cnt];
+    matches=new System.Reflection.MethodInfo[cnt];
     // A second pass fills the exact-sized array, so the two loops must test the same condition or
     // the indexing goes out of range.
     for(i=0,j=0;i<m.Length;i++){
       if(m[i].ReturnType.Equals(target)){
-            _m[j]=m[i];
+            matches[j]=m[i];
             j++;
       }
     }  
-     return(_m);
+     return(matches);
     }
     
    unsafe static internal int _IsEvent(System.Type t,byte*name){
      System.Reflection.MemberInfo[] m=null;
      string n=null;
      n=new string((sbyte*)name);//2.71
-     m=null;
      m=t.FindMembers(System.Reflection.MemberTypes.Event,
                      System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static,
                      System.Type.FilterName,n);
@@ -278,11 +274,9 @@ unsafe partial class Module1{
   internal static int Bin(System.Reflection.MemberInfo item){
 
     System.Reflection.MethodBase mbase=null;
-    string tyfy=null;
-    tyfy="$";
     // Names starting with "$" and special-name methods such as property accessors and operators
     // are hidden from member listings.
-    if(item.Name.StartsWith(tyfy))
+    if(item.Name.StartsWith("$"))
 	{
       return(1);
 	}
@@ -340,7 +334,6 @@ unsafe partial class Module1{
       System.Reflection.PropertyInfo pi=null;
       object val=null;
       dp=Utils.FindDefaultProperty(t);
-      pi=null;
       try{
       if(dp!=null){
          pi=t.GetProperty(dp);
@@ -397,7 +390,6 @@ unsafe partial class Module1{
       
       if(obj!=null){
 	t=GetSavedType(obj,type); /*2.71 added type */
-      description=null;
       type_desc=t.ToString();
       // One byte of len is reserved for the terminating zero written at the end.
       len--;
@@ -456,7 +448,6 @@ unsafe partial class Module1{
     internal static Type _IsType(Assembly[] Assemblies, string s){
     int j;
     Type typ=null;
-     typ=null;
      for(j=0;j<Assemblies.Length;j++){
        if(Assemblies[j]!=null){
 		   typ=Assemblies[j].GetType(s);//2.71
@@ -473,7 +464,6 @@ found:;
     Type typ=null;
     Object o=null;
     System.Reflection.Assembly[] Assemblies=null;
-     typ=null;
      try{ 
       o=GetSavedObject(ass);//2.71
      // An empty name or a null assembly handle yields null without searching; exceptions also
@@ -500,12 +490,12 @@ found:;
    }
 
    unsafe internal static void* _CreateTelsalinException(int error,byte*msg,byte*stack,byte*source){
-    TelsalinNet.TelsalinException de=null;
-    de=new TelsalinNet.TelsalinException(error,
+    TelsalinNet.TelsalinException exception=null;
+    exception=new TelsalinNet.TelsalinException(error,
                                   AVToString(msg),
                                   AVToString(stack),
                                   AVToString(source));
-    return(SaveObject(de));              
+    return(SaveObject(exception));              
 
    }
 
@@ -528,7 +518,6 @@ found:;
     unsafe internal static int _LoadAssembly(sTelsalinInterfaces* sdyalog,byte *file,int read) {
       Assembly ass=null;
       string file_name=null;
-            ass=null;
      try{
       file_name=new string((sbyte*)file);
       ass = Assembly.LoadFrom(file_name);
@@ -544,7 +533,7 @@ found:;
 
     internal static Assembly Names(Assembly[] all,string name){
       int i;
-      Assembly asss=null;
+      Assembly match=null;
       string codebase=null;
       string fname=null;
 
@@ -555,13 +544,13 @@ found:;
          // Assemblies are matched by file name only, ignoring case and directory, so two files
          // with the same name in different folders are not told apart.
          if(0== string.Compare(fname, codebase,true)){
-           asss = all[i];
+           match = all[i];
            goto found;
          }
        }catch(System.Exception e){}
       }
       found: ;
-      return(asss);
+      return(match);
 
     }
 
@@ -580,12 +569,11 @@ found:;
    internal static Type GetTypeFromCurrentDomain(string name) {
     int i;
     System.Type t=null;
-    System.Reflection.Assembly[] aa=null;
+    System.Reflection.Assembly[] assemblies=null;
     AppDomain ad=AppDomain.CurrentDomain;
-    t=null;
-    aa = ad.GetAssemblies();
-    for (i=0; i<aa.Length; i++) {
-        t=aa[i].GetType(name);
+    assemblies = ad.GetAssemblies();
+    for (i=0; i<assemblies.Length; i++) {
+        t=assemblies[i].GetType(name);
         if (t!=null) goto found;
     }
     found: ;
@@ -650,17 +638,16 @@ internal static void _InSysError(){
    //2.71 New
    unsafe static internal void *_GetMyType(sTelsalinInterfaces* sdyalog, void* ptype, void* ass, byte* name){
     Type t=null;
-    string tm=null;
+    string typeName=null;
     System.Type pt=null;//parent
-    t=null;
-    tm=new string((sbyte*)name);//2.71
+    typeName=new string((sbyte*)name);//2.71
     if(ptype != null /*2.71 add nest test*/ ){
       pt=(System.Type)GetSavedObject(ptype);//2.71
       // A nested type is looked up by its simple name on the parent; otherwise the name is
       // resolved across the saved assemblies.
-      t=pt.GetNestedType(tm);
+      t=pt.GetNestedType(typeName);
     }else{
-      t=_IsType(ass,tm);//2.71 handles dot notation
+      t=_IsType(ass,typeName);//2.71 handles dot notation
     }
 
     return(SaveObject(t));//2.71
@@ -670,15 +657,14 @@ internal static void _InSysError(){
 
     internal static Type[] AppendTypes(Type[] all, Type[] some) {
         int i, j;
-        Type[] foo=null;
-        foo=new Type[all.Length+some.Length];
+        Type[] result=new Type[all.Length+some.Length];
         for (i = 0; i < all.Length; i++) {
-           foo[i]=all[i]; 
+           result[i]=all[i]; 
         }
         for (j = 0; j < some.Length; j++, i++) {
-            foo[i] = some[j];
+            result[i] = some[j];
         }
-        return(foo);
+        return(result);
     }
 
    unsafe internal static uint _GetMemberFlags(void* type, byte* name, uint nlen) {
@@ -689,7 +675,6 @@ internal static void _InSysError(){
       System.Reflection.MethodBase[] mb=null;
       name_str=AVToString(name, nlen);
       t=(System.Type)GetSavedObject(type);//2.71
-      rc=0;
       m=t.FindMembers(
                       System.Reflection.MemberTypes.Method,
                       System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static,
@@ -732,8 +717,8 @@ unsafe internal static uint _ClassImplementsMember(void*cType,void*iType, byte*n
       int
         i;
 
-      classType = (System.Type) GetSavedType(null,cType);
-      interfaceType = (System.Type) GetSavedType(null,iType);
+      classType = GetSavedType(null,cType);
+      interfaceType = GetSavedType(null,iType);
       memberName = new string((sbyte*)name, 0, (int) n_len);
 
       System.Reflection.BindingFlags flags =
@@ -741,7 +726,6 @@ unsafe internal static uint _ClassImplementsMember(void*cType,void*iType, byte*n
         System.Reflection.BindingFlags.Public |
         System.Reflection.BindingFlags.FlattenHierarchy;
       interfaceMember = interfaceType.GetMethod(memberName, flags);
-      classMember = null;
 
       if (null != interfaceMember) {
         // Construct parameter type from interface member parameters
@@ -773,7 +757,7 @@ unsafe internal static uint _ClassImplementsMember(void*cType,void*iType, byte*n
 	for(i=0;i<n;i++){
 	  char chr; 
 	  byte b=*sp++;
-	  chr=(char)AV.ToUnicode(b);
+	  chr=AV.ToUnicode(b);
 	  c[i]=chr;
 	}
 	return new string(c);
@@ -819,10 +803,10 @@ static unsafe void InitArrayBounds(Array a, Pocket *p, int[] lower, int[] upper,
  ************************************/
    unsafe internal static uint Bound(Pocket *p)
    {
-      uint temp;
+      uint count;
       int i;
 
-      temp = 0;
+      count = 0;
 
       if (p != null)
       {
@@ -831,19 +815,19 @@ static unsafe void InitArrayBounds(Array a, Pocket *p, int[] lower, int[] upper,
          // 0.
          if (p->Type.PER == 15 || p->Type.PER == 7)
          {
-            temp = 1;
+            count = 1;
             for (i=0; i<p->Type.NDIM; i++)
-               temp *= (uint)(p->Dims[i]);
+               count *= (uint)(p->Dims[i]);
          }
          else if (p->Type.ATYP == 0x58D5) /* SIMPLE_PROC */
          {
-            temp = 1;
+            count = 1;
          }
          else if(_IsFunction(p) != null) {
-            temp=1;
+            count=1;
          }
       }
-      return temp;
+      return count;
    }
 
 /***********************************
@@ -868,9 +852,7 @@ unsafe internal static string AVToString(byte *buf, uint len) {
    }
 
    unsafe internal static string AVToString(byte *buf){
-     int len;
-     len = (int)gstrlen(buf);
-     return(AVToString(buf,(uint)len));
+     return(AVToString(buf,gstrlen(buf)));
    }
 
    unsafe internal static string PockToString(Pocket *p){
@@ -881,7 +863,7 @@ unsafe internal static string AVToString(byte *buf, uint len) {
      int j;
      string temp;
      char[]c=null;
-     System.Text.UTF32Encoding d=null;
+     System.Text.UTF32Encoding utf32=null;
      if (p != null) {
 
        uint l=Bound(p);
@@ -906,22 +888,22 @@ unsafe internal static string AVToString(byte *buf, uint len) {
         break;
 		case 9:
         j=0;
-        d= new System.Text.UTF32Encoding();//2.71
+        utf32= new System.Text.UTF32Encoding();//2.71
         byte[]b;
         up = (uint *)(p->Dims + p->Type.NDIM);
         for (i = 0; i < l; i++) {
          b = System.BitConverter.GetBytes(*up);
-			//this looping is needed because of DotNET: it is not 
+			//this looping is needed because of .NET: it is not 
 			//possible to find the length of the decoded string without
 			//decoding it.
-         j  +=d.GetCharCount(b) ;
+         j  +=utf32.GetCharCount(b) ;
          up += 1;
          }
          c = new char[j];
          up = (uint *)(p->Dims + p->Type.NDIM);
          for (i = 0,j=0; i < l; i++) {
          b = System.BitConverter.GetBytes(*up);
-         j +=d.GetChars(b,0,4,c,j);//2.71
+         j +=utf32.GetChars(b,0,4,c,j);//2.71
           up +=1;
           }
          temp=new string(c);

@@ -199,8 +199,7 @@ internal partial class Module1 {
 	/// is a byte count.
 	/// </summary>
 	internal unsafe static byte* amemcpy(byte* s1, byte* s2, uint len) {
-		byte* r = (byte*)memcpy(s1, s2, len);
-		return r;
+		return (byte*)memcpy(s1, s2, len);
 	} // End of amemcpy()
 
 	internal static Exception GetInnerException(Exception e) {
@@ -218,7 +217,7 @@ internal partial class Module1 {
 	/// rather than a normal value.
 	/// </summary>
 	internal unsafe static void ReportException(Exception e, tagNET_FROM_APL* from_apl) {
-	Exception ex = null;
+	Exception ex;
 	// Unwraps one level of reflection wrapping first, so both the abort test and the saved object
 	// see the exception the invoked member threw, not the invocation wrapper around it.
 	ex = GetInnerException(e);
@@ -237,8 +236,7 @@ internal partial class Module1 {
 	/// </summary>
 	unsafe internal static byte* StringToHGlobal(string s) {
 		IntPtr i = Marshal.StringToHGlobalAnsi(s);
-		byte* p = (byte*)i.ToPointer();
-		return p;
+		return (byte*)i.ToPointer();
 	} // End of StringToHGlobal()
 
 	/// <summary>
@@ -254,13 +252,13 @@ internal partial class Module1 {
 		// Walks down a chain of wrapper pockets whose low type nibble is 9, following arg each
 		// time. Values below 512 are not treated as pointers, so a small integer in place of a
 		// pocket stops the walk instead of being dereferenced.
-		while((uint)p >= 512 && (p->type & 0xf) == 9) {
+		while((uint)p >= 512 && p->Type.PER == 9) {
 			p = p->arg;
 		}
 		// The result is the pocket that ends the chain if its low nibble is 3 or its low 16 bits
 		// equal 20805, and null otherwise. A chain ending in any other kind of pocket, or in a
 		// value below 512, gives null, never the wrapper it started from.
-		return ((uint)p >= 512 && ((p->type & 0xf) == 3 || (short)p->type == 20805)) ?  p : null;
+		return ((uint)p >= 512 && (p->Type.PER == 3 || (short)p->type == 20805)) ?  p : null;
 	} // End of _IsFunction()
 
 
@@ -271,21 +269,21 @@ internal partial class Module1 {
 	/// </summary>
 	unsafe internal static void* _GetConstructors(void* type, int* flags) {
 	Type ft = null;
-	void* a;
+	void* result;
 	ConstructorInfo[] ci = null;
 		// The cast throws if the saved object is something other than a Type; only a null lookup
 		// takes the null path below.
 		ft = (Type)GetSavedObject(type);
-		a = null;
+		result = null;
 		*flags = 1;
 		if (ft != null) {
 			// GetConstructors with no arguments gives public instance constructors only. A type
 			// without any gives an empty array, which is still saved, so the caller gets a
 			// non-null handle to zero entries.
 			ci = ft.GetConstructors();
-			a = SaveObject(ci);
+			result = SaveObject(ci);
 		}
-		return a;
+		return result;
 	} // End of _GetConstructors()
 	/// <summary>
 	/// An explicit saved type handle wins over the object's runtime type, so a caller can ask for a
@@ -293,7 +291,6 @@ internal partial class Module1 {
 	/// </summary>
 	unsafe internal static Type GetSavedType(Object o, void* type) {
 	Type t = null;
-		t = null;
 		if (type != null)
 			t = (Type)GetSavedObject(type);
 		else if (o != null)
