@@ -108,12 +108,12 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal unsafe static ValueType GetObjectRootValue(CrtImplementationDetails.ObjectRoot* a)
     {
-        uint num = (uint)(*(int*)a);
+        uint handleValue = (uint)(*(int*)a);
         // A zero slot means no handle was ever assigned, and yields null instead of a failing
         // conversion.
-        if (num != 0)
+        if (handleValue != 0)
         {
-            IntPtr handle = new IntPtr(num);
+            IntPtr handle = new IntPtr(handleValue);
             return (ValueType)GCHandle.FromIntPtr(handle).Target;
         }
         return null;
@@ -369,19 +369,18 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
 
     public unsafe int IsMember(sTelsalinInterfaces* sdyalog, void* handle, void* type, byte* name, int* fnsyn, void** list, int flags)
     {
-        Type type2 = null;
         object savedObject = Module1.GetSavedObject(handle);
-        type2 = Module1.GetSavedType(savedObject, type);
+        Type savedType = Module1.GetSavedType(savedObject, type);
         int result;
         // 0 means no type could be resolved from the handle or type argument, so the name is not
         // looked up.
-        if (type2 == null)
+        if (savedType == null)
         {
             result = 0;
         }
         else
         {
-            result = Module1._IsMember(type2, savedObject, name, fnsyn, list, flags);
+            result = Module1._IsMember(savedType, savedObject, name, fnsyn, list, flags);
         }
         return result;
     }
@@ -390,40 +389,40 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
     {
         int result;
         MethodInfo methodInfo = null;
-        Type type2 = null;
+        Type returnType = null;
         // Throws InvalidCastException when the handle is not a Type; a name that is not found
         // returns 0.
-        Type type3 = (Type)Module1.GetSavedObject(type);
-        string name2 = new string((sbyte*)name);
+        Type savedType = (Type)Module1.GetSavedObject(type);
+        string methodName = new string((sbyte*)name);
         // GetMethod throws AmbiguousMatchException when the name is overloaded.
-        methodInfo = type3.GetMethod(name2);
+        methodInfo = savedType.GetMethod(methodName);
         // Bit flags: 1 = method exists, 2 = it takes parameters, 4 = it returns a non-void value.
         // For example, a one-argument method returning int gives 1|2|4 = 7.
         result = 0;
         if (methodInfo != null)
         {
-            type2 = methodInfo.ReturnType;
+            returnType = methodInfo.ReturnType;
             result |= 1;
-            int num;
+            int parameterBit;
             if (methodInfo.GetParameters().Length != 0)
             {
-                num = 2;
+                parameterBit = 2;
             }
             else
             {
-                num = 0;
+                parameterBit = 0;
             }
-            result |= num;
-            int num2;
-            if (type2 != null && !Utils.IsVoid(type2))
+            result |= parameterBit;
+            int returnBit;
+            if (returnType != null && !Utils.IsVoid(returnType))
             {
-                num2 = 4;
+                returnBit = 4;
             }
             else
             {
-                num2 = 0;
+                returnBit = 0;
             }
-            result |= num2;
+            result |= returnBit;
         }
         return result;
     }
@@ -432,11 +431,11 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
     {
         object savedObject = Module1.GetSavedObject(handle);
         int result;
-        Type type2 = null;
+        Type savedType = null;
         if (savedObject != null)
         {
-            type2 = Module1.GetSavedType(savedObject, type);
-            result = Module1._IsEvent(type2, name);
+            savedType = Module1.GetSavedType(savedObject, type);
+            result = Module1._IsEvent(savedType, name);
         }
         else
         {
@@ -761,14 +760,12 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
     /// </summary>
     public unsafe Pocket* delObjectToPock(sTelsalinInterfaces* sdyalog, void* handle, int destroy)
     {
-        Pocket* result;
-        Pocket* result2 = Module1.ObjectToPock(sdyalog, Module1.GetSavedObject(handle));
+        Pocket* pocket = Module1.ObjectToPock(sdyalog, Module1.GetSavedObject(handle));
         if (destroy != 0)
         {
             Module1.DeleteSavedObject(handle);
         }
-        result = result2;
-        return result;
+        return pocket;
     }
 
     public unsafe int FindMethodMatch(sTelsalinInterfaces* sdyalog, tagNET_FROM_APL* from_apl)
@@ -823,10 +820,9 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
     {
         Pocket* result;
         BindingFlags bindingFlags;
-        Type type2 = null;
         object savedObject = Module1.GetSavedObject(handle);
-        type2 = Module1.GetSavedType(savedObject, type);
-        if (type2 == null)
+        Type savedType = Module1.GetSavedType(savedObject, type);
+        if (savedType == null)
         {
             result = null;
         }
@@ -846,7 +842,7 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
             {
                 bindingFlags |= BindingFlags.Instance;
             }
-            result = Module1._GetMembers(sdyalog, type2, classes, bindingFlags);
+            result = Module1._GetMembers(sdyalog, savedType, classes, bindingFlags);
         }
         return result;
     }
@@ -854,9 +850,8 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
     public unsafe int GetDefaultProperty(sTelsalinInterfaces* sdyalog, void* handle, void* type, LOCALP* lp)
     {
         object savedObject = Module1.GetSavedObject(handle);
-        Type type2 = null;
-        type2 = Module1.GetSavedType(savedObject, type);
-        Module1._GetDefaultProperty(sdyalog, savedObject, type2, lp);
+        Type savedType = Module1.GetSavedType(savedObject, type);
+        Module1._GetDefaultProperty(sdyalog, savedObject, savedType, lp);
         // Always returns 0, whatever the helper does.
         int result = 0;
         return result;
@@ -865,19 +860,15 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
     public unsafe int SetDefaultProperty(sTelsalinInterfaces* sdyalog, void* handle, void* type, LOCALP* lp)
     {
         object savedObject = Module1.GetSavedObject(handle);
-        Type type2 = null;
-        type2 = Module1.GetSavedType(savedObject, type);
-        int result = Module1._SetDefaultProperty(sdyalog, savedObject, type2, lp);
-        return result;
+        Type savedType = Module1.GetSavedType(savedObject, type);
+        return Module1._SetDefaultProperty(sdyalog, savedObject, savedType, lp);
     }
 
     public unsafe void* FindNetDefaultProp(sTelsalinInterfaces* sdyalog, void* handle, void* type, uint* fnsyn)
     {
-        Type type2 = null;
         object savedObject = Module1.GetSavedObject(handle);
-        type2 = Module1.GetSavedType(savedObject, type);
-        void* result = Module1._FindNetDefaultProp(sdyalog, type2, fnsyn);
-        return result;
+        Type savedType = Module1.GetSavedType(savedObject, type);
+        return Module1._FindNetDefaultProp(sdyalog, savedType, fnsyn);
     }
 
     public unsafe void* GetMyType(sTelsalinInterfaces* sdyalog, void* ptype, void* ass, byte* name)
@@ -1001,53 +992,49 @@ namespace Telsalin
             }
             set
             {
-                int num;
-                Type type = null;
-                Type type2 = null;
-                Array array3;
-                Array array2 = array3 = null;
+                int i;
+                Type originalType = null;
+                Type valueType = null;
+                Array originalArray;
+                Array newArray = originalArray = null;
                 // Flag 4 means the original is an array that must be updated element by element,
                 // so holders of the original array see the new contents.
                 if ((this._flags & 4u) != 0u)
                 {
-                    Type type3;
                     if (this._original != null)
                     {
-                        type3 = this._original.GetType();
+                        originalType = this._original.GetType();
                     }
                     else
                     {
-                        type3 = null;
+                        originalType = null;
                     }
-                    type = type3;
-                    Type type4;
                     if (value != null)
                     {
-                        type4 = value.GetType();
+                        valueType = value.GetType();
                     }
                     else
                     {
-                        type4 = null;
+                        valueType = null;
                     }
-                    type2 = type4;
                     // Writing null, or writing when there was no original, is rejected for array
                     // arguments.
-                    if (type == null || type2 == null)
+                    if (originalType == null || valueType == null)
                     {
                         throw new ByRefException();
                     }
-                    array3 = (this._original as Array);
-                    array2 = (value as Array);
+                    originalArray = this._original as Array;
+                    newArray = value as Array;
                     try
                     {
-                        num = 0;
+                        i = 0;
                         // Copies the length of the new array into the original; a longer new
                         // array, or element type mismatches, fail inside SetValue and are reported
                         // as ByRefException.
-                        while (num < array2.Length)
+                        while (i < newArray.Length)
                         {
-                            array3.SetValue(array2.GetValue(num), num);
-                            num++;
+                            originalArray.SetValue(newArray.GetValue(i), i);
+                            i++;
                         }
                     }
                     catch (Exception)
@@ -1089,8 +1076,8 @@ namespace Telsalin
         public static string[] ToStringVector(object obj)
         {
             string[] array = null;
-            int num;
-            Array array2 = null;
+            int i;
+            Array source = null;
             array = null;
             string[] result;
             try
@@ -1099,13 +1086,13 @@ namespace Telsalin
                 // null instead of throwing.
                 if (Utils.ObjectIsArray(obj))
                 {
-                    array2 = (obj as Array);
-                    array = new string[array2.Length];
-                    num = 0;
-                    while (num < array2.Length)
+                    source = obj as Array;
+                    array = new string[source.Length];
+                    i = 0;
+                    while (i < source.Length)
                     {
-                        array[num] = (array2.GetValue(num) as string);
-                        num++;
+                        array[i] = source.GetValue(i) as string;
+                        i++;
                     }
                 }
                 else
@@ -1154,15 +1141,12 @@ public class SavedList
 
         public unsafe static int Match(object o1, object o2)
         {
-            Entry entry;
-            Entry entry2 = null;
-            entry = null;
-            entry2 = (Entry)o1;
-            entry = (Entry)o2;
+            Entry first = (Entry)o1;
+            Entry second = (Entry)o2;
             int result;
             // A match requires both the same handle and the very same object instance, not just
             // equal values.
-            if ((IntPtr)entry2.handle == (IntPtr)entry.handle && object.ReferenceEquals(entry2.obj, entry.obj))
+            if (first.handle == second.handle && object.ReferenceEquals(first.obj, second.obj))
             {
                 result = 1;
             }
@@ -1198,8 +1182,7 @@ public class SavedList
             }
             i++;
         }
-        entry = null;
-        return entry;
+        return null;
     }
 
     public static ArrayList Saved = new ArrayList();
