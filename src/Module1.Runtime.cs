@@ -9,26 +9,17 @@
 		/// </summary>
 		internal unsafe static object APLWCHAR8ToObject(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t)
 		{
-			object value;
-			
-			value = APLCHARToObject(sdyalog, p, el, t);
-			return value;
+			return APLCHARToObject(sdyalog, p, el, t);
 		}
 
 		internal unsafe static object APLWCHAR16ToObject(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t)
 		{
-			object value;
-			
-			value = APLCHARToObject(sdyalog, p, el, t);
-			return value;
+			return APLCHARToObject(sdyalog, p, el, t);
 		}
 
 		internal unsafe static object APLWCHAR32ToObject(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t)
 		{
-			object value;
-			
-			value = APLCHARToObject(sdyalog, p, el, t);
-			return value;
+			return APLCHARToObject(sdyalog, p, el, t);
 		}
 
 		/// <summary>
@@ -113,10 +104,7 @@
 
 		internal static uint CurrentThreadId()
 		{
-			uint value;
-			
-			value = GetCurrentThreadId();
-			return value;
+			return GetCurrentThreadId();
 		}
 
 		/// <summary>
@@ -165,32 +153,28 @@
 		/// </summary>
 		internal unsafe static int _CreateNetThread(sTelsalinInterfaces* sdyalog, void* vp)
 		{
-			int value;
 			ThreadMap* map;
-			ThreadSync _this = null;
+			ThreadSync sync = null;
 			
 			map = (ThreadMap*)vp;
 			
-			_this = new ThreadSync(sdyalog, map);
-			*((int*)((byte*)map + 20)) = (int)SaveObject(_this);
-			value = 1;
-			return value;
+			sync = new ThreadSync(sdyalog, map);
+			*((int*)((byte*)map + 20)) = (int)SaveObject(sync);
+			return 1;
 		}
 
 		internal unsafe static int _AbortNetThread(void* vp)
 		{
-			int value;
 			ThreadMap* map;
-			ThreadSync _this = null;
+			ThreadSync sync = null;
 			
 			map = (ThreadMap*)vp;
 			
 			// The saved object is removed and the slot cleared before Abort is called, so a second
 			// abort on the same map reads a zero handle and returns 0.
-			_this = (ThreadSync)DeleteSavedObject((void*)*((int*)((byte*)map + 20)));
+			sync = (ThreadSync)DeleteSavedObject((void*)*((int*)((byte*)map + 20)));
 			*((int*)((byte*)map + 20)) = 0;
-			value = _this != null ? _this.Abort() : 0;
-			return value;
+			return sync != null ? sync.Abort() : 0;
 		}
 
 		/// <summary>
@@ -221,24 +205,23 @@
 		{
 			int value;
 			System.Collections.IEnumerator e = null;
-			System.Collections.ArrayList _al = null;
+			System.Collections.ArrayList list = null;
 			System.Exception ex;
 			object o = null;
 			System.Array objects = null;
 			
 			ex = null;
-			objects = null;
 			
 			// Elements gathered before an exception are still returned. The exception is only
 			// displayed, so the count can be smaller than the full sequence.
 			e = (System.Collections.IEnumerator)GetSavedObject(handle);
-			_al = new System.Collections.ArrayList(16);
+			list = new System.Collections.ArrayList(16);
 			try
 			{
 				while (e.MoveNext())
 				{
 					o = e.Current;
-					_al.Add(o);
+					list.Add(o);
 				}
 			}
 			catch (System.Exception e0)
@@ -247,7 +230,7 @@
 				_DisplayException(sdyalog, ex,0);
 			}
 			
-			objects = _al.ToArray();
+			objects = list.ToArray();
 			
 			*((int*)lp) = (int)ObjectToPock(sdyalog, objects);
 			
@@ -302,10 +285,7 @@
 
 		internal static System.Xml.XmlAttribute GetAttribute(System.Xml.XmlNode node, string name)
 		{
-			System.Xml.XmlAttribute value;
-			
-			value = node.Attributes[name];
-			return value;
+			return node.Attributes[name];
 		}
 
 		/// <summary>
@@ -345,9 +325,7 @@
 
 		internal unsafe static int GetNetConfigFile(byte* cp, int len)
 		{
-			int value;
-			value = CopyStringToBuffer(RuntimeEnvironment.SystemConfigurationFile, cp, len);
-			return value;
+			return CopyStringToBuffer(RuntimeEnvironment.SystemConfigurationFile, cp, len);
 		}
 
 		/// <summary>
@@ -384,51 +362,37 @@
 
 		internal unsafe static int AddAPLSupport(void* hInstall)
 		{
-			int value;
-			value = _AddAPLSupport(0);
-			return value;
+			return _AddAPLSupport(0);
 		}
 
 		internal unsafe static int AddAPLSupport64(void* hInstall)
 		{
-			int value;
-			value = _AddAPLSupport(1);
-			return value;
+			return _AddAPLSupport(1);
 		}
 
 		internal unsafe static byte* strchr(byte* _Str, int _Ch)
 		{
-			byte* value;
-			value = crt_strchr(_Str, _Ch);
-			return value;
+			return crt_strchr(_Str, _Ch);
 		}
 
 		internal unsafe static byte* strpbrk(byte* _Str, byte* _Control)
 		{
-			byte* value;
-			value = crt_strpbrk(_Str, _Control);
-			return value;
+			return crt_strpbrk(_Str, _Control);
 		}
 
 		internal unsafe static byte* strrchr(byte* _Str, int _Ch)
 		{
-			byte* value;
-			value = crt_strrchr(_Str, _Ch);
-			return value;
+			return crt_strrchr(_Str, _Ch);
 		}
 
 		internal unsafe static byte* strstr(byte* _Str, byte* _SubStr)
 		{
-			byte* value;
-			value = crt_strstr(_Str, _SubStr);
-			return value;
+			return crt_strstr(_Str, _SubStr);
 		}
 
 		internal unsafe static uint FormatMessage(uint dwFlags, void* lpSource, uint dwMessageId, uint dwLanguageId, byte* lpBuffer, uint nSize, byte** Arguments)
 		{
-			uint value;
-			value = FormatMessageA(dwFlags, lpSource, dwMessageId, dwLanguageId, lpBuffer, nSize, Arguments);
-			return value;
+			return FormatMessageA(dwFlags, lpSource, dwMessageId, dwLanguageId, lpBuffer, nSize, Arguments);
 		}
 
 		/// <summary>
@@ -556,7 +520,7 @@
 			uint value;
 			unsafe
 			{
-				value = (uint)(int)strlen(cp);
+				value = strlen(cp);
 			}
 			
 			return value;
@@ -769,7 +733,7 @@
 			uint value;
 			unsafe
 			{
-				value = (uint)(int)strspn(s1, s2);
+				value = strspn(s1, s2);
 			}
 			
 			return value;
@@ -780,7 +744,7 @@
 			uint value;
 			unsafe
 			{
-				value = (uint)(int)strcspn(s1, s2);
+				value = strcspn(s1, s2);
 			}
 			
 			return value;
@@ -1001,10 +965,10 @@
 		/// Returns 2 for a conversion letter that ends a spec, 1 for a length modifier, and 0 for
 		/// flags, digits and anything else.
 		/// </summary>
-		internal static int FormatCharClass(byte gc)
+		internal static int FormatCharClass(byte c)
 		{
 			int value;
-			switch ((char)gc)
+			switch ((char)c)
 			{
 				case '%':
 				case 'A':
@@ -1095,8 +1059,6 @@
 					// 'j' is replaced in place by "I64", which adds two bytes for each spec.
 					if (106 == *node)
 					{
-						@out = (byte*)((byte*)@out-1);
-						@out = (byte*)((byte*)@out+1);
 						*((byte*)@out) = (byte)(int)'I';
 						@out = (byte*)((byte*)@out+1);
 						*((byte*)@out) = (byte)(int)'6';
@@ -1238,9 +1200,7 @@
 		/// </summary>
 		internal unsafe static ulong gstrtoumax(byte* cp, byte** ep, int @base)
 		{
-			ulong value;
-			value = gstrtoul(cp, ep, @base);
-			return value;
+			return gstrtoul(cp, ep, @base);
 		}
 
 		internal unsafe static byte* gstrdup(byte* s)
@@ -1258,9 +1218,7 @@
 
 		internal unsafe static byte* gstrerror(int errnum)
 		{
-			byte* value;
-			value = werror(errnum);
-			return value;
+			return werror(errnum);
 		}
 
 		/// <summary>
@@ -1275,7 +1233,7 @@
 			c = o as System.Windows.Forms.Control;
 			if (null != c)
 			{
-				value = (int)((IntPtr)c.Handle);
+				value = (int)c.Handle;
 				
 			}
 			else
@@ -1289,14 +1247,12 @@
 
 		internal unsafe static int GetDelegateThunks(sTelsalinInterfaces* sdyalog)
 		{
-			int value;
-			ToTelsalinDelegates _this = null;
+			ToTelsalinDelegates delegates = null;
 			
-			_this = new ToTelsalinDelegates(sdyalog);
-			void* ptr = SaveObject((object)_this);
+			delegates = new ToTelsalinDelegates(sdyalog);
+			SaveObject(delegates);
 			
-			value = _this.thunks;
-			return value;
+			return delegates.thunks;
 		}
 
 		/// <summary>
@@ -1306,14 +1262,14 @@
 		internal unsafe static void* GetDelegate(sTelsalinInterfaces* sdyalog)
 		{
 			void* value;
-			ToTelsalinDelegates _this = null;
+			ToTelsalinDelegates delegates = null;
 			
 			IntPtr i;
 			GCHandle h;
 			
-			_this = new ToTelsalinDelegates(sdyalog);
+			delegates = new ToTelsalinDelegates(sdyalog);
 			
-			h = GCHandle.Alloc(_this);
+			h = GCHandle.Alloc(delegates);
 			i = (IntPtr)h;
 			
 			value = (void*)i;
@@ -1322,18 +1278,15 @@
 
 		internal unsafe static int GetThunksFromSavedDelegate(void* i)
 		{
-			int value;
-			ToTelsalinDelegates _this = null;
+			ToTelsalinDelegates delegates = null;
 			GCHandle h;
 			
-			IntPtr z = new IntPtr(i);
+			IntPtr ptr = new IntPtr(i);
 			
-			h = (GCHandle)z;
-			_this = h.Target as ToTelsalinDelegates;
+			h = (GCHandle)ptr;
+			delegates = h.Target as ToTelsalinDelegates;
 			
-			
-			value = _this.thunks;
-			return value;
+			return delegates.thunks;
 		}
 
 		internal unsafe static int _NetControlGetIUnknown(sTelsalinInterfaces* sdyalog, void* handle, IUnknown** ptr)
@@ -1384,7 +1337,7 @@
 			type = _IsType(ass, name);
 			*pInner = null;
 			
-			if ((type != null))
+			if (type != null)
 			{
 				try
 				{
@@ -1429,35 +1382,27 @@
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsInDllMain()
 		{
-			bool value;
 			// 0xffffffff means "not inside DllMain". Otherwise the value is the reason code, with
 			// 1 for attach and 0 for detach.
-			value = (__native_dllmain_reason != 0xffffffffu);
-			return value;
+			return __native_dllmain_reason != 0xffffffffu;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsInProcessAttach()
 		{
-			bool value;
-			value = (1u == __native_dllmain_reason);
-			return value;
+			return 1u == __native_dllmain_reason;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsInProcessDetach()
 		{
-			bool value;
-			value = (0u == __native_dllmain_reason);
-			return value;
+			return 0u == __native_dllmain_reason;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsInVcclrit()
 		{
-			bool value;
-			value = (__native_vcclrit_reason != 0xffffffffu);
-			return value;
+			return __native_vcclrit_reason != 0xffffffffu;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1485,17 +1430,13 @@
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool NeedsInitialization()
 		{
-			bool value;
-			value = ((HasPerProcess() && !InitializedPerProcess) || (HasNative() && !InitializedNative && __enative_startup_state.__uninitialized == __native_startup_state));
-			return value;
+			return (HasPerProcess() && !InitializedPerProcess) || (HasNative() && !InitializedNative && __enative_startup_state.__uninitialized == __native_startup_state);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsInitialized()
 		{
-			bool value;
-			value = Initialized;
-			return value;
+			return Initialized;
 		}
 
 		internal static void ResetInitializedFlag()
