@@ -23,7 +23,7 @@ internal partial class Module1
 	{
 		byte [] b1;
 		Stream fs;
-		int l;
+		int length;
 		byte[] bom;
 		char[] chars=null;
 		fs=null;
@@ -33,21 +33,21 @@ internal partial class Module1
 			fs=File.Open(file, FileMode.Open, FileAccess.Read);
 			if (fs!=null) {
 				bom = new byte[2];
-				l=(int)fs.Length;
+				length=(int)fs.Length;
 				// For a file under two bytes nothing is read and bom stays all zero, so neither
 				// branch matches and null is returned.
-				if (l >= 2) fs.Read(bom, 0, 2);
+				if (length >= 2) fs.Read(bom, 0, 2);
 				if (bom[0]==0xEF && bom[1]==0xBB) {
 					// Consumes the third mark byte without checking it; only the first two bytes
 					// select UTF-8.
 					fs.Read(bom, 0, 1);
 					// Payload length excludes the three-byte mark, e.g. a 10-byte file leaves 7
 					// bytes to decode.
-					l = l - 3;
+					length = length - 3;
 					// An explicit bytes_to_read is not clamped to the remaining length; the buffer
 					// is sized by it and GetCharCount decodes all of it, including any unread zero
 					// bytes.
-					if (bytes_to_read==-1) bytes_to_read=l;
+					if (bytes_to_read==-1) bytes_to_read=length;
 					// read the rest of the bytes of file in b1 [] byte array
 					b1 = new byte[bytes_to_read];
 					fs.Read(b1, 0, bytes_to_read);
@@ -59,8 +59,8 @@ internal partial class Module1
 				} else if (bom[0]==0xff && bom[1]==0xFE) {
 					// The little-endian UTF-16 mark is two bytes, so a 10-byte file leaves 8
 					// bytes, which is 4 chars.
-					l = l - 2;
-					if (bytes_to_read==-1) bytes_to_read=l;
+					length = length - 2;
+					if (bytes_to_read==-1) bytes_to_read=length;
 					// read the rest of the bytes of file in b1 [] byte array
 					b1 = new byte[bytes_to_read];
 					fs.Read(b1, 0, bytes_to_read);
@@ -84,9 +84,7 @@ internal partial class Module1
 
 	internal static unsafe uint CurrentThreadId()
 	{
-		uint ret;
-		ret=GetCurrentThreadId();
-		return (ret);
+		return GetCurrentThreadId();
 	}
 
 	internal static unsafe void SetRequestResult(ThreadMap *map, System.Object result)
@@ -176,10 +174,8 @@ internal partial class Module1
 	}
 	internal static unsafe char *gmemcpy(char *s1, char *s2, uint len)
 	{
-		char *ret;
 		// len counts chars; shifting left by one turns it into bytes for the 2-byte char.
-		ret = (char *)memcpy(s1, s2, len<<1);
-		return ret;
+		return (char *)memcpy(s1, s2, len<<1);
 	}
 	internal static XmlNode FindOrAddChild(XmlDocument Doc, XmlNode top, string name)
 	{
@@ -208,7 +204,7 @@ internal partial class Module1
 		tp=StringToHGlobal(s);
 		// Keeps one slot for the terminator: with len 5 and a 10-char string, 4 chars are copied
 		// and cp[4] is zero. len must be at least 1, or the write goes before the buffer.
-		ret=(int)((len-1<s.Length) ? len-1 : s.Length);
+		ret=(len-1<s.Length) ? len-1 : s.Length;
 		len=ret;
 		gmemcpy(cp, tp, (uint)len);
 		cp[len]=(char)0;
@@ -217,18 +213,17 @@ internal partial class Module1
 	}
 	internal static unsafe int GetNetConfigFile(char *cp, int len)
 	{
-		int ret = CopyToBuffer(RuntimeEnvironment.SystemConfigurationFile, cp, len);
-		return (ret);
+		return CopyToBuffer(RuntimeEnvironment.SystemConfigurationFile, cp, len);
 	}
 	internal static int _AddAPLSupport(int is64bit)
 	{
 		int ix;
-		FileInfo[] fiA=null;
+		FileInfo[] configFiles=null;
 		try {
-			fiA=GetInstalledConfigFiles(is64bit);
+			configFiles=GetInstalledConfigFiles(is64bit);
 			// Any failure on one file stops the loop and returns 0, leaving earlier files already
 			// updated.
-			for (ix=0; ix<fiA.Length; ++ix) AddSupportToConfigFile(fiA[ix].FullName, 1);
+			for (ix=0; ix<configFiles.Length; ++ix) AddSupportToConfigFile(configFiles[ix].FullName, 1);
 			return (1);
 		} catch(Exception) {
 			return(0);
@@ -585,13 +580,11 @@ internal partial class Module1
 	internal static unsafe int GetDelegateThunks(sTelsalinInterfaces *sdyalog)
 	{
 		ToTelsalinDelegates callbacks;
-		int ret;
 		callbacks=new ToTelsalinDelegates(sdyalog);
 		// Saving the object keeps the callbacks reachable while the thunks are in use; the
 		// returned handle is not kept.
 		void *vp=SaveObject(callbacks);
-		ret=callbacks.thunks;
-		return ret;
+		return callbacks.thunks;
 	}
 
 	internal static unsafe void *GetDelegate(sTelsalinInterfaces *sdyalog)
@@ -605,14 +598,12 @@ internal partial class Module1
 	}
 	internal static unsafe int GetThunksFromSavedDelegate(void *i)
 	{
-		ToTelsalinDelegates x;
-		int ret;
+		ToTelsalinDelegates callbacks;
 		GCHandle GCh;
 		IntPtr ip = new IntPtr(i);
 		GCh = (GCHandle)ip;
-		x = GCh.Target as ToTelsalinDelegates;
-		ret=x.thunks;
-		return ret;
+		callbacks = GCh.Target as ToTelsalinDelegates;
+		return callbacks.thunks;
 	}
 	internal static unsafe int _NetControlGetIUnknown(sTelsalinInterfaces *sdyalog, void *handle, IUnknown **ptr)
 	{
@@ -627,20 +618,19 @@ internal partial class Module1
 	{
 		int 			choice=-1;
 		Type			T;
-		ConstructorInfo[]	ciA=null;
-		void 			*ovp;
-		void 			*x;
+		ConstructorInfo[]	constructors=null;
+		void 			*objectHandle;
+		void 			*containerHandle;
 		Object 			o;
 		Exception 		e;
 
-		TelsalinControlContainer	DCC;
-		Object[]		ra=null;
+		TelsalinControlContainer	container;
+		Object[]		ctorArgs=null;
 		o=null;
 		e=null;
-		o=null;
 
-		x=null;
-		ovp=null;
+		containerHandle=null;
+		objectHandle=null;
 		T =_IsType(ass, name);
 
 		*pInner=null;
@@ -648,26 +638,25 @@ internal partial class Module1
 		if (null!=T)
 		{
 			try {
-				choice=-1;
-				ciA=T.GetConstructors();
-				choice=FindMatch(sdyalog, ciA, args, 1);
+				constructors=T.GetConstructors();
+				choice=FindMatch(sdyalog, constructors, args, 1);
 				if (choice>=0) {
-					ra=CoerceParameters(sdyalog, ciA[choice], args);
-					o=ciA[choice].Invoke(ra);
+					ctorArgs=CoerceParameters(sdyalog, constructors[choice], args);
+					o=constructors[choice].Invoke(ctorArgs);
 				}
 				// When no constructor matches, o is null, and both a null object and an empty
 				// container are still saved.
-				DCC=new TelsalinControlContainer(o as Control);
-				ovp=SaveObject(o);
-				x=SaveObject(DCC);
-				*pInner=ovp;
+				container=new TelsalinControlContainer(o as Control);
+				objectHandle=SaveObject(o);
+				containerHandle=SaveObject(container);
+				*pInner=objectHandle;
 			} catch (Exception e0) {
 				e=e0;
 				e=GetInnerException(e);
 				ReturnException(sdyalog, e);
 			}
 		}
-		return(x);
+		return(containerHandle);
 	}
 }
 }

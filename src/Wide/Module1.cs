@@ -33,8 +33,8 @@ internal partial class Module1 : global::Module1
 
       obj = GetSavedObject(from_apl->handle);
 
-      void* y = from_apl->byref;
-      ByRef[] byref = (ByRef[])GetSavedObject(y);
+      void* byrefHandle = from_apl->byref;
+      ByRef[] byref = (ByRef[])GetSavedObject(byrefHandle);
 
       DeleteSavedObject(from_apl->args);
       from_apl->args = (void*)IntPtr.Zero;
@@ -76,7 +76,7 @@ internal partial class Module1 : global::Module1
 
       // The test uses the by-ref pointer read before it was cleared. from_apl->byref is already
       // zero by now.
-      if (y != (void*)0)
+      if (byrefHandle != (void*)0)
         FillByRefs(byref, args);
 
       // SaveObject returns a zero pointer for a null result, so a void method hands back no
@@ -97,7 +97,7 @@ internal partial class Module1 : global::Module1
   internal unsafe static int
   _InvokePropMatch(sTelsalinInterfaces* sdyalog, tagNET_FROM_APL* from_apl)
   {
-    MethodBase mv = null;
+    MethodBase method = null;
 
     object[] args = null;
     object obj = null;
@@ -106,12 +106,12 @@ internal partial class Module1 : global::Module1
     {
       args = (object[])GetSavedObject(from_apl->args);
       MethodBase[] ms = (MethodBase[])GetSavedObject(from_apl->methods);
-      mv = ms[from_apl->method_index];
+      method = ms[from_apl->method_index];
 
       obj = GetSavedObject(from_apl->handle);
 
-      void* y = from_apl->byref;
-      ByRef[] byref = (ByRef[])GetSavedObject(y);
+      void* byrefHandle = from_apl->byref;
+      ByRef[] byref = (ByRef[])GetSavedObject(byrefHandle);
 
       DeleteSavedObject(from_apl->args);
       from_apl->args = (void*)IntPtr.Zero;
@@ -123,14 +123,14 @@ internal partial class Module1 : global::Module1
       from_apl->methods = (void*)IntPtr.Zero;
       from_apl->RetEvent = 0;
 
-      result = mv.Invoke(obj, args);
+      result = method.Invoke(obj, args);
       if (result != null)
       {
-        MethodInfo mi2 = (MethodInfo)mv;
+        MethodInfo mi2 = (MethodInfo)method;
         from_apl->RetEvent = (should_save_object(result, mi2, &(from_apl->HValue))) ? 1 : 0;
       }
 
-      if (y != (void*)0)
+      if (byrefHandle != (void*)0)
         FillByRefs(byref, args);
 
       from_apl->function = SaveObject(result);
@@ -156,7 +156,7 @@ internal partial class Module1 : global::Module1
       obj = GetSavedObject(methods);
       ms = (MethodBase[])obj;
       if (ms != null)
-        return (string)ms[0].Name;
+        return ms[0].Name;
     }
     catch (Exception)
     {
@@ -173,33 +173,32 @@ internal partial class Module1 : global::Module1
   _SetField(sTelsalinInterfaces* sdyalog, void* handle, void* method, LOCALP* args, ThreadMap* map)
   {
     object obj = null;
-    FieldInfo[] f = null;
+    FieldInfo[] fields = null;
     String name = null;
     object value = null;
 
     try
     {
       obj = GetSavedObject(handle);
-      f = (FieldInfo[])GetSavedObject(method);
-      name = f[0].Name;
-      value = PockToType(sdyalog, *args, -1, f[0].FieldType);
-      f[0].SetValue(obj, value);
+      fields = (FieldInfo[])GetSavedObject(method);
+      name = fields[0].Name;
+      value = PockToType(sdyalog, *args, -1, fields[0].FieldType);
+      fields[0].SetValue(obj, value);
     }
     catch (Exception e)
     {
-      Exception i = e;
-      i = GetInnerException(i);
+      Exception inner = GetInnerException(e);
       if (map != null)
       {
-        if (TelsalinNet.Utils.IsThreadAbortException(i))
+        if (TelsalinNet.Utils.IsThreadAbortException(inner))
           SyncAbortThread(map);
         else
-          SetRequestException(map, i);
+          SetRequestException(map, inner);
         return 0;
       }
       else
       {
-        return ReturnException(sdyalog, i);
+        return ReturnException(sdyalog, inner);
       }
     }
     return 0;
@@ -248,7 +247,7 @@ internal partial class Module1 : global::Module1
     MethodInfo[] mi = null;
     int i, j, k, l;
 
-    MethodInfo[] method2 = null;
+    MethodInfo[] matches = null;
 
     mi = FindMethods(t, BindingFlags.Instance | BindingFlags.Static |
               BindingFlags.Public, new string((sbyte*)which));
@@ -259,18 +258,18 @@ internal partial class Module1 : global::Module1
       if (mi[j].ReturnType.Equals(target))
         l = l + 1;
     }
-    method2 = new MethodInfo[l];
+    matches = new MethodInfo[l];
 
     k = 0;
     for (i = 0; i < mi.Length; i++)
     {
       if (mi[i].ReturnType.Equals(target))
       {
-        method2[k] = mi[i];
+        matches[k] = mi[i];
         k = k + 1;
       }
     }
-    return method2;
+    return matches;
 
   }
 
@@ -282,7 +281,6 @@ internal partial class Module1 : global::Module1
 
     n = new string(name);
 
-    mInfo = null;
     mInfo = t.FindMembers(MemberTypes.Event, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static, Type.FilterName, n);
 
     return mInfo.Length;
@@ -350,7 +348,7 @@ internal partial class Module1 : global::Module1
   internal static int Bin(MemberInfo item)
   {
     String bin = null;
-    MethodBase item2 = null;
+    MethodBase method = null;
 
     bin = "$";
 
@@ -360,8 +358,8 @@ internal partial class Module1 : global::Module1
 
     if (item.MemberType == MemberTypes.Method)
     {
-      item2 = (MethodBase)item;
-      if (item2.IsSpecialName == true)
+      method = (MethodBase)item;
+      if (method.IsSpecialName == true)
         return 1;
     }
 
@@ -403,7 +401,6 @@ internal partial class Module1 : global::Module1
   {
     PropertyInfo p = null;
     String pName = null;
-    p = null;
     object pValue = null;
     pName = TelsalinNet.Utils.FindDefaultProperty(t);
     try
@@ -430,7 +427,6 @@ internal partial class Module1 : global::Module1
   {
     PropertyInfo p = null;
     String pName = null;
-    p = null;
     object pValue = null;
     pName = TelsalinNet.Utils.FindDefaultProperty(t);
     try
@@ -456,9 +452,7 @@ internal partial class Module1 : global::Module1
   internal unsafe static int
   InitBridge(int sdyalog, char* name, void** idomain)
   {
-    int oreturn;
-    oreturn = _InitBridge(sdyalog, name, idomain);
-    return oreturn;
+    return _InitBridge(sdyalog, name, idomain);
   }
 
   internal static void
@@ -517,8 +511,6 @@ internal partial class Module1 : global::Module1
     Exception e = null;
 
     Type t = null;
-    astring = null;
-    name = null;
 
     o = GetSavedObject(handle);
 
@@ -528,7 +520,6 @@ internal partial class Module1 : global::Module1
 
       t = GetSavedType(o, type);
 
-      astring = null;
       name = t.ToString();
       // Room for the terminating 0.
       len = len - 1;
@@ -597,7 +588,6 @@ internal partial class Module1 : global::Module1
   {
     int i;
     Type t = null;
-    t = null;
     for (i = 0; i < Assemblies.Length; i++)
     {
       if (Assemblies[i] != null)
@@ -618,8 +608,6 @@ internal partial class Module1 : global::Module1
 
     Object obj = null;
 
-    Assemblies = null;
-    t = null;
     try
     {
       obj = GetSavedObject(ass);
@@ -669,7 +657,6 @@ internal partial class Module1 : global::Module1
   {
     Exception e = null;
     String msg = null;
-    e = null;
     msg = PockToString(*lp);
     e = new Exception(msg);
     return SaveObject(e);
@@ -686,7 +673,6 @@ internal partial class Module1 : global::Module1
   {
     Assembly ass = null;
     String fname = null;
-    ass = null;
     try
     {
       fname = new string(file);
@@ -703,20 +689,17 @@ internal partial class Module1 : global::Module1
   FindAssemblyByFileName(Assembly[] all, String name)
   {
     int i;
-    String n1;
-    String n2;
+    String fileName;
+    String candidate;
 
-    n1 = null;
-    n2 = null;
-
-    n1 = System.IO.Path.GetFileName(name);
+    fileName = System.IO.Path.GetFileName(name);
 
     for (i = 0; i < all.Length; i++)
     {
       try
       {
-        n2 = System.IO.Path.GetFileName(all[i].CodeBase);
-        if (0 == String.Compare(n1, n2, true))
+        candidate = System.IO.Path.GetFileName(all[i].CodeBase);
+        if (0 == String.Compare(fileName, candidate, true))
           return all[i];
       }
       catch (Exception) { }
@@ -750,7 +733,6 @@ internal partial class Module1 : global::Module1
     Assemblies = null;
 
     d = AppDomain.CurrentDomain;
-    t = null;
 
     Assemblies = d.GetAssemblies();
     for (i = 0; i < Assemblies.Length; i++)
@@ -837,7 +819,7 @@ internal partial class Module1 : global::Module1
   {
     Type t;
     String typeName = null;
-    Type pTypePtr = null;
+    Type parentType = null;
 
     t = null;
 
@@ -846,8 +828,8 @@ internal partial class Module1 : global::Module1
     typeName = new string(name);
     if (ptype != null)
     {
-      pTypePtr = (Type)GetSavedObject(ptype);
-      t = pTypePtr.GetNestedType(typeName);
+      parentType = (Type)GetSavedObject(ptype);
+      t = parentType.GetNestedType(typeName);
     }
     else
       t = _IsType(ass, typeName);
@@ -933,7 +915,6 @@ internal partial class Module1 : global::Module1
     // The class method must match the interface method's parameter types exactly, using
     // GetMethod's default public binding.
     m1 = IClass.GetMethod(s, BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy);
-    m2 = null;
     if (m1 != null)
     {
       pInfo = m1.GetParameters();
@@ -1000,15 +981,13 @@ internal partial class Module1 : global::Module1
   internal unsafe static Pocket*
   ObjectToPock(sTelsalinInterfaces* sdyalog, Object obj)
   {
-    Pocket* r = ValueToPock(sdyalog, obj, 1);
-    return r;
+    return ValueToPock(sdyalog, obj, 1);
   }
 
   internal unsafe static Pocket*
   ObjectToNewPock(sTelsalinInterfaces* sdyalog, Object obj)
   {
-    Pocket* r = ValueToPock(sdyalog, obj, 0);
-    return r;
+    return ValueToPock(sdyalog, obj, 0);
   }
 
   internal unsafe static uint
@@ -1075,7 +1054,7 @@ internal partial class Module1 : global::Module1
       {
       // Simplechar
       case 0:
-        rslt = AVToString((char*)&p->pd[p->pt.rank], (uint)Bound(p));
+        rslt = AVToString((char*)&p->pd[p->pt.rank], Bound(p));
         break;
       case 1:
         break;
@@ -1115,7 +1094,7 @@ internal partial class Module1 : global::Module1
         C = (uint*)&(p->pd[p->pt.rank]);
         for (i = 0; i < bound; i++)
         {
-          byte []z = System.BitConverter.GetBytes((uint)*C);
+          byte []z = System.BitConverter.GetBytes(*C);
           cc += u.GetCharCount(z);
           C += 1;
         }
@@ -1124,7 +1103,7 @@ internal partial class Module1 : global::Module1
         cc = 0;
         for (i = 0; i < bound; i++)
         {
-          byte []z = System.BitConverter.GetBytes((uint)*C);
+          byte []z = System.BitConverter.GetBytes(*C);
           cc += u.GetChars(z, 0, 4, t, cc);
           C += 1;
         }
@@ -1158,7 +1137,7 @@ internal partial class Module1 : global::Module1
         x = 1;
       else
         x = 0;
-      y = (byte)(x);
+      y = x;
       array.SetValue(y, Array.ConvertAll(elem, e => (int)e));
     }
     // Advances elem in row-major order. For example, with dims {2,3}, {0,2} becomes {1,0}. Axis 0
