@@ -100,7 +100,7 @@ internal partial class Module1
 		NativeStartedHere = true;
 	}
 
-	internal unsafe static void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* a)
+	internal unsafe static void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* languageSupport)
 	{
 		Initialize();
 	}
@@ -110,30 +110,30 @@ internal partial class Module1
 		Initialized = false;
 	}
 
-	internal unsafe static void FreeMessage(MessageRoot* a)
+	internal unsafe static void FreeMessage(MessageRoot* root)
 	{
-		GCHandle.FromIntPtr((IntPtr)a->handle).Free();
-		a->handle = null;
+		GCHandle.FromIntPtr((IntPtr)root->handle).Free();
+		root->handle = null;
 	}
 
-	internal unsafe static void SetMessage(MessageRoot* a, string message)
+	internal unsafe static void SetMessage(MessageRoot* root, string message)
 	{
-		GCHandle h = GCHandle.FromIntPtr((IntPtr)a->handle);
+		GCHandle h = GCHandle.FromIntPtr((IntPtr)root->handle);
 		h.Target = message;
 	}
 
-	internal unsafe static string GetMessage(MessageRoot* a)
+	internal unsafe static string GetMessage(MessageRoot* root)
 	{
-		return (string)GCHandle.FromIntPtr((IntPtr)a->handle).Target;
+		return (string)GCHandle.FromIntPtr((IntPtr)root->handle).Target;
 	}
 
-	internal unsafe static void AssignObjectRoot(CrtImplementationDetails.ObjectRoot* a, object value)
+	internal unsafe static void AssignObjectRoot(CrtImplementationDetails.ObjectRoot* root, object value)
 	{
-		if (a->handle == 0)
-			a->handle = (int)(IntPtr)GCHandle.Alloc(value);
+		if (root->handle == 0)
+			root->handle = (int)(IntPtr)GCHandle.Alloc(value);
 		else
 		{
-			GCHandle h = GCHandle.FromIntPtr((IntPtr)a->handle);
+			GCHandle h = GCHandle.FromIntPtr((IntPtr)root->handle);
 			h.Target = value;
 		}
 	}

@@ -51,7 +51,7 @@ int
 del_BridgeStop(sTelsalinInterfaces* p0);
 unsafe delegate
 int
-del_CallBaseConstructor(sTelsalinInterfaces *__unnamed000, void *handle, void *type, Pocket **args);
+del_CallBaseConstructor(sTelsalinInterfaces *sdyalog, void *handle, void *type, Pocket **args);
 unsafe delegate
 int
 del_CallMethod(sTelsalinInterfaces* p0, void *p1, void *p2, LOCALP *p3, int p4);
@@ -248,10 +248,10 @@ int
 del_RemoveAllEvents(sTelsalinInterfaces* p0, void *p1, void *p2);
 unsafe delegate
 int
-del_RunOperator(sTelsalinInterfaces *__unnamed000, LOCALP *args, void *hl, void *hr, LOCALP *res, int fn);
+del_RunOperator(sTelsalinInterfaces *sdyalog, LOCALP *args, void *hl, void *hr, LOCALP *res, int fn);
 unsafe delegate
 int
-del_RunmOperator(sTelsalinInterfaces *__unnamed000, LOCALP *args, void *hr, int fn);
+del_RunmOperator(sTelsalinInterfaces *sdyalog, LOCALP *args, void *hr, int fn);
 unsafe delegate
 int
 del_SetDataTableContents(sTelsalinInterfaces* p0, void *p1, LOCALP *p2, LOCALP *p3);
@@ -275,7 +275,7 @@ int
 del_SetUnicodeTable(char *p0);
 unsafe delegate
 int
-del_SortRefArray(sTelsalinInterfaces *__unnamed000, void **handle, int __unnamed002, int __unnamed003);
+del_SortRefArray(sTelsalinInterfaces *sdyalog, void **handles, int len, int up);
 unsafe delegate
 int
 del__Sync(sTelsalinInterfaces* p0, void* p1);

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 /* Interfaces definitions */
 
 
-#pragma warning disable 1591	// Ignore lack of XML2X doc comment warnings
+#pragma warning disable 1591	// Ignore lack of XML doc comment warnings
 
 unsafe public struct sTelsalinInterfaces
 {

@@ -20,11 +20,8 @@ partial class MetadataReader
     /// </summary>
     public string GetAssemblyName(Assembly Ass)
     {
-        AssemblyName nm = null;
-        string result = null;
-
-        nm = Ass.GetName(false);
-        result = nm.Name;
+        AssemblyName nm = Ass.GetName(false);
+        string result = nm.Name;
         if(result == null)
         {
             result = nm.ToString();
@@ -329,12 +326,11 @@ class FunctionDefinition
     public FunctionDefinition[] Append(FunctionDefinition[] all)
     {
         /// Append this FunctionDefinition instance to the array and return a new array.
-        FunctionDefinition[] local = null;
         int idx = 0;
         // Builds a new array one element longer and copies into it, so the array passed in is
         // never changed. For example, all.Length 3 gives a 4-element result with this object at
         // index 3.
-        local = new FunctionDefinition[all.Length + 1];
+        FunctionDefinition[] local = new FunctionDefinition[all.Length + 1];
         for(idx = 0;idx < all.Length;idx++)
         {
             local[idx] = all[idx];
@@ -464,8 +460,6 @@ internal partial class TelsalinNamespace
         Type[] Args = new Type[0];
         ParameterModifier[] PMods = new ParameterModifier[0];
 
-        string ts = TypeBase.ToString();
-
         BaseConstructorInfo = TypeBase.GetConstructor(BindingFlags.Instance |
             BindingFlags.Public | BindingFlags.NonPublic, null, Args, PMods);
         if(BaseConstructorInfo != null)
@@ -485,14 +479,13 @@ internal partial class TelsalinNamespace
     {
         IEnumerator elem_enum;
         ILGenerator IL = null;
-        elem_enum = null;
-        FieldBuilder item0 = null;
+        FieldBuilder field = null;
         IL = _InitializeInstanceFields.GetILGenerator();
         elem_enum = _InitializedInstanceFields.GetEnumerator();
         while (elem_enum.MoveNext() == true)
         {
-            item0 = elem_enum.Current as FieldBuilder;
-            EmitInstanceFieldInitializerIL(IL, item0);
+            field = elem_enum.Current as FieldBuilder;
+            EmitInstanceFieldInitializerIL(IL, field);
         }
 
         IL.Emit(OpCodes.Ret);
@@ -505,14 +498,13 @@ internal partial class TelsalinNamespace
     {
         IEnumerator elem_enum;
         ILGenerator IL = null;
-        elem_enum = null;
-        FieldBuilder item0 = null;
+        FieldBuilder field = null;
         IL = _InitializeSharedFields.GetILGenerator();
         elem_enum = _InitializedSharedFields.GetEnumerator();
         while (elem_enum.MoveNext())
         {
-            item0 = elem_enum.Current as FieldBuilder;
-            EmitSharedFieldInitializerIL(IL, item0);
+            field = elem_enum.Current as FieldBuilder;
+            EmitSharedFieldInitializerIL(IL, field);
         }
 
         IL.Emit(OpCodes.Ret);
@@ -524,12 +516,8 @@ internal partial class TelsalinNamespace
         //an interface method.
         string ClassName = null;
         string FunctionName = null;
-        ClassName = null;
-        FunctionName = null;
-        Type h = null;
+        Type declaringType = null;
         MethodInfo Method = null;
-        Method = null;
-        h = null;
         // The name must contain a dot. If it does not, the index is -1 and Substring throws.
         int i = name.LastIndexOf('.');
         ClassName = name.Substring(0, i);
@@ -538,12 +526,12 @@ internal partial class TelsalinNamespace
         FunctionName = GetPropertyAccessorName(name, flags, false);
 
         //Find the Type info of the Namespace to which we are sending this emit operation...
-        h = Module1._IsType(_assemblies, ClassName);
+        declaringType = Module1._IsType(_assemblies, ClassName);
         // When the declaring type cannot be found, no override is emitted and no error is raised.
-        if(h != null)
+        if(declaringType != null)
         {
             //Find the method info
-            Method = h.GetMethod(FunctionName);
+            Method = declaringType.GetMethod(FunctionName);
 
             _TypeBuilder.DefineMethodOverride(fnBuilder, Method);
         }
@@ -551,43 +539,42 @@ internal partial class TelsalinNamespace
 
     unsafe public void AddMethodAttributes(MethodBuilder builder, LOCALP* Fn)
     {
-        Pocket* h;
+        Pocket* cell;
         CustomAttributeBuilder attrb;
-        h = GetAtts(Fn);
+        cell = GetAtts(Fn);
         // Walks the attribute list. Entries with a zero con field belong to the method itself;
         // entries with a nonzero con name a parameter.
-        while (h != null)
+        while (cell != null)
         {
-            if (0 == h->con)
+            if (0 == cell->con)
             {
-                attrb = Module1.GetAttribute(sdyalog, _assemblies, h);
+                attrb = Module1.GetAttribute(sdyalog, _assemblies, cell);
                 if (attrb != null)
                 {
                     builder.SetCustomAttribute(attrb);
                 }
             }
 
-            h = h->tail;
+            cell = cell->tail;
         }
     }
 
     unsafe public void AddParameterAttributes(ParameterBuilder builder, LOCALP* Fn)
     {
-        Pocket* h;
+        Pocket* cell;
         String ArgName = null;
         CustomAttributeBuilder attrb;
-        attrb = null;
-        h = GetAtts(Fn);
-        while (h != null)
+        cell = GetAtts(Fn);
+        while (cell != null)
         {
             // Only attributes whose con names this parameter are applied; the name comparison is
             // ordinal and case-sensitive.
-            if (0 != h->con)
+            if (0 != cell->con)
             {
-                ArgName = Module1.PockToString(h->con);
+                ArgName = Module1.PockToString(cell->con);
                 if (String.Equals(ArgName, builder.Name))
                 {
-                    attrb = Module1.GetAttribute(sdyalog, _assemblies, h);
+                    attrb = Module1.GetAttribute(sdyalog, _assemblies, cell);
                     if (attrb != null)
                     {
                         builder.SetCustomAttribute(attrb);
@@ -595,27 +582,27 @@ internal partial class TelsalinNamespace
                 }
             }
 
-            h = h->tail;
+            cell = cell->tail;
         }
     }
 
     unsafe public void AddConstructorAttributes(ConstructorBuilder builder, LOCALP* Fn)
     {
-        Pocket* h;
+        Pocket* cell;
         CustomAttributeBuilder attrb = null;
-        h = GetAtts(Fn);
-        while (h != null)
+        cell = GetAtts(Fn);
+        while (cell != null)
         {
-            if (0 == h->con)
+            if (0 == cell->con)
             {
-                attrb = Module1.GetAttribute(sdyalog, _assemblies, h);
+                attrb = Module1.GetAttribute(sdyalog, _assemblies, cell);
                 if (attrb != null)
                 {
                     builder.SetCustomAttribute(attrb);
                 }
             }
 
-            h = h->tail;
+            cell = cell->tail;
         }
     }
 
@@ -628,9 +615,6 @@ internal partial class TelsalinNamespace
         MethodInfo BaseInfo = null;
         ILGenerator IL = null;
         MethodBuilder bfnBuilder = null;
-        BaseInfo = null;
-        bfnBuilder = null;
-        IL = null;
         BindingFlags flgs = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         String Name = null;
         // We can only call it if it is Virtual....
@@ -676,16 +660,14 @@ internal partial class TelsalinNamespace
 
     unsafe public String FunctionName(Pocket* fn)
     {
-        String result = null;
-        Pocket* h;
-        Pocket* l;
+        Pocket* sym;
+        Pocket* labels;
         // Reads the 32-bit pocket pointers at byte offsets 12 and 8 of the function pocket.
-        l = (Pocket*)*(int*)((byte*)fn + 12);
-        h = (Pocket*)*(int*)((byte*)fn + 8);
+        labels = (Pocket*)*(int*)((byte*)fn + 12);
+        sym = (Pocket*)*(int*)((byte*)fn + 8);
         /// funname
-        h = (Pocket*)*(int*)((byte*)h + 8 + (int)(get_lab(l, 0) * 4));
-        result = Module1.SymToString(h);
-        return result;
+        sym = (Pocket*)*(int*)((byte*)sym + 8 + (int)(get_lab(labels, 0) * 4));
+        return Module1.SymToString(sym);
     }
 
 }
@@ -760,7 +742,7 @@ public partial class ThreadSync
         _map->pfn = (int)delegates;
         _map->delegates = _delegates.thunks;
         // Records this thread's id so that Abort can post a message to it.
-        _map->return_thread = (uint)Module1.CurrentThreadId();
+        _map->return_thread = Module1.CurrentThreadId();
         try
         {
             Module1.RunSync(_sdyalog, _map, null, null);
@@ -793,7 +775,7 @@ public partial class ThreadSync
         Module1.ReleaseSemaphore((void*)_map->hSecondRequest, 1, null);
         if (false == _thread.Join(2000))
         {
-            Module1.PostThreadMessageA((uint)_map->return_thread, 0, 0, 0);
+            Module1.PostThreadMessageA(_map->return_thread, 0, 0, 0);
             if (false == _thread.Join(2000))
             {
                 success = 0;
