@@ -531,7 +531,7 @@ found:;
      return(ass!=null ?1:0);
     }
 
-    internal static Assembly Names(Assembly[] all,string name){
+    internal static Assembly FindAssemblyByFileName(Assembly[] all,string name){
       int i;
       Assembly match=null;
       string codebase=null;

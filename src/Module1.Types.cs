@@ -51,7 +51,7 @@ internal partial class Module1
 	static Assembly LoadNamed(string name)
 	{
 		Assembly a = FindAssembly(name);
-		if (a == null) a = Names(AppDomain.CurrentDomain.GetAssemblies(), name);
+		if (a == null) a = FindAssemblyByFileName(AppDomain.CurrentDomain.GetAssemblies(), name);
 		if (a != null) return a;
 		if (File.Exists(name)) return Assembly.LoadFrom(name);
 		try

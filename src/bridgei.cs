@@ -705,7 +705,7 @@ partial class TelsalinWorkspace
 }
 
 /// <summary>
-///  This covers the problem that only one set of INvoke Delegates can
+///  This covers the problem that only one set of Invoke Delegates can
 ///  run on a given assembly.
 /// </summary>
 public class TelsalinDelegateAssembly

@@ -329,7 +329,7 @@ internal partial class Module1
 		while(0 != *cp) {*cp=(char)gtoupper((int)(*cp)); ++cp;}
 	}
 	//============================================================================
-	// GSTRICMP           Case insesitive Not locale specific
+	// GSTRICMP           Case insensitive Not locale specific
 	//============================================================================
 	internal static unsafe int gstricmp(char *s0, char *s1)
 	{
@@ -551,7 +551,7 @@ internal partial class Module1
 		return(gstrtoul(cp, ep, _Radix));
 	}
 	//============================================================================
-	// SSTYDUP           Note: leaves the problem of releasing the memory to the
+	// GSTRDUP           Note: leaves the problem of releasing the memory to the
 	//                         caller. The use of malloc() vs gmalloc() is
 	//                         purely for convenience.
 	//----------------------------------------------------------------------------
